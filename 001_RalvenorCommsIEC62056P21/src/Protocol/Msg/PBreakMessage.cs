@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+
+namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
+{
+    /// <summary>
+    /// Break message: SOH, "B", D, ETX, then the BCC over everything after SOH.
+    /// </summary>
+    public class PBreakMessage : MessageBase, Interfaces.IMessage
+    {
+        protected char _D;
+        public char D
+        {
+            get
+            {
+                return _D;
+            }
+
+            set
+            {
+                ProtocolError err = Utilities.CheckCommandTypeCharD('B', value);
+                if (err.Error != Errors.NoError)
+                {
+                    throw new IECProtocolException(err);
+                }
+
+                _D = value;
+            }
+        }
+
+        public PBreakMessage(System.IProgress<PgData> progress)
+            : base(progress)
+        {
+            D = '0';
+        }
+
+        public PBreakMessage(char d, System.IProgress<PgData> progress)
+            : base(progress)
+        {
+            D = d;
+        }
+
+        public ProtocolError Decode(DecodeContext context)
+        {
+            // Bytes already in the buffer are decoded first, so a break that follows other data in
+            // the same buffer is not lost.
+            if (context.IsIOStreamEmpty)
+            {
+                context.SetupBuffer(context.IO.Receive((byte)0x03, 1));
+            }
+
+            byte nextByte = context.GetNextByte(_RawDataList);
+            if (nextByte != (byte)0x01)
+            {
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x01, nextByte) };
+            }
+
+            // Switched on after SOH, so SOH is left out of the checksum.
+            context.CalcChecksum = true;
+            nextByte = context.GetNextByte(_RawDataList);
+            if (nextByte != (byte)'B')
+            {
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)'B', nextByte) };
+            }
+
+            nextByte = context.GetNextByte(_RawDataList);
+            ProtocolError err = Utilities.CheckCommandTypeCharD('B', (char)nextByte);
+            if (!err.Success)
+            {
+                return err;
+            }
+
+            // Set before the ETX check, so it stays set even if the ETX check fails.
+            context.IsLastDataMessage = true;
+            nextByte = context.GetNextByte(_RawDataList);
+            if (nextByte != (byte)0x03)
+            {
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x03, nextByte) };
+            }
+
+            // Turned off before reading the BCC byte so that byte is not folded into itself.
+            context.CalcChecksum = false;
+            if (context.GetNextByte(_RawDataList) != context.BCC)
+            {
+                return new ProtocolError() { Error = Errors.InvalidChecksum };
+            }
+
+            return new ProtocolError();
+        }
+
+        public byte[] Encode()
+        {
+            List<byte> writeBuffer = new List<byte>();
+            writeBuffer.Add((byte)0x01);
+            writeBuffer.Add((byte)'B');
+            writeBuffer.Add((byte)D);
+            writeBuffer.Add((byte)0x03);
+            // The encoded checksum includes SOH, while decoding leaves it out; both the encoder
+            // and decoder shown must change together to agree.
+            writeBuffer.Add(Utilities.CalcBCC((byte)0, writeBuffer.ToArray()));
+
+            _RawDataList.AddRange(writeBuffer.ToArray());
+            return writeBuffer.ToArray();
+        }
+
+        public override string ToString()
+        {
+            return string.Format("Break D={0}", D);
+        }
+    }
+}
