@@ -1385,7 +1385,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
 
                             // Anything other than EndOfData counts as failure and ends the
                             // transfer at this line.
-                            if (ans.Answer != IECAnswerCodes.EndOfData)
+                            if (ans.Answer != ADataMessage.AnswerTypes.Acknowledge)
                                 throw new System.ApplicationException(string.Format("Error code '{0}' received at line {1} ({2})",
                                     ans.Answer.ToString(), nrLine, strLine));
                         }
@@ -1606,7 +1606,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                                         nrLine, fileName));
                             }
 
-                            if (ans.Answer != IECAnswerCodes.EndOfData)
+                            if (ans.Answer != ADataMessage.AnswerTypes.Acknowledge)
                                 throw new System.ApplicationException(string.Format("Error code '{0}' received at line {1} ({2})",
                                     ans.Answer.ToString(), nrLine, strLine));
                         }
@@ -1689,7 +1689,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         pduPartsList.Add(localTuple);
 
                         ADataMessage answer = this.WritePdu(iecClientContext, pduPartsList, tryMax, progress);
-                        if (answer.Answer != IECAnswerCodes.EndOfData)
+                        if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge)
                             throw new IECClientException("Downlaod file could not be written!");
                     }
                     else if (address == "1001")
@@ -1720,7 +1720,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         pduPartsList.Add(localTuple);
 
                         ADataMessage answer = this.WritePdu(iecClientContext, pduPartsList, tryMax, progress);
-                        if (answer.Answer != IECAnswerCodes.EndOfData)
+                        if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge)
                             throw new IECClientException("Downlaod file could not be written!");
                     }
                 }
@@ -1743,7 +1743,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 foreach (Tuple<string, string> currentTuple in pduPartList)
                 {
                     answer = this.W4(iecClientContext, currentTuple.Item1, currentTuple.Item2, progress);
-                    if (answer.Answer != IECAnswerCodes.EndOfData)
+                    if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge)
                     {
                         this.ErrorCloseCommunication();
                         break;
@@ -1751,7 +1751,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 }
                 // An empty list leaves answer null and this line throws. The download methods
                 // never pass an empty list.
-                if (answer.Answer == IECAnswerCodes.EndOfData)
+                if (answer.Answer == ADataMessage.AnswerTypes.Acknowledge)
                     break;
 
                 tryCount++;
@@ -1808,7 +1808,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         pduPartsList.Add(localTuple);
 
                         ADataMessage answer = await this.WritePduAsync(iecClientContext, pduPartsList, tryMax, progress);
-                        if (answer.Answer != IECAnswerCodes.EndOfData)
+                        if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge)
                             throw new IECClientException("Downlaod file could not be written!");
                     }
                     else if (address == "1001")
@@ -1836,7 +1836,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         pduPartsList.Add(localTuple);
 
                         ADataMessage answer = await this.WritePduAsync(iecClientContext, pduPartsList, tryMax, progress);
-                        if (answer.Answer != IECAnswerCodes.EndOfData)
+                        if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge)
                             throw new IECClientException("Downlaod file could not be written!");
                     }
                 }
@@ -1857,13 +1857,13 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 foreach (Tuple<string, string> currentTuple in pduPartList)
                 {
                     answer = await this.W4Async(iecClientContext, currentTuple.Item1, currentTuple.Item2, progress);
-                    if (answer.Answer != IECAnswerCodes.EndOfData)
+                    if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge)
                     {
                         this.ErrorCloseCommunication();
                         break;
                     }
                 }
-                if (answer.Answer == IECAnswerCodes.EndOfData)
+                if (answer.Answer == ADataMessage.AnswerTypes.Acknowledge)
                     break;
 
                 tryCount++;

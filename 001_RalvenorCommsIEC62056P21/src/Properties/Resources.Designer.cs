@@ -75,7 +75,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The serial port has been set to {0} Baudrate {1} Parity {2} Databits.
+        ///   Looks up a localized string similar to The serial port has been set to {0} {1} Databits {2} Parity.
         /// </summary>
         public static string ComPortIO_Setup_PortSet {
             get {
@@ -381,7 +381,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Address field contains invalid characters. The string must be begin with {address} and only contain these characters: &apos;0123456789*() .&apos;.
+        ///   Looks up a localized string similar to Address field contains invalid characters. The string must only contain these characters: '{0}'.
         /// </summary>
         public static string IECApp_AddressCheckInvalidChar {
             get {
@@ -399,7 +399,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Value field contains invalid characters. The string must be only contain these characters: &apos;0123456789*() .{}&apos;.
+        ///   Looks up a localized string similar to Value field contains invalid characters. The string must be only contain these characters: '0123456789*() .{{}}'.
         /// </summary>
         public static string IECApp_ValueCheckInvalidChar {
             get {
@@ -408,7 +408,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Address field contains invalid characters. The string must be begin with {address} and only contain these characters: &apos;0123456789*() .&apos;.
+        ///   Looks up a localized string similar to Address field contains the invalid character '{0}'. The string must only contain these characters: '{1}'.
         /// </summary>
         public static string IECClientSym_AddressCheckInvalidChar {
             get {
@@ -426,7 +426,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Try to {0} to {1} bytes but buffer only has {2} bytes.
+        ///   Looks up a localized string similar to Try to write {0} bytes but the format has {1} bytes.
         /// </summary>
         public static string IECClientSym_ErrorDataLengthFormat {
             get {
@@ -435,7 +435,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Try to {0} to {1}&lt;/byte&gt;{2} nibbles.
+        ///   Looks up a localized string similar to Try to write {0} nibbles to {1} nibbles.
         /// </summary>
         public static string IECClientSym_ErrorDataLengthNibbles {
             get {

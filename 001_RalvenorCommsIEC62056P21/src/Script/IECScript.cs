@@ -79,7 +79,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
       if ((e.Progress != null) && (ProgressLevel >= ProgressDoLevel))
         e.Progress.Report(new PgData() { Kind = PgData.Kinds.Result, Level = ProgressDoLevel,
           Source = IECScript.InstanceName, Value = e, Direction = PgData.Directions.None,
-          Timestamp = Ralvenor.Comms.IEC62056P21.Interfaces.PgData.GetTicks() });
+          Timestamp = PgData.GetTicks() });
     }
 
     #endregion
@@ -671,7 +671,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 {
                 OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("ProgMode device=[{0}]", _ClientContext.PTContext.DeviceAddress), Progress = e.Progress });
                 // Only an ACK from the meter counts as success.
-                if (_IECClient.ProgrammingMode(_ClientContext, e.Progress).Answer == ReadoutAnswer.ACK)
+                if (_IECClient.ProgrammingMode(_ClientContext, e.Progress).Answer == ADataMessage.AnswerTypes.Acknowledge)
                   trRes.Append(bool.TrueString);
                 else
                   trRes.Append(bool.FalseString);
@@ -723,7 +723,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               if (!string.IsNullOrEmpty(e.Parameters[0]))
                 _ClientContext.PTContext.DeviceAddress = e.Parameters[0];
               OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("W1 device=[{0}] address=[{1}] data=[{2}] backup=[{3}]", _ClientContext.PTContext.DeviceAddress, e.Parameters[1], e.Parameters[2], e.Parameters[3]), Progress = e.Progress});
-              if (_IECClient.W1(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ReadoutAnswer.ACK)
+              if (_IECClient.W1(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ADataMessage.AnswerTypes.Acknowledge)
                 trRes.Append(bool.TrueString);
               else
                 trRes.Append(bool.FalseString);
@@ -757,7 +757,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               if (!string.IsNullOrEmpty(e.Parameters[0]))
                 _ClientContext.PTContext.DeviceAddress = e.Parameters[0];
               OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("W2 device=[{0}] address=[{1}] data=[{2}]", _ClientContext.PTContext.DeviceAddress, e.Parameters[1], e.Parameters[2]), Progress = e.Progress });
-              if (_IECClient.W2(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ReadoutAnswer.ACK)
+              if (_IECClient.W2(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ADataMessage.AnswerTypes.Acknowledge)
                 trRes.Append(bool.TrueString);
               else
                 trRes.Append(bool.FalseString);
@@ -771,7 +771,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               if (!string.IsNullOrEmpty(e.Parameters[0]))
                 _ClientContext.PTContext.DeviceAddress = e.Parameters[0];
               OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("E2 device=[{0}] address=[{1}] data=[{2}]", _ClientContext.PTContext.DeviceAddress, e.Parameters[1], e.Parameters[2]), Progress = e.Progress });
-              if (_IECClient.E2(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ReadoutAnswer.ACK)
+              if (_IECClient.E2(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ADataMessage.AnswerTypes.Acknowledge)
                 trRes.Append(bool.TrueString);
               else
                 trRes.Append(bool.FalseString);
@@ -800,7 +800,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               if (!string.IsNullOrEmpty(e.Parameters[0]))
                 _ClientContext.PTContext.DeviceAddress = e.Parameters[0];
               OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("W4 device=[{0}] address=[{1}] data=[{2}]", _ClientContext.PTContext.DeviceAddress, e.Parameters[1], e.Parameters[2]), Progress = e.Progress });
-              if (_IECClient.W4(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ReadoutAnswer.ACK)
+              if (_IECClient.W4(_ClientContext, e.Parameters[1], e.Parameters[2], e.Progress).Answer == ADataMessage.AnswerTypes.Acknowledge)
                 trRes.Append(bool.TrueString);
               else
                 trRes.Append(bool.FalseString);
@@ -845,7 +845,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               if (e.Parameters[4] != null)
                 UpdateContexts("PASSWORDW5V", e.Parameters[4]);
               // Credentials travel in the context, so no password is passed to W5 directly.
-              if (_IECClient.W5(_ClientContext, e.Parameters[1], e.Parameters[2], null, e.Progress).Answer == ReadoutAnswer.ACK)
+              if (_IECClient.W5(_ClientContext, e.Parameters[1], e.Parameters[2], null, e.Progress).Answer == ADataMessage.AnswerTypes.Acknowledge)
                 trRes.Append(bool.TrueString);
               else
                 trRes.Append(bool.FalseString);

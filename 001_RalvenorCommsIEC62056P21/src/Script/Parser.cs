@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Ralvenor.Comms;
 using Ralvenor.Comms.IEC62056P21.Interfaces;
-using Ralvenor.Comms.IEC62056P21.PrimaryStack.Exceptions;
 
 namespace Ralvenor.Comms.IEC62056P21.Script
 {

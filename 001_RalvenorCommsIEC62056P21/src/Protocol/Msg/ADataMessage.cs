@@ -2,7 +2,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 {
     using System;
     using System.Linq;
-    using Ralvenor.Std;
+    using Ralvenor.Comms.IEC62056P21.Protocol;
     using Ralvenor.Comms.IEC62056P21.Properties;
 
     public class ADataMessage : MessageBase, Interfaces.IMessage
@@ -91,19 +91,19 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // The byte after the data block is peeked, so that a break message can still be
             // decoded in full from its first byte.
             b = context.PeekNextByte();
-            if (b == (byte)FormatChars.Acknowledge)
+            if (b == Characters.ACK)
             {
                 context.GetNextByte(this._RawDataList);
                 this.Answer = AnswerTypes.Acknowledge;
                 return new ProtocolError();
             }
-            if (b == (byte)FormatChars.SendAgain)
+            if (b == Characters.NAK)
             {
                 context.GetNextByte(this._RawDataList);
                 this.Answer = AnswerTypes.Repeat;
                 return new ProtocolError();
             }
-            if (b == (byte)FormatChars.StartOfHeading)
+            if (b == Characters.SOH)
             {
                 this.Answer = AnswerTypes.Terminated;
                 PBreakMessage msg = new PBreakMessage(this._Progress);
@@ -111,11 +111,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 // its result becomes this message's result.
                 return msg.Decode(new DecodeContext(context.IOStream.ToArray()));
             }
-            if ((b == (byte)FormatChars.EOT) || (b == (byte)FormatChars.EndOfText))
+            if ((b == Characters.EOT) || (b == Characters.ETX))
             {
                 b = context.GetNextByte(this._RawDataList);
                 // ETX marks the last block, EOT a partial block that is followed by more blocks.
-                IsLastMessage = (b == (byte)FormatChars.EndOfText);
+                IsLastMessage = (b == Characters.ETX);
                 // Checksum collection stops before the BCC byte is read, so context.BCC covers the
                 // data up to and including ETX or EOT.
                 context.CalcChecksum = false;  // bcc can be calculated when msgtype is already known.
@@ -128,7 +128,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             else
             {
                 // Any other byte here means the block is not properly terminated.
-                return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, (byte)FormatChars.StartOfText, b) };
+                return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, Characters.STX, b) };
             }
             return new ProtocolError();
         }

@@ -2,7 +2,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 {
     using System;
     using System.Collections.Generic;
-    using Ralvenor.Std;
+    using Ralvenor.Comms.IEC62056P21.Protocol;
     using Ralvenor.Comms.IEC62056P21.Properties;
 
     /// <summary>
@@ -115,11 +115,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // Every byte read is also added to _RawDataList, so a failed decode still shows the
             // bytes taken so far.
             int b = context.GetNextByte(_RawDataList);
-            if (b != (byte)FormatChars.Acknowledge)
+            if (b != Characters.ACK)
             {
                 // Decode reports a bad frame through the returned ProtocolError rather than
                 // throwing, unlike the property setters.
-                return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, (byte)FormatChars.Acknowledge, b) };
+                return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, Characters.ACK, b) };
             }
             b = context.GetNextByte(_RawDataList);
             ProtocolError err = Utilities.CheckProtocolControlCharV((char)b);
@@ -133,7 +133,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             b = context.GetNextByte(_RawDataList);
             // With no mode known yet, the mode comes from the Z char, so the check below always
             // has a mode to test against.
-            if ((this.ProtocolMode == ProtocolModes.None) ) 
+            if ((this.ProtocolMode == ProtocolModes.Auto) ) 
             {
                         this.ProtocolMode = Utilities.GetProtocolMode((char)b);                        
             }
@@ -151,12 +151,12 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             }
             this._Y = (char)b;
             b = context.GetNextByte(_RawDataList);
-            if (b != (byte)FormatChars.CarrReturn) 
+            if (b != Characters.CR) 
             {
                 return new ProtocolError { Error = Errors.CharacterMissing, Message = Ralvenor.Comms.IEC62056P21.Properties.Resources.Request_Decode_Missing_StartChar };
             }
             b = context.GetNextByte(_RawDataList);
-            if (b != (byte)FormatChars.LineFeed) 
+            if (b != Characters.LF) 
             {
                 return new ProtocolError { Error = Errors.CharacterMissing, Message = Ralvenor.Comms.IEC62056P21.Properties.Resources.Request_Decode_Missing_StartChar };
             }            
@@ -173,12 +173,12 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // The Z setter does not run its check when the protocol mode was never set, as with
             // the progress-only constructor.
             byte[] ret = new byte[6];  // Acknowledgment + V + Z + Y + CR + LF
-            ret[0] = (byte)FormatChars.Acknowledge;
+            ret[0] = Characters.ACK;
             ret[1] = (byte)this.V;
             ret[2] = (byte)this.Z;
             ret[3] = (byte)this.Y;
-            ret[4] = (byte)FormatChars.CarrReturn;
-            ret[5] = (byte)FormatChars.LineFeed;
+            ret[4] = Characters.CR;
+            ret[5] = Characters.LF;
             _RawDataList.AddRange(ret);
             return ret;
         }

@@ -4,7 +4,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using Ralvenor.Std;
+    using Ralvenor.Comms.IEC62056P21.Protocol;
     using Ralvenor.Comms.IEC62056P21.Properties;
 
     /// <summary>
@@ -41,8 +41,8 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             {
                 // Each line gets CR LF, including the last one.
                 ret.AddRange(dl.Encode());
-                ret.Add((byte)FormatChars.CarrReturn);
-                ret.Add((byte)FormatChars.LineFeed);
+                ret.Add(Characters.CR);
+                ret.Add(Characters.LF);
             }
             return ret.ToArray();
         }
@@ -73,17 +73,17 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                     _Progress?.Report(new PgData() { Kind= PgData.Kinds.Result, Message= "Readout dataset list", Value= dl.DatasetList});
                 }
                 // Only CR LF goes on to the next line; any other byte, such as '!', ends the loop.
-                if (b == (byte)FormatChars.CarrReturn)
+                if (b == Characters.CR)
                 {
                     // Remove Newline.
                     b = context.GetNextByte(this._RawDataList);
                     b = context.GetNextByte(this._RawDataList);
-                    if (b != (byte)FormatChars.LineFeed)
+                    if (b != Characters.LF)
                     {
-                        return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, (byte)FormatChars.LineFeed, b) };
+                        return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, Characters.LF, b) };
                     }
                 }
-            } while (b == (byte)FormatChars.CarrReturn);  // Read more Datasets
+            } while (b == Characters.CR);  // Read more Datasets
             
             return new ProtocolError();
         }
@@ -101,9 +101,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 b = context.PeekNextByte();
                 // ACK, break or NAK right after a line means the meter has stopped sending; the
                 // line read just now is dropped.
-                if ((b == (byte)FormatChars.Acknowledge)
-                    || (b == (byte)FormatChars.Break)
-                    || (b == (byte)FormatChars.SendAgain))
+                if ((b == Characters.ACK)
+                    || (b == Characters.SOH)
+                    || (b == Characters.NAK))
                 {
                     // EXIT when iec does not answer any further
                     return new ProtocolError();
@@ -114,17 +114,17 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 // A byte other than CR, such as ETX or EOT, ends the block and is left for
                 // ADataMessage to read with the checksum.
-                if (b == (byte)FormatChars.CarrReturn)
+                if (b == Characters.CR)
                 {
                     // Remove Newline.
                     b = context.GetNextByte(this._RawDataList);
                     b = context.GetNextByte(this._RawDataList);
-                    if (b != (byte)FormatChars.LineFeed)
+                    if (b != Characters.LF)
                     {
-                        return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, (byte)FormatChars.LineFeed, b) };
+                        return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, Characters.LF, b) };
                     }                    
                 }
-            } while (b == (byte)FormatChars.CarrReturn);  // Read more Datasets
+            } while (b == Characters.CR);  // Read more Datasets
             return new ProtocolError();
         }
         /// <summary>

@@ -5,7 +5,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
     using System.IO;
     using System.Linq;
     using System.Text;
-    using Ralvenor.Std;
+    using Ralvenor.Comms.IEC62056P21.Protocol;
 
     public class DataLine : MessageBase, Interfaces.IMessage
     {
@@ -55,7 +55,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             
             // Reads up to CR or '!' plus one more byte, which takes in the LF or the char after
             // '!'.
-            context.SetupBuffer(context.IO.Receive(new byte[] { (byte)FormatChars.CarrReturn, (byte)'!' }, 1));  // Always two bytes
+            context.SetupBuffer(context.IO.Receive(new byte[] { Characters.CR, (byte)'!' }, 1));  // Always two bytes
 
             ProtocolError retErr = null;
             // only end of data
@@ -78,7 +78,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 }
                 this.DatasetList.Add(ds);
                 b = context.PeekNextByte();
-            } while ((b != (byte)FormatChars.CarrReturn) && (b != (byte)'!'));
+            } while ((b != Characters.CR) && (b != (byte)'!'));
             return new ProtocolError();
         }
         /// <summary>
@@ -90,18 +90,18 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         {
             this._RawDataList.Clear();
             // The byte after CR, EOT or ETX is read too; after EOT or ETX that byte is the BCC.
-            context.SetupBuffer(context.IO.Receive(new byte[] { (byte)FormatChars.CarrReturn, (byte)FormatChars.EOT, (byte)FormatChars.EndOfText }, 1));  // Always two bytes
+            context.SetupBuffer(context.IO.Receive(new byte[] { Characters.CR, Characters.EOT, Characters.ETX }, 1));  // Always two bytes
 
             ProtocolError retErr = null;
             byte b = context.PeekNextByte();
             // Control chars at the start of a line mean no data line is there, so an empty line is
             // returned for the caller to check.
-            if ((b == (byte)FormatChars.Acknowledge) 
-                || (b == (byte)FormatChars.Break)
-                || (b == (byte)FormatChars.SendAgain)
-                || (b == (byte)FormatChars.StartOfHeading)
-                || (b == (byte)FormatChars.EndOfText)) { return new ProtocolError(); }
-            if (b == (byte)FormatChars.StartOfText)
+            if ((b == Characters.ACK) 
+                || (b == Characters.SOH)
+                || (b == Characters.NAK)
+                || (b == Characters.SOH)
+                || (b == Characters.ETX)) { return new ProtocolError(); }
+            if (b == Characters.STX)
             {
                 context.GetNextByte(this._RawDataList);
                 // The checksum starts after STX, so the STX byte itself is left out of the BCC.
@@ -118,7 +118,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 }
                 this.DatasetList.Add(ds);
                 b = context.PeekNextByte();
-            } while ((b != (byte)FormatChars.CarrReturn) && ((b != (byte)FormatChars.EOT) && (b != (byte)FormatChars.EndOfText)));   // checksum
+            } while ((b != Characters.CR) && ((b != Characters.EOT) && (b != Characters.ETX)));   // checksum
             return new ProtocolError();
         }
         /// <summary>

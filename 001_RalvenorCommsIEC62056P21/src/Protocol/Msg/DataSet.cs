@@ -62,7 +62,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             set
             {
                 ProtocolError err = Utilities.CheckDataSetAddress(value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -83,7 +83,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 // The length limit comes from MaxValueLength, so set MaxValueLength before Value,
                 // as the constructors do.
                 ProtocolError err = Utilities.CheckDataSetValue(value, MaxValueLength);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -102,7 +102,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             set
             {
                 ProtocolError err = Utilities.CheckDataSetUnit(value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -147,7 +147,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 string strAddr = System.Text.Encoding.ASCII.GetString(byteListAddress.ToArray());
                 ProtocolError err = Utilities.CheckDataSetAddress(strAddr);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }
@@ -185,7 +185,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 string strValue = System.Text.Encoding.ASCII.GetString(byteListValue.ToArray());
                 ProtocolError err = Utilities.CheckDataSetValue(strValue, MaxValueLength);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }
@@ -209,7 +209,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 string strUnit = System.Text.Encoding.ASCII.GetString(byteListUnit.ToArray());
                 ProtocolError err = Utilities.CheckDataSetUnit(strUnit);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }
@@ -248,7 +248,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 string strAddr = System.Text.Encoding.ASCII.GetString(byteListAddress.ToArray());
                 ProtocolError err = Utilities.CheckDataSetAddress(strAddr);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }
@@ -276,7 +276,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 string strValue = System.Text.Encoding.ASCII.GetString(byteListValue.ToArray());
                 ProtocolError err = Utilities.CheckDataSetValue(strValue, MaxValueLength);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }
@@ -298,7 +298,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 string strUnit = System.Text.Encoding.ASCII.GetString(byteListUnit.ToArray());
                 ProtocolError err = Utilities.CheckDataSetUnit(strUnit);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }

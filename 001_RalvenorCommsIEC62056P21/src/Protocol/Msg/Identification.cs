@@ -28,7 +28,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             set
             {
                 ProtocolError err = Utilities.CheckManufacturer(value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -64,7 +64,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 // Which identifier is valid depends on IsEscape, so set the escape state before
                 // the identifier.
                 ProtocolError err = Utilities.CheckIdentifier(IsEscape, value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -85,7 +85,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             {
                 // Validity depends on ProtocolMode, so set the mode first.
                 ProtocolError err = Utilities.CheckBaudrateChar(this.ProtocolMode, value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -105,7 +105,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             set
             {
                 ProtocolError err = Utilities.CheckEscapeCharW(value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -163,7 +163,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             string manu = System.Text.Encoding.ASCII.GetString(manufacturerCode);
             ProtocolError err = Utilities.CheckManufacturer(manu);
-            if (err.Error != Errors.NoError)
+            if (err.Error != Errors.Success)
             {
                 return err;
             }
@@ -181,13 +181,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             nextByte = context.GetNextByte(_RawDataList);
             // With no mode given, it is derived from the Z character before Z is validated against
             // it.
-            if (this.ProtocolMode == ProtocolModes.None)
+            if (this.ProtocolMode == ProtocolModes.Auto)
             {
                 this.ProtocolMode = Utilities.GetProtocolMode((char)nextByte);
             }
 
             err = Utilities.CheckBaudrateChar(this.ProtocolMode, (char)nextByte);
-            if (err.Error != Errors.NoError)
+            if (err.Error != Errors.Success)
             {
                 return err;
             }
@@ -203,7 +203,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 IsEscape = true;
                 nextByte = context.GetNextByte(_RawDataList);
                 err = Utilities.CheckEscapeCharW((char)nextByte);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }
@@ -231,7 +231,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
                 manu = System.Text.Encoding.ASCII.GetString(identBuffer.ToArray());
                 err = Utilities.CheckIdentifier(IsEscape, manu);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     return err;
                 }

@@ -18,7 +18,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             set
             {
                 ProtocolError err = Utilities.CheckCommandTypeCharD('B', value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }

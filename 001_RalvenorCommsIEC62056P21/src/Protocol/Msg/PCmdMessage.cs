@@ -89,7 +89,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             set
             {
                 ProtocolError err = Utilities.CheckCommandCharC(value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }
@@ -109,7 +109,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             {
                 // Checked against the current C, so changing C later does not check D again.
                 ProtocolError err = Utilities.CheckCommandTypeCharD(this.C, value);
-                if (err.Error != Errors.NoError)
+                if (err.Error != Errors.Success)
                 {
                     throw new IECProtocolException(err);
                 }

@@ -33,7 +33,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 // Every assignment, the constructors included, goes through this check; an invalid
                 // address throws IECProtocolException and the previous value is kept.
                 ProtocolError resultAddress = Utilities.CheckDeviceAddress(value);
-                if(resultAddress.Error != Errors.None)
+                if(resultAddress.Error != Errors.Success)
                 {
                     throw new IECProtocolException(resultAddress);
                 }
@@ -101,7 +101,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 // Unlike the property setter, a bad address is returned as a ProtocolError instead
                 // of thrown, and _DeviceAddress is left as it was.
                 ProtocolError result = Utilities.CheckDeviceAddress(deviceAddress);
-                if(result.Error != Errors.None)
+                if(result.Error != Errors.Success)
                 {
                     return result;
                 }

@@ -194,13 +194,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
 
                 // Reading stops at an end character, ACK or NAK, and that final byte is kept in
                 // the result.
-                while (!IsEndChar(endChars, received) && received != ASCII.ACK && received != ASCII.NAK)
+                while (!IsEndChar(endChars, received) && received != Characters.ACK && received != Characters.NAK)
                 {
                     bytes.Add(received);
 
                     // Progress is reported line by line at each LF. traceStartIdx marks what has
                     // already been reported, so the final report covers only the remaining tail.
-                    if (received == ASCII.LF)
+                    if (received == Characters.LF)
                     {
                         PostPg(new PgData(ProgressDoLevel, InstanceName, bytes.ToArray(), traceStartIdx, bytes.Count - traceStartIdx, PgData.Directions.In));
                         traceStartIdx = bytes.Count;
@@ -359,11 +359,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                     received = Convert8NTo7E((byte)_Port.ReadByte());
                 }
 
-                while (!IsEndChar(endChars, received) && received != ASCII.ACK && received != ASCII.NAK)
+                while (!IsEndChar(endChars, received) && received != Characters.ACK && received != Characters.NAK)
                 {
                     bytes.Add(received);
 
-                    if (received == ASCII.LF)
+                    if (received == Characters.LF)
                     {
                         this.PostPg(new PgData(this.ProgressDoLevel, this.InstanceName, bytes.ToArray(), traceStartIdx, bytes.Count - traceStartIdx, PgData.Directions.In));
                         traceStartIdx = bytes.Count;

@@ -272,13 +272,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
 
                 // This ends on an end character, ACK or NAK. Trailing bytes are read only after an
                 // end character.
-                while (!IsEndChar(endChars, received) && received != ASCII.ACK && received != ASCII.NAK)
+                while (!IsEndChar(endChars, received) && received != Characters.ACK && received != Characters.NAK)
                 {
                     bytes.Add(received);
 
                     // A progress report is posted at each LF, so the final report covers only the
                     // unreported tail.
-                    if (received == ASCII.LF)
+                    if (received == Characters.LF)
                     {
                         PostPg(new PgData(ProgressDoLevel, InstanceName, bytes.ToArray(), traceStartIdx, bytes.Count - traceStartIdx, PgData.Directions.In));
                         traceStartIdx = bytes.Count;
