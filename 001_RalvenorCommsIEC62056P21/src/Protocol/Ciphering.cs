@@ -1,11 +1,15 @@
 using System;
+using System.ComponentModel.Composition;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Ralvenor.Comms.IEC62056P21.Interfaces;
+using Ralvenor.Comms.IEC62056P21.Models;
 
 namespace Ralvenor.Comms.IEC62056P21.Protocol
 {
-	public class Ciphering
+	[Export(typeof(IIECCiphering))]
+	public class Ciphering : IIECCiphering
 	{
 		// Define an Initialization Vector (IV) - must be the same on both sides.
 		private static byte[] kb = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
@@ -33,8 +37,56 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol
 			byte[] bF = Encoding.Unicode.GetBytes(functionality);
 			PasswordDeriveBytes pdb = new PasswordDeriveBytes(bC, bF);
 
-			// Key derivation runs with an all-zero IV array.
-			key = pdb.CryptDeriveKey("TripleDES", "SHA1", 192, kb);
+			try
+			{
+				// Key derivation runs with an all-zero IV array.
+				key = pdb.CryptDeriveKey("TripleDES", "SHA1", 192, kb);
+			}
+			catch (PlatformNotSupportedException)
+			{
+				// Without the Windows crypto API the same key is derived as that API does it: the
+				// SHA1 hash of the password alone, lengthened with the 0x36 and 0x5C buffers.
+				key = DeriveKeySHA1(bC, 24);
+			}
+		}
+
+		private static byte[] DeriveKeySHA1(byte[] password, int length)
+		{
+			using (SHA1 sha1 = SHA1.Create())
+			{
+				byte[] hash = sha1.ComputeHash(password);
+				byte[] buffer1 = new byte[64];
+				byte[] buffer2 = new byte[64];
+				for (int i = 0; i < 64; i++)
+				{
+					buffer1[i] = (byte)(0x36 ^ (i < hash.Length ? hash[i] : 0));
+					buffer2[i] = (byte)(0x5C ^ (i < hash.Length ? hash[i] : 0));
+				}
+				byte[] derived = new byte[40];
+				sha1.ComputeHash(buffer1).CopyTo(derived, 0);
+				sha1.ComputeHash(buffer2).CopyTo(derived, 20);
+				byte[] result = new byte[length];
+				Array.Copy(derived, result, length);
+				return result;
+			}
+		}
+
+		// IIECCiphering
+		public void Initialize(string company, string functionality)
+		{
+			BuildKey(company, functionality);
+		}
+
+		public ProtCipherPW Encrypt(string plainText)
+		{
+			string cipherText = EncryptString(plainText);
+			return new ProtCipherPW(cipherText, InitVector);
+		}
+
+		public string Decrypt(ProtCipherPW cipherPW)
+		{
+			InitVector = cipherPW.Vector;
+			return DecryptString(cipherPW.Password);
 		}
 
 		public static string Company { set { company = value; } }
