@@ -16,6 +16,7 @@ using Ralvenor.Comms.IEC62056P21.SymFile.Interfaces;
 using Ralvenor.Comms.IEC62056P21.Trace.Interfaces;
 using IECTerminal18.Properties;
 using System.Windows.Interactivity;
+using TriggerBase = System.Windows.Interactivity.TriggerBase;
 
 namespace IECTerminal18
 {

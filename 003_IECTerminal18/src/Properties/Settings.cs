@@ -60,7 +60,7 @@ namespace IECTerminal18.Properties
                 {
                     try
                     {
-                        string[] token = line.Split('=');
+                        string[] token = line.Split(new[] { '=' }, 2);
 
                         // special case
                         if(token[0].EndsWith("wordP5"))
@@ -85,14 +85,14 @@ namespace IECTerminal18.Properties
                                 line = reader.ReadLine();
                                 if(line != null)
                                 {
-                                    string[] stl = line.Split('=');
+                                    string[] stl = line.Split(new[] { '=' }, 2);
                                     if(stl[0] == p.Name + "0") // first line = count (then string array below with key)
                                     {
                                         int rows = Convert.ToInt32(stl[1]);
                                         int i = 1;
                                         while(i <= rows && (line = reader.ReadLine()) != null)
                                         {
-                                            stl = line.Split('=');
+                                            stl = line.Split(new[] { '=' }, 2);
                                             if(stl[0] != p.Name + (i++).ToString())
                                             {
                                                 line = null; // string array processed irregular

@@ -323,7 +323,7 @@ namespace IECTerminal18.Services
                     _AppStatus.UpdateState(AppStates.Processing);
                     Tracer.Trace((int)ITraceLevels.L1_INFO, Tracer.CreateMessage(_AppStatus.SourceName, description));
                     IECPTContext ptContext = SetupPTContext(sendBreakAtEnd);
-                    ptContext.UsePasswordW5 = Properties.Settings.Default.CR5UsePasswordW5;
+                    ptContext.UsePasswordW5 = Properties.Settings.Default.CR6UsePasswordW5;
                     IECServiceProgress<PgData, IProgress<PgData>> subProgress = new IECServiceProgress<PgData, IProgress<PgData>>(OnIECServiceProgress, progress);
                     _Recorder.RecordR6(description, ptContext, code, data, tag);
 
@@ -563,7 +563,7 @@ namespace IECTerminal18.Services
                     _AppStatus.UpdateState(AppStates.Processing);
                     Tracer.Trace((int)ITraceLevels.L1_INFO, Tracer.CreateMessage(_AppStatus.SourceName, description));
                     IECPTContext ptContext = SetupPTContext(sendBreakAtEnd);
-                    ptContext.UsePasswordW5 = Properties.Settings.Default.CR5UsePasswordW5;
+                    ptContext.UsePasswordW5 = Properties.Settings.Default.CW5UsePasswordW5;
                     IECServiceProgress<PgData, IProgress<PgData>> subProgress = new IECServiceProgress<PgData, IProgress<PgData>>(OnIECServiceProgress, progress);
                     _Recorder.RecordW5(description, ptContext, code, data, tag);
 
@@ -921,12 +921,12 @@ namespace IECTerminal18.Services
                 IECIOContext ctx = new IECIOContext();
                 ctx.Channel = (ComChannels)Properties.Settings.Default.ComChannel;
                 ctx.PortType = (ComPortTypes)Properties.Settings.Default.ComPortType;
-                if (ctx.Channel == ComChannels.TCP)
+                if (ctx.Channel == ComChannels.Ethernet)
                 {
                     ctx.Port = String.Format("{0}:{1}", Properties.Settings.Default.ComTcpAddress, Properties.Settings.Default.ComTcpPort);
                     ctx.Description = ctx.Port;
                 }
-                else if (ctx.Channel == ComChannels.SerialPort)
+                else if (ctx.Channel == ComChannels.Serial)
                 {
                     // The configured name must match a port the system currently reports. If none
                     // matches, the command fails with the no-COM-port message before anything is

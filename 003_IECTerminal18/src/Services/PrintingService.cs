@@ -48,7 +48,8 @@ namespace IECTerminal18.Services
             PrinterSettings printerSettings = new PrinterSettings();
             FixedDocument newDoc = new FixedDocument();
             
-            newDoc.DocumentPaginator.PageSize = new Size(printerSettings.DefaultPageSettings.PrintableArea.Width, printerSettings.DefaultPageSettings.PrintableArea.Height);
+            // PrintableArea is in hundredths of an inch; 0.96 turns it into WPF units (1/96 inch).
+            newDoc.DocumentPaginator.PageSize = new Size(printerSettings.DefaultPageSettings.PrintableArea.Width * 0.96, printerSettings.DefaultPageSettings.PrintableArea.Height * 0.96);
             // after subtracting the margins and headers and footers..
             int linesPerPage = (int)((newDoc.DocumentPaginator.PageSize.Height - PrintingService.MarginTop - PrintingService.MarginBottom - 
                 PrintingService.HeaderHeight - PrintingService.FooterHeight) / LineHeight);
@@ -114,7 +115,7 @@ namespace IECTerminal18.Services
             FixedDocument fixedDoc = new FixedDocument();
 
             // Same layout as the result document; only the page header differs.
-            fixedDoc.DocumentPaginator.PageSize = new Size(printerSettings.DefaultPageSettings.PrintableArea.Width, printerSettings.DefaultPageSettings.PrintableArea.Height);
+            fixedDoc.DocumentPaginator.PageSize = new Size(printerSettings.DefaultPageSettings.PrintableArea.Width * 0.96, printerSettings.DefaultPageSettings.PrintableArea.Height * 0.96);
             int linesPerPage = (int)((fixedDoc.DocumentPaginator.PageSize.Height - PrintingService.MarginTop - PrintingService.MarginBottom -
                 PrintingService.HeaderHeight - PrintingService.FooterHeight) / LineHeight);
 

@@ -14,7 +14,6 @@ using System.Data;
 using IECTerminal18.Messages;
 using IECTerminal18.Exceptions;
 using System.Threading;
-using IECTerminal18.Enums;
 using IECTerminal18.Properties;
 using System.Collections.Specialized;
 using System.IO;

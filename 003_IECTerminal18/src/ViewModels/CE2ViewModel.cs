@@ -158,7 +158,7 @@ namespace IECTerminal18.ViewModels
 
                 // Only a reply that is not an acknowledgement is shown. A null reply adds nothing
                 // beyond the echoed command.
-                if (answerMsg != null && answerMsg.Answer != ADataMessage.AnswerTypes.Ack)
+                if (answerMsg != null && answerMsg.Answer != ADataMessage.AnswerTypes.Acknowledge)
                     this.DispatchResult(answerMsg.Answer.ToString());
             }
             catch (CommandContextException ex)
@@ -186,9 +186,9 @@ namespace IECTerminal18.ViewModels
             try
             {
                 this.Address = _SymbolFileService.BuildSymbolAddress(e);
-                // For Byte and Word symbols the symbol's Size text is used as the value to write.
-                // For other kinds it is reformatted as hex by GetValueParamter.
-                if (e.SizeKind == SymbolItem.SizeKinds.Byte || e.SizeKind == SymbolItem.SizeKinds.Word)
+                // For Data, Format and AnyData symbols the Size text is used as the value to write.
+                // A Size symbol's byte count is reformatted as hex by GetValueParamter.
+                if (e.SizeKind != SymbolItem.SizeKinds.Size)
                     this.Value = e.Size;
                 else
                 {

@@ -173,7 +173,7 @@ namespace IECTerminal18.ViewModels
                 {
                     foreach (var msg in answerMsgs)
                     {
-                        if (msg.Answer != ADataMessage.AnswerTypes.Ack)
+                        if (msg.Answer != ADataMessage.AnswerTypes.Acknowledge)
                             this.DispatchResult(msg.Answer.ToString());
                     }
                 }

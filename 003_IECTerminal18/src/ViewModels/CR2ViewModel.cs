@@ -168,8 +168,8 @@ namespace IECTerminal18.ViewModels
 				// 直接接続領域へのブロック書き込み
 				ADataMessage adata = await _IECService.R2Async(Address, Value, SendBreakAtEnd, s, new Progress<Ralvenor.Comms.IEC62056P21.PgData>(OnIECProgress));
 
-				// An Unknown answer or a null result adds no answer line to the results.
-				if (adata != null && adata.Answer != ADataMessage.AnswerTypes.Unknown)
+				// An Acknowledge answer or a null result adds no answer line to the results.
+				if (adata != null && adata.Answer != ADataMessage.AnswerTypes.Acknowledge)
 				{
 					DispatchResult(adata.Answer.ToString());
 				}
@@ -202,9 +202,9 @@ namespace IECTerminal18.ViewModels
 			try
 			{
 				Address = _SymbolFileService.BuildSymbolAddress(e);
-				// For bit and byte symbols, Size is used unchanged as Value. Any other kind is
+				// For Data, Format and AnyData symbols, Size is used unchanged as Value. A Size symbol is
 				// converted to hex by GetValueParamter.
-				if ((e.SizeKind == SymbolItem.SizeKinds.SIZE_BIT) || (e.SizeKind == SymbolItem.SizeKinds.SIZE_BYTE))
+				if (e.SizeKind != SymbolItem.SizeKinds.Size)
 				{
 					Value = e.Size;
 				}

@@ -149,6 +149,8 @@ namespace IECTerminal18.ViewModels
 			_Address = Properties.Settings.Default.CR4Address;
 			_Value = Properties.Settings.Default.CR4Value;
 			_SendBreakAtEnd = Properties.Settings.Default.CR4Break;
+			// The view is told once that the loaded values changed.
+			Refresh();
 			// This is cleared only after everything is loaded, so later user edits to the lists
 			// are saved again.
 			_IsInitializing = false;
@@ -170,8 +172,8 @@ namespace IECTerminal18.ViewModels
 
 				ADataMessage adata = await _IECService.R4Async(Address, Value, SendBreakAtEnd, s, new Progress<Ralvenor.Comms.IEC62056P21.PgData>(OnIECProgress));
 
-				// An Unknown answer or a null result adds no answer line to the results.
-				if (adata != null && adata.Answer != ADataMessage.AnswerTypes.Unknown)
+				// An Acknowledge answer or a null result adds no answer line to the results.
+				if (adata != null && adata.Answer != ADataMessage.AnswerTypes.Acknowledge)
 				{
 					DispatchResult(adata.Answer.ToString());
 				}
@@ -205,9 +207,9 @@ namespace IECTerminal18.ViewModels
 			{
 				Address = _SymbolFileService.BuildSymbolAddress(e);
 
-				// For a symbol with no size kind, Size is read as a byte count and filled with two
+				// For a Size symbol, Size is read as a byte count and filled with two
 				// zero hex digits per byte. For example, 4 becomes 00000000.
-				if (e.SizeKind == SymbolItem.SizeKinds.SIZE_NONE)
+				if (e.SizeKind == SymbolItem.SizeKinds.Size)
 				{
 					// A Size that is not numeric throws here. The catch below then leaves Value
 					// unchanged, although Address is already set.

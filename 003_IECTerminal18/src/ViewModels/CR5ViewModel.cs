@@ -98,6 +98,10 @@ namespace IECTerminal18.ViewModels {
             _Address = Properties.Settings.Default.CR5Address;
             _Value = Properties.Settings.Default.CR5Value;
             _SendBreakAtEnd = Properties.Settings.Default.CR5Break;
+            _UsePasswordP5 = Properties.Settings.Default.CR5UsePasswordW5;
+            _Tag = Properties.Settings.Default.CR5Tag;
+            // The view is told once that the loaded values changed.
+            Refresh();
 
             _IsInitializing = false;
         }
@@ -139,10 +143,10 @@ namespace IECTerminal18.ViewModels {
                                                             SendBreakAtEnd,
                                                             prefix,
                                                             new Progress<PgData>(OnIECProgress));
-                // A reply whose Answer is None adds no line, so only replies of a real answer type
-                // are shown.
+                // A reply whose Answer is Acknowledge adds no line, so only Repeat, Error, Terminated and
+                // Aborted replies are shown.
                 if(answer != null)
-                    if (answer.Answer != ADataMessage.AnswerTypes.None) {
+                    if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge) {
                         DispatchResult(answer.Answer.ToString());
                     }
             }
@@ -164,11 +168,11 @@ namespace IECTerminal18.ViewModels {
 
             try {
                 Address = _SymbolFileService.BuildSymbolAddress(e);
-                if (e.SizeKind != SymbolItem.SizeKinds.HexaDecimal) {
+                if (e.SizeKind != SymbolItem.SizeKinds.Size) {
                     Value = e.Size;
                 }
                 else {
-                    // A hexadecimal symbol's Size is taken as a byte count, and each byte needs
+                    // A Size symbol's Size is taken as a byte count, and each byte needs
                     // two hex digits, so a size of 4 gives eight zeros; a Size that does not parse
                     // throws and is swallowed below.
                     Value = new string('0', 2 * Convert.ToInt32(e.Size));

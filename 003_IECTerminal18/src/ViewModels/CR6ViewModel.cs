@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using Ralvenor.Comms.IEC62056P21;
-using Ralvenor.Comms.IEC62056P21.ApplicationLayer;
 using Ralvenor.Comms.IEC62056P21.Protocol.Msg;
 using Ralvenor.Comms.IEC62056P21.SymFile.Interfaces;
 using Ralvenor.Comms.IEC62056P21.SymFile.Models;
@@ -156,6 +155,10 @@ namespace IECTerminal18.ViewModels
             _Address = Settings.Default.CR6Address;
             _Value = Settings.Default.CR6Value;
             _SendBreakAtEnd = Settings.Default.CR6Break;
+            _UsePasswordP5 = Settings.Default.CR6UsePasswordW5;
+            _Tag = Settings.Default.CR6Tag;
+            // The view is told once that the loaded values changed.
+            Refresh();
             _IsInitializing = false;
         }
 

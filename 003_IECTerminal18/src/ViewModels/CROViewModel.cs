@@ -79,8 +79,8 @@ namespace IECTerminal18.ViewModels
             // overwrite the saved setting.
             this.SelectedProtReadoutMode = IEC.ModeControlList.Where(p => p.Y == Properties.Settings.Default.ProtReadoutMode).Select(p => p).FirstOrDefault();
 
-            this._ProtReadoutModeList = IEC.ModeControlList.Where(p => p.ModeControl != ModeControls.ReadoutNoReadingStart && p.ModeControl != ModeControls.ProgrammingMode).Select(p => p).ToArray();
-            // Only modes other than ReadoutNoReadingStart and ProgrammingMode are offered.
+            this._ProtReadoutModeList = IEC.ModeControlList.Where(p => p.ModeControl != ModeControls.HDLC && p.ModeControl != ModeControls.ProgrammingMode).Select(p => p).ToArray();
+            // Only modes other than HDLC and ProgrammingMode are offered.
             // Re-selecting from this filtered list sets the selection to null when the saved mode
             // is one of the excluded modes or is unknown, so the combo box never shows a mode it
             // does not list.
@@ -349,13 +349,12 @@ namespace IECTerminal18.ViewModels
 
             try
             {
-                // The log text comes from this view model's own Address and Value properties, not
-                // from the code and value arguments of this call.
-                var info = $"R2: {this.Address} ({this.Value})";
+                // The log text names the register read by this call.
+                var info = $"R2: {code} ({value})";
                 dm = await this._IECService.R2Async(code, value, this.SendBreakAtEnd, info, new Progress<PgData>(this.OnIECProgress));
-                // Any answer other than Ack is shown, but the message is still returned so that
+                // Any answer other than Acknowledge is shown, but the message is still returned so that
                 // callers can read whatever values it holds.
-                if (dm != null && dm.Answer != ADataMessage.AnswerTypes.Ack)
+                if (dm != null && dm.Answer != ADataMessage.AnswerTypes.Acknowledge)
                 {
                     this.DispatchResult(dm.Answer.ToString());
                 }

@@ -112,7 +112,7 @@ namespace IECTerminal18.ViewModels
         if (null != resMsg)
         {
           // A data answer shows only its first value; any other answer type shows just its name.
-          if (resMsg.Answer == ADataMessage.AnswerTypes.Data)
+          if (resMsg.Answer == ADataMessage.AnswerTypes.Acknowledge)
             DispatchResult(resMsg.GetFirstValueOrNull());
           else
             DispatchResult(resMsg.Answer.ToString());

@@ -107,7 +107,7 @@ namespace IECTerminal18.ViewModels
         var resMsg = await _IECService.W2Async(Address, Value, SendBreakAtEnd, res, new Progress<PgData>(OnIECProgress));
         if (null != resMsg)
         {
-          if (resMsg.Answer == ADataMessage.AnswerTypes.Data)
+          if (resMsg.Answer == ADataMessage.AnswerTypes.Acknowledge)
             DispatchResult(resMsg.GetFirstValueOrNull());
           else
             DispatchResult(resMsg.Answer.ToString());
@@ -135,9 +135,9 @@ namespace IECTerminal18.ViewModels
       try
       {
         Address = _SymbolFileService.BuildSymbolAddress(e);
-        // For a fixed-size symbol, Size itself becomes the value; only a dynamic symbol gets two
+        // For a Data, Format or AnyData symbol, Size itself becomes the value; only a Size symbol gets two
         // zero characters per byte, for example Size "3" gives "000000".
-        if (e.SizeKind != SymbolItem.SizeKinds.Dynamic)
+        if (e.SizeKind != SymbolItem.SizeKinds.Size)
           Value = e.Size;
         else
           Value = new string('0', 2 * Convert.ToInt32(e.Size));

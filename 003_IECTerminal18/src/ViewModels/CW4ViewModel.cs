@@ -156,8 +156,8 @@ namespace IECTerminal18.ViewModels
         {
           switch (result.Answer)
           {
-            case ADataMessage.AnswerTypes.DATA:
-              // A DATA answer shows the first value it carries; any other answer shows the name of
+            case ADataMessage.AnswerTypes.Acknowledge:
+              // A data answer (Acknowledge) shows the first value it carries; any other answer shows the name of
               // its answer type.
               string resultValue = result.GetFirstValueOrNull();
               DispatchResult(resultValue);
@@ -189,9 +189,9 @@ namespace IECTerminal18.ViewModels
       {
         Address = _SymbolFileService.BuildSymbolAddress(e);
 
-        // With a known size kind, Size goes into Value as it stands; otherwise Size is read as a
+        // For a Data, Format or AnyData symbol, Size goes into Value as it stands; a Size symbol's Size is read as a
         // byte count and Value becomes two zero digits per byte, e.g. Size "3" gives "000000".
-        if (e.SizeKind != SymbolItem.SizeKinds.Unknown)
+        if (e.SizeKind != SymbolItem.SizeKinds.Size)
           Value = e.Size;
         else
           Value = new string('0', 2 * Convert.ToInt32(e.Size));

@@ -22,7 +22,7 @@ namespace IECTerminal18.ViewModels
   /// recent addresses, values and tags in user settings.
   /// </summary>
   [Export(typeof(CW5ViewModel))]
-  public class CW5ViewModel : CBaseViewModel
+  public class CW5ViewModel : CBaseViewModel, IHandle<AppConfigurationMessage>
   {
     private int _ProtBlockSize;
 
@@ -120,10 +120,9 @@ namespace IECTerminal18.ViewModels
     {
       _IsInitializing = true;
 
-      // TagList is not cleared here, so a repeat Handle adds the saved tags to the ones already in
-      // the list.
       AddressList.Clear();
       ValueList.Clear();
+      TagList.Clear();
 
       if (Settings.Default.CW5AddressList != null)
       {
@@ -152,6 +151,8 @@ namespace IECTerminal18.ViewModels
       Address = Settings.Default.CW5Address;
       Value = Settings.Default.CW5Value;
       SendBreakAtEnd = Settings.Default.CW5Break;
+      Tag = Settings.Default.CW5Tag;
+      UsePasswordP5 = Settings.Default.CW5UsePasswordW5;
       // ProtBlockSize is loaded and saved here, but the W5 call below does not take it.
       ProtBlockSize = Settings.Default.CW5Blocksize;
 
@@ -180,9 +181,9 @@ namespace IECTerminal18.ViewModels
         {
           switch (result.Answer)
           {
-            // A DATA answer shows the first value it carries; any other answer shows the name of
+            // A data answer (Acknowledge) shows the first value it carries; any other answer shows the name of
             // its answer type, and a null result adds nothing after the tag line.
-            case ADataMessage.AnswerTypes.DATA:
+            case ADataMessage.AnswerTypes.Acknowledge:
               string resultValue = result.GetFirstValueOrNull();
               DispatchResult(resultValue);
               break;
@@ -212,10 +213,10 @@ namespace IECTerminal18.ViewModels
       {
         Address = _SymbolFileService.BuildSymbolAddress(e);
 
-        // With a known size kind, Size goes into Value as it stands; otherwise Value becomes two
+        // For a Data, Format or AnyData symbol, Size goes into Value as it stands; for a Size symbol Value becomes two
         // zero digits per byte, e.g. Size "2" gives "0000", and an unconvertible Size leaves Value
         // unchanged.
-        if (e.SizeKind != SymbolItem.SizeKinds.Unknown)
+        if (e.SizeKind != SymbolItem.SizeKinds.Size)
           Value = e.Size;
         else
           Value = new string('0', 2 * Convert.ToInt32(e.Size));

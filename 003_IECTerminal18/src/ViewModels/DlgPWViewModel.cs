@@ -38,9 +38,9 @@ namespace IECTerminal18.ViewModels
 
             // The text boxes are bound to plain text decoded by the container, not to the stored
             // form.
-            this._PasswordP1 = this._Password.GetPlainText(Passwords.P1);
-            this._PasswordP2 = this._Password.GetPlainText(Passwords.P2);
-            this._PasswordP5 = this._Password.GetPlainText(Passwords.P5);
+            this._PasswordP1 = this._Password.GetPlainText(Passwords.PW1);
+            this._PasswordP2 = this._Password.GetPlainText(Passwords.PW2);
+            this._PasswordP5 = this._Password.GetPlainText(Passwords.PW5);
             this._PasswordTEA = this._Password.GetPlainText(Passwords.TEA);
         }
         #endregion
@@ -140,9 +140,9 @@ namespace IECTerminal18.ViewModels
             // An empty or null entry resets the slot to empty values and V value. It is not passed
             // on to SetPassword.
             if (string.IsNullOrEmpty(this.PasswordP1))
-                this._Password.InitPassword(Passwords.P1, string.Empty, string.Empty);
+                this._Password.InitPassword(Passwords.PW1, string.Empty, string.Empty);
             else
-                this._Password.SetPassword(Passwords.P1, this.PasswordP1);
+                this._Password.SetPassword(Passwords.PW1, this.PasswordP1);
 
             // Each password is stored as a pair: the value and its V companion. Both come from the
             // container after the update and are written together.
@@ -151,9 +151,9 @@ namespace IECTerminal18.ViewModels
             #endregion
             #region P2
             if (string.IsNullOrEmpty(this.PasswordP2))
-                this._Password.InitPassword(Passwords.P2, string.Empty, string.Empty);
+                this._Password.InitPassword(Passwords.PW2, string.Empty, string.Empty);
             else
-                this._Password.SetPassword(Passwords.P2, this.PasswordP2);
+                this._Password.SetPassword(Passwords.PW2, this.PasswordP2);
 
             appSettings.ProtPasswordP2 = this._Password.PasswordP2;
             appSettings.ProtPasswordP2V = this._Password.PasswordP2V;
@@ -162,9 +162,9 @@ namespace IECTerminal18.ViewModels
             // In the settings and the container, P5 is kept under the W5 names. The header
             // resource is also named W5.
             if (string.IsNullOrEmpty(this.PasswordP5))
-                this._Password.InitPassword(Passwords.P5, string.Empty, string.Empty);
+                this._Password.InitPassword(Passwords.PW5, string.Empty, string.Empty);
             else
-                this._Password.SetPassword(Passwords.P5, this.PasswordP5);
+                this._Password.SetPassword(Passwords.PW5, this.PasswordP5);
 
             // The W5 pair receives the P5 entry.
             appSettings.ProtPasswordW5 = this._Password.PasswordW5;

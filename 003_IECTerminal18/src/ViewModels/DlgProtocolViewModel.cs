@@ -109,20 +109,20 @@ namespace IECTerminal18.ViewModels
         {
             // Setup
             this.ProtAccessLevelList = Ralvenor.Comms.IEC62056P21.IEC.AccessLevelList
-                .Where(p => p.Manufacturer == AccessManufactures.Default)
+                .Where(p => p.Manufacturer == AccessManufactures.None)
                 .Select(p => p).ToArray();
             // Default only changes the bound properties. Nothing reaches the settings until
             // OkExecute calls Accept, so Cancel after Default keeps the stored values.
             this.SelectedProtocolMode = Ralvenor.Comms.IEC62056P21.IEC.ProtocolModeList
-                .Where(m => m.ProtocolMode == ProtocolModes.ProtocolMode_A).FirstOrDefault();
+                .Where(m => m.ProtocolMode == ProtocolModes.ModeA).FirstOrDefault();
             // As in Setup, this setter narrows the level list to the Default manufacturer and
             // preselects its first entry.
             this.SelectedAccessManu = Ralvenor.Comms.IEC62056P21.IEC.AccessManuList
-                .Where(m => m.Manufacturer == AccessManufactures.Default).FirstOrDefault();
-            // This picks the first Public entry from the full AccessLevelList, not from the
+                .Where(m => m.Manufacturer == AccessManufactures.None).FirstOrDefault();
+            // This picks the first Level_1_NoPW entry from the full AccessLevelList, not from the
             // narrowed list. It replaces the level the manufacturer setter chose.
             this.SelectedAccessLevel = Ralvenor.Comms.IEC62056P21.IEC.AccessLevelList
-                .Where(l => l.AccessLevel == AccessLevels.Public).FirstOrDefault();
+                .Where(l => l.AccessLevel == AccessLevels.Level_1_NoPW).FirstOrDefault();
             // The default device address is an empty string.
             this.ProtDeviceAddress = "";
             // Factory timings in milliseconds: 200 reaction time, 4000 for the first byte, 1500

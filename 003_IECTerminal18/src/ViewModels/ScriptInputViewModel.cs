@@ -4,8 +4,6 @@ using System.ComponentModel.Composition;
 using Caliburn.Micro;
 using System.Windows.Controls;
 using System.Windows;
-using IECTerminal18.Parsing;
-using static IECTerminal18.Parsing.CommandParser;
 
 namespace IECTerminal18.ViewModels
 {

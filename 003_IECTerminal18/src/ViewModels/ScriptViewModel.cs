@@ -216,7 +216,7 @@ namespace IECTerminal18.ViewModels
             }
             catch (CommandContextException ex)
             {
-                _MsgBoxService.ShowErrorBox(ex.Message, Resources.CR1ViewModel_Header);
+                _MsgBoxService.ShowErrorBox(ex.Message, Resources.ScriptViewModel_CommandHeader);
             }
             catch (Exception)
             {

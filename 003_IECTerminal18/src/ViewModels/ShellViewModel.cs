@@ -30,10 +30,8 @@ namespace IECTerminal18.ViewModels
             this._EventAggregator = eventAggregator;
             this._SymbolFile = symbolFile;
             _SymbolFile.SymbolFileLoadedEvent += SymbolFileLoadedHandler;
-            _Configuration = string.Empty;
-            // The initial title shows the default configuration resource, but _Configuration stays
-            // empty. A symbol file loaded before any configuration message will therefore show an
-            // empty Cfg part.
+            // The default configuration name stays in the title until a configuration is loaded.
+            _Configuration = Properties.Resources.ShellViewModel_ConfigurationDefault;
             ApplicationTitle = BuildApplicationTitle(Properties.Resources.ShellViewModel_ConfigurationDefault, string.IsNullOrEmpty(_SymbolFile.LastLoadedSymbolFile) ? "none" : _SymbolFile.LastLoadedSymbolFile);
             eventAggregator.Subscribe(this);
         }
