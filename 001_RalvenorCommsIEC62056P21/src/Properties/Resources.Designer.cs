@@ -390,7 +390,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tag field contains invalid characters. The string must be only contain these characters: &apos;0123456789*() .&apos;.
+        ///   Looks up a localized string similar to Tag field contains invalid characters. The string must be only contain these characters: &apos;{0}&apos;.
         /// </summary>
         public static string IECApp_TagCheckInvalidChar {
             get {
@@ -399,7 +399,7 @@ namespace Ralvenor.Comms.IEC62056P21.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Value field contains invalid characters. The string must be only contain these characters: '0123456789*() .{{}}'.
+        ///   Looks up a localized string similar to Value field contains invalid characters. The string must be only contain these characters: '{0}'.
         /// </summary>
         public static string IECApp_ValueCheckInvalidChar {
             get {

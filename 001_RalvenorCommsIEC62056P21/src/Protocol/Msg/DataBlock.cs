@@ -83,7 +83,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                         return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, Characters.LF, b) };
                     }
                 }
-            } while (b == Characters.CR);  // Read more Datasets
+            } while (b == Characters.LF);  // Read more Datasets: b holds the LF of the CR LF just read
             
             return new ProtocolError();
         }
@@ -124,7 +124,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                         return new ProtocolError { Error = Errors.UnexpectedByte, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.ProtocolError_UnexpectedByte, Characters.LF, b) };
                     }                    
                 }
-            } while (b == Characters.CR);  // Read more Datasets
+            } while (b == Characters.LF);  // Read more Datasets: b holds the LF of the CR LF just read
             return new ProtocolError();
         }
         /// <summary>
