@@ -37,6 +37,8 @@ namespace Ralvenor.Comms.IEC62056P21.Example
 
         public static int Main(string[] args)
         {
+            if (args.Length > 0 && Array.IndexOf(DumpDownloadModes, args[0]) >= 0)
+                return DumpDownload(args);
 
             Arguments arguments = Parse(args);
             if (arguments == null)

@@ -1231,6 +1231,9 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                                 if (!r)
                                 {
                                     strArrLine = strLine.Split(new char[] { ':' });
+                                    // A W5 address with a medium prefix ("1-0:0.9.129*255") holds a ':' itself.
+                                    if (strArrLine.Length == 5 && strArrLine[0] == "W5")
+                                        strArrLine = new string[] { strArrLine[0], strArrLine[1] + ":" + strArrLine[2], strArrLine[3], strArrLine[4] };
 
                                     // The colon form needs at least three fields. The length of
                                     // each command is checked again below; W5 needs exactly four.
@@ -1393,7 +1396,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                     }
                 }
             }
-            catch (System.Exception e)
+            catch (System.Exception e) when (!(e is OperationCanceledException || e is IECClientException))
             {
                 throw new System.ApplicationException(string.Format("Filetransfer failed - {0}", e.Message));
             }
@@ -1471,6 +1474,9 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                                 if (!r)
                                 {
                                     strArrLine = strLine.Split(new char[] { ':' });
+                                    // A W5 address with a medium prefix ("1-0:0.9.129*255") holds a ':' itself.
+                                    if (strArrLine.Length == 5 && strArrLine[0] == "W5")
+                                        strArrLine = new string[] { strArrLine[0], strArrLine[1] + ":" + strArrLine[2], strArrLine[3], strArrLine[4] };
 
                                     if (strArrLine.Length > 2)
                                     {
@@ -1613,7 +1619,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                     }
                 }
             }
-            catch (System.Exception e)
+            catch (System.Exception e) when (!(e is OperationCanceledException || e is IECClientException))
             {
                 throw new System.ApplicationException(string.Format("Filetransfer failed - {0}", e.Message));
             }
@@ -1936,12 +1942,14 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             if (address.StartsWith("$"))
                 address = address.Substring(1);
 
-            // The file is created or overwritten before the address is checked, so an invalid
-            // address still leaves an empty file.
+            // The address is checked before the file is created or overwritten.
+            int i = -1;
+            if (!System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out i))
+                throw new IECClientException(string.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.IECClientSym_ErrorDumpAddress,
+                    address, count, 0, int.MaxValue.ToString("X")));
+
             using (TextWriter writer = new StreamWriter(filePathName))
             {
-                int i = -1;
-
                 // The address is parsed as hex with the invariant culture. Example: "1A00" becomes
                 // 6656.
                 if (System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out i))
@@ -1990,8 +1998,6 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         i += bytesToDo;
                     }
                 }
-                else
-                    throw new IECClientException(Ralvenor.Comms.IEC62056P21.Properties.Resources.IECClientSym_ErrorDumpAddress);
             }
         }
 
@@ -2017,10 +2023,13 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             if (address.StartsWith("$"))
                 address = address.Substring(1);
 
+            int addr = -1;
+            if (!System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out addr))
+                throw new IECClientException(string.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.IECClientSym_ErrorDumpAddress,
+                    address, count, 0, int.MaxValue.ToString("X")));
+
             using (TextWriter writer = new StreamWriter(filePathName))
             {
-                int addr = -1;
-
                 if (System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out addr))
                 {
                     int bytesRead = 0;
@@ -2063,8 +2072,6 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         addr += bytesToRead;
                     }
                 }
-                else
-                    throw new IECClientException(Ralvenor.Comms.IEC62056P21.Properties.Resources.IECClientSym_ErrorDumpAddress);
             }
         }
 

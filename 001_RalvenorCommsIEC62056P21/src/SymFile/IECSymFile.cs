@@ -96,9 +96,9 @@ namespace Ralvenor.Comms.IEC62056P21.SymFile
             string[] symbolItemParts = objectSymbolName.Split(new string[] { ConstFileNameSeparator }, StringSplitOptions.RemoveEmptyEntries);
             string paramName = objectSymbolName;
 
-            // The file prefix is taken only when it starts with a letter, so input like "1:A.B"
-            // falls back to the last loaded list with the whole text as parameter name.
-            if ((symbolItemParts.Length == 2) && (char.IsLetter(symbolItemParts[0], 0)))
+            // The file prefix is taken when it starts with a letter or names a loaded file (an
+            // auto-loaded "123_4"), so input like "1-0:1.8.0" falls back to the last loaded list.
+            if ((symbolItemParts.Length == 2) && (char.IsLetter(symbolItemParts[0], 0) || _SymbolDictionary.ContainsKey(symbolItemParts[0])))
             {
                 paramName = symbolItemParts[1];
                 if (_SymbolDictionary.ContainsKey(symbolItemParts[0]))
