@@ -1,6 +1,6 @@
 // The library's example: composes IECClient through MEF as the terminal does, signs on to a meter
 // over Ethernet and prints the data sets of its readout.
-// Usage: Example [MODE] HOST:PORT [--address A] [--level N] [--p1 PW]   (MODE: readout, the default)
+// Usage: Example [MODE] HOST:PORT [--address A] [--level N] [--p1 PW] [--trace FILE] [--r2 CODE]   (MODE: readout, the default)
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
@@ -47,13 +47,17 @@ namespace Ralvenor.Comms.IEC62056P21.Example
             using (CompositionContainer container = Compose())
             {
                 IIECClient client = container.GetExportedValue<IIECClient>();
+                TraceMode trace = null;
                 try
                 {
                     IECClientContext context = CreateContext(arguments);
+                    trace = TraceMode.Start(container.GetExportedValue<IIECTracer>(), arguments.Get("trace", null), context);
                     switch (arguments.Mode)
                     {
                         case "readout":
-                            Readout(client, context);
+                            Readout(client, context, trace);
+                            if (arguments.Get("r2", null) != null)
+                                R2(client, context, arguments.Get("r2", null), trace);
                             break;
                     }
                     client.CloseCommunication();
@@ -64,6 +68,10 @@ namespace Ralvenor.Comms.IEC62056P21.Example
                     Console.Error.WriteLine("{0}: {1}", ex.GetType().Name, ex.Message);
                     client.ErrorCloseCommunication();
                     return 1;
+                }
+                finally
+                {
+                    trace?.End();
                 }
             }
         }
@@ -80,7 +88,7 @@ namespace Ralvenor.Comms.IEC62056P21.Example
 
             for (; i < args.Length; i++)
             {
-                if (args[i] == "--address" || args[i] == "--level" || args[i] == "--p1")
+                if (args[i] == "--address" || args[i] == "--level" || args[i] == "--p1" || args[i] == "--trace" || args[i] == "--r2")
                 {
                     if (i + 1 >= args.Length)
                         return null;
@@ -144,9 +152,9 @@ namespace Ralvenor.Comms.IEC62056P21.Example
             };
         }
 
-        private static void Readout(IIECClient client, IECClientContext context)
+        private static void Readout(IIECClient client, IECClientContext context, IProgress<PgData> progress)
         {
-            RDataMessage readout = client.Readout(context, null);
+            RDataMessage readout = client.Readout(context, progress);
 
             Console.WriteLine(client.FullIdentifier);
             foreach (DataLine line in readout.DtaBlock.DatalineList)
@@ -156,13 +164,24 @@ namespace Ralvenor.Comms.IEC62056P21.Example
             }
         }
 
+        /// <summary>
+        /// Reads one register in programming mode, which the client opens itself.
+        /// </summary>
+        private static void R2(IIECClient client, IECClientContext context, string code, IProgress<PgData> progress)
+        {
+            ADataMessage answer = client.R2(context, code, "", progress);
+            Console.WriteLine("{0,-16} {1} ({2})", code, answer.GetFirstValueOrNull(), answer.Answer);
+        }
+
         private static int Usage()
         {
-            Console.Error.WriteLine("usage: Example [readout] HOST:PORT [--address A] [--level N] [--p1 PW]");
+            Console.Error.WriteLine("usage: Example [readout] HOST:PORT [--address A] [--level N] [--p1 PW] [--trace FILE] [--r2 CODE]");
             Console.Error.WriteLine("  reads the meter at HOST:PORT out and prints its data sets");
             Console.Error.WriteLine("  --address A   device address sent in the request (default: none)");
             Console.Error.WriteLine("  --level N     access level for programming mode (AccessLevels: 0 = no password, 1 = P1)");
             Console.Error.WriteLine("  --p1 PW       P1 password");
+            Console.Error.WriteLine("  --trace FILE  appends the exchange (frames sent -> and received <-, passwords hidden) to FILE");
+            Console.Error.WriteLine("  --r2 CODE     then reads the register CODE with R2 in programming mode");
             return 2;
         }
     }

@@ -277,6 +277,10 @@ namespace Ralvenor.Comms.IEC62056P21.Trace
                 Timestamp  = GetMs()
             };
         }
+        public IOTraceData CreateMessage( string source, string msg )
+        {
+            return CreateMessage( source, msg, IOTraceData.Directions.None );
+        }
         public IOTraceData CreateMessage( int level, string source, string msg, long timestamp, IOTraceData.Directions dir )
         {
             return new IOTraceData()

@@ -63,6 +63,14 @@ namespace Ralvenor.Comms.IEC62056P21.Trace.Interfaces
         IOTraceData CreateMessage( string source, string msg, IOTraceData.Directions dir );
 
         /// <summary>
+        /// Creates a trace data structure from a text message with no direction (None).
+        /// </summary>
+        /// <param name="source"></param>
+        /// <param name="msg"></param>
+        /// <returns></returns>
+        IOTraceData CreateMessage( string source, string msg );
+
+        /// <summary>
         /// The message is stored as given, with no hex formatting and no password masking.
         /// </summary>
         IOTraceData CreateMessage( int level, string source, string msg, long timestamp, IOTraceData.Directions dir );
