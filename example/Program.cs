@@ -116,8 +116,9 @@ namespace Ralvenor.Comms.IEC62056P21.Example
         }
 
         /// <summary>
-        /// Ethernet to the meter with the terminal's default protocol settings; --level takes an
-        /// AccessLevels name or number (0 = no password, 1 = P1 password).
+        /// Ethernet to HOST:PORT, else the serial port of that name, with the terminal's default
+        /// protocol settings; --level takes an AccessLevels name or number (0 = no password, 1 = P1
+        /// password).
         /// </summary>
         private static IECClientContext CreateContext(Arguments arguments)
         {
@@ -125,7 +126,7 @@ namespace Ralvenor.Comms.IEC62056P21.Example
             {
                 IOContext = new IECIOContext()
                 {
-                    Channel = ComChannels.Ethernet,
+                    Channel = arguments.Port.Contains(":") ? ComChannels.Ethernet : ComChannels.Serial,
                     PortType = ComPortTypes.Optical,
                     Port = arguments.Port,
                     Description = "Example"

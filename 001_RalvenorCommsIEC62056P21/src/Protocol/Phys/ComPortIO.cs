@@ -123,10 +123,17 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                     _Port.Open();
                 }
 
-                // RTS follows the context on every open. Pending input is then drained in 10 ms
-                // steps until a poll returns nothing, so stale bytes are not taken as the first
-                // reply.
-                _Port.RtsEnable = _Context.SetRTS;
+                // RTS follows the context on every open; a device without modem lines (e.g. a
+                // pseudo-terminal) refuses it and is used as it is. Pending input is then drained
+                // in 10 ms steps until a poll returns nothing, so stale bytes are not taken as the
+                // first reply.
+                try
+                {
+                    _Port.RtsEnable = _Context.SetRTS;
+                }
+                catch (System.IO.IOException)
+                {
+                }
                 System.Threading.Thread.Sleep(10);
                 var c = _Port.ReadExisting();
                 while (!string.IsNullOrEmpty(c))
