@@ -39,6 +39,8 @@ namespace Ralvenor.Comms.IEC62056P21.Example
         {
             if (args.Length > 0 && Array.IndexOf(DumpDownloadModes, args[0]) >= 0)
                 return DumpDownload(args);
+            if (args.Length > 0 && args[0] == "script")
+                return Script(args);
 
             Arguments arguments = Parse(args);
             if (arguments == null)

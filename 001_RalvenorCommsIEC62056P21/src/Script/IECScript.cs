@@ -134,6 +134,8 @@ namespace Ralvenor.Comms.IEC62056P21.Script
       _Parser.CommandExecuteEvent += new Func<object, IECScriptExecEventArgs, string>(ParserCommandExecuteHandler);
 
       _ClientContext = clientContext;
+      // The context as handed in is what SET DEFAULT goes back to.
+      SaveContexts(clientContext);
       _IECClient = iecClient;
 
       _IsTransformActive = false;
@@ -399,8 +401,8 @@ namespace Ralvenor.Comms.IEC62056P21.Script
           break;
 
         case IECScriptParams.ScriptParameters.PASSWORDW5V:
-          // Empty vector: use the script's own W5 password. Otherwise use the context's W5
-          // password with the new vector.
+          // Empty vector: use the script's own W5 password. Otherwise the script's W5 password is
+          // the cipher text for this vector, as the recorder writes the context's pair.
           if (string.IsNullOrEmpty(paramValue))
           {
             var w5v = IECPassword.CreateCipherPW(_PasswordW5script, paramValue);
@@ -408,7 +410,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
           }
           else
           {
-            var w5v = IECPassword.CreateCipherPW(_ClientContext.PTContext.Password.PasswordW5, paramValue);
+            var w5v = new ProtCipherPW(_PasswordW5script, paramValue);
             _ClientContext.PTContext.Password.InitPassword(Passwords.PW5, w5v.Password, w5v.Vector);
           }
           _ClientContext.PTContext.Password.GetPlainText(Passwords.PW5);
@@ -487,7 +489,8 @@ namespace Ralvenor.Comms.IEC62056P21.Script
       foreach (var param in e.Parameters)
         tr.AppendFormat(" p{0}:{1},", idx++, param);
       // Drops the trailing comma left by the last " pN:value," entry.
-      tr.Remove(tr.Length - 1, 1);
+      if (e.Parameters.Length > 0)
+        tr.Remove(tr.Length - 1, 1);
       return tr.ToString();
     }
 
@@ -634,7 +637,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             }
             else
               trRes.Append(bool.FalseString);
-            OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("{0}", bool.TrueString), Progress = e.Progress });
+            OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("{0}", trRes.ToString()), Progress = e.Progress });
             break;
 
           case Parser.Symbols.SymObjReadout:
@@ -841,7 +844,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 _ClientContext.PTContext.UsePasswordW5 = true;
               }
               // The vector is applied after the password, so the password set just above is
-              // ciphered again with this vector.
+              // read as the cipher text for this vector.
               if (e.Parameters[4] != null)
                 UpdateContexts("PASSWORDW5V", e.Parameters[4]);
               // Credentials travel in the context, so no password is passed to W5 directly.
@@ -917,7 +920,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               tw.WriteLine("// " + _TransformSourceFileName);
               tw.WriteLine("// " + DateTime.Now.ToString());
               tw.WriteLine();
-              tw.WriteLine("VAR W1res;");
+              tw.WriteLine("VAR W1res, W2res;");
               tw.WriteLine();
               }
             
@@ -944,7 +947,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               tw.WriteLine("// " + _TransformSourceFileName);
               tw.WriteLine("// " + DateTime.Now.ToString());
               tw.WriteLine();
-              tw.WriteLine("VAR W2res;");
+              tw.WriteLine("VAR W1res, W2res;");
               tw.WriteLine();
             }
             

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Ralvenor.Comms.IEC62056P21.Script
 {
@@ -37,7 +38,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             {
                 try
                 {
-                    Double data = Convert.ToDouble(operandValue);
+                    Double data = Convert.ToDouble(operandValue, CultureInfo.InvariantCulture);
                     return true;
                 }
                 catch
@@ -51,9 +52,8 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             get
             {
-                // Parsed with the current culture, so the decimal separator follows the machine's
-                // settings.
-                return Convert.ToDouble(operandValue);
+                // Parsed with '.' as the decimal point, as the lexer writes numbers.
+                return Convert.ToDouble(operandValue, CultureInfo.InvariantCulture);
             }
         }
 

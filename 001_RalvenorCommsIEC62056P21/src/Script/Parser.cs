@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -729,10 +730,10 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 ProcessBooleanCondition();
                 CheckForSymbol(Symbols.SymDO, (Symbols)_Lexer.Symbol, true);
                 // In skipped code, loopCondition stays false, so the body is parsed exactly once
-                // without running.
+                // without running. After SCRIPT.EXIT the condition pushed nothing and the loop ends.
                 if (preCond)
                 {
-                    loopCondition = (_OperandenStack.Pop().ToString() == bool.TrueString);
+                    loopCondition = ExecuteCondition && (_OperandenStack.Pop().ToString() == bool.TrueString);
                     ExecuteCondition = loopCondition;
                 }
                 ProcessStatementBlock();
@@ -1017,7 +1018,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     {
                         double d = _OperandenStack.Pop().NumberValue;
                         d *= -1;
-                        _OperandenStack.Push(new Operand(d.ToString()));
+                        _OperandenStack.Push(new Operand(d.ToString(CultureInfo.InvariantCulture)));
                     }
                     else
                     {
@@ -1046,9 +1047,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         // joined with a non-number becomes text.
                         if (leftSideOperand.IsNumber && rightSideOperand.IsNumber)
                         {
-                            // Results go back on the stack as strings formatted by double.ToString
-                            // in the current culture, so 1.5 may become "1,5".
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue + rightSideOperand.NumberValue).ToString())));
+                            // Results go back on the stack as strings with '.' as the decimal
+                            // point, as the lexer reads numbers.
+                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue + rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
                         }
                         else
                         {
@@ -1060,7 +1061,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         // '-' has no string form, so a non-numeric side is an error.
                         if (leftSideOperand.IsNumber && rightSideOperand.IsNumber)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue - rightSideOperand.NumberValue).ToString())));
+                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue - rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
                         }
                         else
                         {
@@ -1097,15 +1098,15 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     {
                         if (symOpp == Symbols.SymStar)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue * rightSideOperand.NumberValue).ToString())));
+                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue * rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
                         }
                         else if (symOpp == Symbols.SymSlash)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue / rightSideOperand.NumberValue).ToString())));
+                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue / rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
                         }
                         else if (symOpp == Symbols.SymPercent)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue % rightSideOperand.NumberValue).ToString())));
+                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue % rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
                         }
                     }
                 }
@@ -1445,8 +1446,8 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             string[] commandParameter = new string[2];
             CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
             CheckForSymbols(new Symbols[] { Symbols.SymPropDefault, Symbols.SymPropPort, Symbols.SymPropIniBaud, Symbols.SymPropMaxBaud, Symbols.SymPropEcho, Symbols.SymPropInterfacePower, Symbols.SymPropResponseTime, Symbols.SymPropFristByteTimeout, Symbols.SymPropInterByteTimeout, Symbols.SymPropBaudrateSwitchTime, Symbols.SymPropDatabits, Symbols.SymPropParity, Symbols.SymPropSoftParity, Symbols.SymPropProtocolMode, Symbols.SymPropSecurityLevel, Symbols.SymPropPasswordP1, Symbols.SymPropPasswordP2, Symbols.SymPropPasswordW5, Symbols.SymPropTeaKey, Symbols.SymPropPasswordP1V, Symbols.SymPropPasswordP2V, Symbols.SymPropPasswordW5V, Symbols.SymPropTeaKeyV, Symbols.SymPropTrials, Symbols.SymPropShortByteCount, Symbols.SymPropSymbolFilePath, Symbols.SymPropSymbolFile, Symbols.SymPropAutoLoadSymbolFile, Symbols.SymPropSubVersion }, (Symbols)_Lexer.GetSymbol(), true);
-            // The property name is passed as the token was written in the script, not upper-cased.
-            commandParameter[0] = _Lexer.Token;
+            // The property name is passed upper-cased, as the host compares it.
+            commandParameter[0] = _Lexer.TokenUpperCase;
             if (_Lexer.Symbol != Symbols.SymPropDefault)
             {
                 CheckForSymbol(Symbols.SymEQL, (Symbols)_Lexer.GetSymbol(), true);
@@ -1489,7 +1490,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             string[] commandParameter = new string[1];
             CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
             CheckForSymbols(new Symbols[] { Symbols.SymPropPort, Symbols.SymPropIniBaud, Symbols.SymPropMaxBaud, Symbols.SymPropEcho, Symbols.SymPropInterfacePower, Symbols.SymPropResponseTime, Symbols.SymPropFristByteTimeout, Symbols.SymPropInterByteTimeout, Symbols.SymPropBaudrateSwitchTime, Symbols.SymPropDatabits, Symbols.SymPropParity, Symbols.SymPropSoftParity, Symbols.SymPropProtocolMode, Symbols.SymPropSecurityLevel, Symbols.SymPropPasswordP1, Symbols.SymPropPasswordP2, Symbols.SymPropPasswordW5, Symbols.SymPropTeaKey, Symbols.SymPropPasswordP1V, Symbols.SymPropPasswordP2V, Symbols.SymPropPasswordW5V, Symbols.SymPropTeaKeyV, Symbols.SymPropTrials, Symbols.SymPropShortByteCount, Symbols.SymPropSymbolFilePath, Symbols.SymPropSymbolFile, Symbols.SymPropAutoLoadSymbolFile, Symbols.SymPropSubVersion, Symbols.SymPropDeviceIdent }, (Symbols)_Lexer.GetSymbol(), true);
-            commandParameter[0] = _Lexer.Token;
+            commandParameter[0] = _Lexer.TokenUpperCase;
             // The next symbol is read as an argument here, so the lexer is already past the
             // property when the host is called.
             ExecuteIecCommand(Symbols.SymObjGet, Symbols.SymObjGet, commandParameter, (Symbols)_Lexer.GetSymbol());

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Ralvenor.Comms.IEC62056P21.Script
 {
@@ -48,13 +49,13 @@ namespace Ralvenor.Comms.IEC62056P21.Script
 
 		public bool IsNumber { get
 		{
-			try { Convert.ToDouble(variableValue); return true; }
+			try { Convert.ToDouble(variableValue, CultureInfo.InvariantCulture); return true; }
 			catch { return false; } 
 		} }
 		/// <summary>
 		/// Throws on a non-numeric value, so check IsNumber first.
 		/// </summary>
-		public double NumberValue { get { return Convert.ToDouble(variableValue); } }
+		public double NumberValue { get { return Convert.ToDouble(variableValue, CultureInfo.InvariantCulture); } }
 
 		public override string ToString()
 		{
