@@ -144,7 +144,14 @@ namespace MeterStandIn
                 {
                     _Links.Remove(link);
                 }
-                link.Dispose();
+                try
+                {
+                    // Dispose may have closed the link already; a serial port throws when closed twice.
+                    link.Dispose();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 

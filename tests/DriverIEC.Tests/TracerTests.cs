@@ -25,7 +25,11 @@ namespace DriverIEC.Tests
         {
             _Link.Dispose();
             if (Directory.Exists(_Folder))
+            {
+                // Closing the link is traced too: wait for the tracer's worker before the folder goes.
+                TraceLines();
                 Directory.Delete(_Folder, true);
+            }
         }
 
         /// <summary>
@@ -67,14 +71,15 @@ namespace DriverIEC.Tests
         /// </summary>
         private string[] TraceLines()
         {
-            _Tracer.Trace((int)ITraceLevels.L0_ERROR, _Tracer.CreateMessage("Test", "end of trace"));
+            string end = "end of trace " + Guid.NewGuid().ToString("N");
+            _Tracer.Trace((int)ITraceLevels.L0_ERROR, _Tracer.CreateMessage("Test", end));
             string file = Path.Combine(_Folder, "trace.log");
             for (int i = 0; i < 100; i++)
             {
                 try
                 {
                     string[] lines = File.ReadAllLines(file);
-                    if (lines.Length > 0 && lines.Last().EndsWith("Test end of trace"))
+                    if (lines.Length > 0 && lines.Last().EndsWith("Test " + end))
                         return lines;
                 }
                 catch (IOException)
