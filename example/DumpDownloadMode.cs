@@ -19,29 +19,12 @@ namespace Ralvenor.Comms.IEC62056P21.Example
     {
         private static readonly string[] DumpDownloadModes = new string[] { "dump", "download" };
 
-        private static readonly string[] DumpDownloadOptions = new string[] { "--address", "--level", "--p1", "--frame", "--symbols" };
-
         /// <summary>
-        /// Runs "dump" or "download"; the arguments after the mode word are the meter, the mode's
-        /// own words in order and the options by name.
+        /// Runs "dump" or "download"; the words are the meter and the mode's own words in order.
         /// </summary>
-        private static int DumpDownload(string[] args)
+        private static int DumpDownload(Arguments arguments)
         {
-            Arguments arguments = new Arguments() { Mode = args[0] };
-            List<string> words = new List<string>();
-            for (int i = 1; i < args.Length; i++)
-            {
-                if (Array.IndexOf(DumpDownloadOptions, args[i]) >= 0)
-                {
-                    if (i + 1 >= args.Length)
-                        return DumpDownloadUsage();
-                    arguments.Options[args[i].Substring(2)] = args[++i];
-                }
-                else if (args[i].StartsWith("--"))
-                    return DumpDownloadUsage();
-                else
-                    words.Add(args[i]);
-            }
+            List<string> words = arguments.Words;
 
             int count = 0;
             DumpFormats dumpFormat = DumpFormats.W1dpADDRdpDATA;
@@ -49,11 +32,10 @@ namespace Ralvenor.Comms.IEC62056P21.Example
             if (arguments.Mode == "dump" && !(words.Count == 5
                 && int.TryParse(words[3], NumberStyles.None, CultureInfo.InvariantCulture, out count)
                 && Enum.TryParse(words[4], true, out dumpFormat) && Enum.IsDefined(typeof(DumpFormats), dumpFormat)))
-                return DumpDownloadUsage();
+                return Usage();
             if (arguments.Mode == "download" && !(words.Count == 3
                 && Enum.TryParse(words[1], true, out downloadFormat) && Enum.IsDefined(typeof(DownloadFormats), downloadFormat)))
-                return DumpDownloadUsage();
-            arguments.Port = words[0];
+                return Usage();
 
             using (CompositionContainer container = Compose())
             {
@@ -101,21 +83,6 @@ namespace Ralvenor.Comms.IEC62056P21.Example
                     return 1;
                 }
             }
-        }
-
-        private static int DumpDownloadUsage()
-        {
-            Console.Error.WriteLine("usage: Example dump HOST:PORT FILE ADDRESS COUNT FORMAT [options]");
-            Console.Error.WriteLine("       Example download HOST:PORT standard|vader FILE [options]");
-            Console.Error.WriteLine("  ADDRESS       hex start address or a symbol name (Object.Param, file:Object.Param)");
-            Console.Error.WriteLine("  COUNT         number of bytes");
-            Console.Error.WriteLine("  FORMAT        W1dpADDRdpDATA (W1:ADDR:DATA), W1scADDRscDATA (W1;ADDR;DATA) or ADDRdpDATA (ADDR:DATA)");
-            Console.Error.WriteLine("  --address A   device address sent in the request (default: none)");
-            Console.Error.WriteLine("  --level N     access level for programming mode (AccessLevels: 0 = no password, 1 = P1)");
-            Console.Error.WriteLine("  --p1 PW       P1 password");
-            Console.Error.WriteLine("  --frame N     bytes read with one R1 (default 16)");
-            Console.Error.WriteLine("  --symbols DIR symbol folder: the file named from the meter's version (FF01) is loaded from it");
-            return 2;
         }
     }
 }

@@ -1,6 +1,6 @@
 // The library's example: composes IECClient through MEF as the terminal does, signs on to a meter
 // over Ethernet and prints the data sets of its readout.
-// Usage: Example [MODE] HOST:PORT [--address A] [--level N] [--p1 PW] [--trace FILE] [--r2 CODE]   (MODE: readout, the default)
+// Usage: Example [MODE] HOST:PORT [WORDS] [options]   (MODE: readout, the default, or dump, download, script)
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
@@ -17,15 +17,28 @@ namespace Ralvenor.Comms.IEC62056P21.Example
         /// <summary>
         /// The mode words; the first argument may name one, else the mode is "readout".
         /// </summary>
-        private static readonly string[] Modes = new string[] { "readout" };
+        private static readonly string[] Modes = new string[] { "readout", "dump", "download", "script" };
 
         /// <summary>
-        /// The command line: the mode, the meter "host:port" and the options by name.
+        /// The options each mode takes, each followed by its value.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> OptionNames = new Dictionary<string, string[]>()
+        {
+            { "readout", new string[] { "--address", "--level", "--p1", "--trace", "--r2" } },
+            { "dump", new string[] { "--address", "--level", "--p1", "--frame", "--symbols" } },
+            { "download", new string[] { "--address", "--level", "--p1", "--frame", "--symbols" } },
+            { "script", new string[] { "--address", "--level", "--p1" } }
+        };
+
+        /// <summary>
+        /// The command line: the mode, the words in order (the first is the meter "host:port" or a
+        /// serial port name, also kept as Port) and the options by name.
         /// </summary>
         private sealed class Arguments
         {
             public string Mode = "readout";
             public string Port;
+            public List<string> Words = new List<string>();
             public Dictionary<string, string> Options = new Dictionary<string, string>();
 
             public string Get(string name, string otherwise)
@@ -37,13 +50,14 @@ namespace Ralvenor.Comms.IEC62056P21.Example
 
         public static int Main(string[] args)
         {
-            if (args.Length > 0 && Array.IndexOf(DumpDownloadModes, args[0]) >= 0)
-                return DumpDownload(args);
-            if (args.Length > 0 && args[0] == "script")
-                return Script(args);
-
             Arguments arguments = Parse(args);
             if (arguments == null)
+                return Usage();
+            if (Array.IndexOf(DumpDownloadModes, arguments.Mode) >= 0)
+                return DumpDownload(arguments);
+            if (arguments.Mode == "script")
+                return Script(arguments);
+            if (arguments.Words.Count != 1)
                 return Usage();
 
             using (CompositionContainer container = Compose())
@@ -79,7 +93,8 @@ namespace Ralvenor.Comms.IEC62056P21.Example
         }
 
         /// <summary>
-        /// Returns null when the command line does not fit the usage.
+        /// Returns null when the command line does not fit the usage: an option the mode does not
+        /// take or without its value, or no meter. Each mode checks its own words and values.
         /// </summary>
         private static Arguments Parse(string[] args)
         {
@@ -90,19 +105,22 @@ namespace Ralvenor.Comms.IEC62056P21.Example
 
             for (; i < args.Length; i++)
             {
-                if (args[i] == "--address" || args[i] == "--level" || args[i] == "--p1" || args[i] == "--trace" || args[i] == "--r2")
+                if (Array.IndexOf(OptionNames[arguments.Mode], args[i]) >= 0)
                 {
                     if (i + 1 >= args.Length)
                         return null;
                     arguments.Options[args[i].Substring(2)] = args[++i];
                 }
-                else if (arguments.Port == null && !args[i].StartsWith("--"))
-                    arguments.Port = args[i];
-                else
+                else if (args[i].StartsWith("--"))
                     return null;
+                else
+                    arguments.Words.Add(args[i]);
             }
 
-            return arguments.Port == null ? null : arguments;
+            if (arguments.Words.Count == 0)
+                return null;
+            arguments.Port = arguments.Words[0];
+            return arguments;
         }
 
         /// <summary>
@@ -178,13 +196,25 @@ namespace Ralvenor.Comms.IEC62056P21.Example
 
         private static int Usage()
         {
-            Console.Error.WriteLine("usage: Example [readout] HOST:PORT [--address A] [--level N] [--p1 PW] [--trace FILE] [--r2 CODE]");
-            Console.Error.WriteLine("  reads the meter at HOST:PORT out and prints its data sets");
+            Console.Error.WriteLine("usage: Example [readout] HOST:PORT [options]");
+            Console.Error.WriteLine("       Example dump HOST:PORT FILE ADDRESS COUNT FORMAT [options]");
+            Console.Error.WriteLine("       Example download HOST:PORT standard|vader FILE [options]");
+            Console.Error.WriteLine("       Example script HOST:PORT FILE [options]");
+            Console.Error.WriteLine("  readout       reads the meter out and prints its data sets (the default)");
+            Console.Error.WriteLine("  dump          reads COUNT bytes of memory from ADDRESS with R1 and writes them to FILE");
+            Console.Error.WriteLine("  download      sends the lines of the Standard or Vader FILE to the meter as writes");
+            Console.Error.WriteLine("  script        runs the script FILE against the meter and prints what it reports");
+            Console.Error.WriteLine("  HOST:PORT     the meter over Ethernet, or the name of a serial port");
+            Console.Error.WriteLine("  ADDRESS       hex start address or a symbol name (Object.Param, file:Object.Param)");
+            Console.Error.WriteLine("  COUNT         number of bytes");
+            Console.Error.WriteLine("  FORMAT        W1dpADDRdpDATA (W1:ADDR:DATA), W1scADDRscDATA (W1;ADDR;DATA) or ADDRdpDATA (ADDR:DATA)");
             Console.Error.WriteLine("  --address A   device address sent in the request (default: none)");
             Console.Error.WriteLine("  --level N     access level for programming mode (AccessLevels: 0 = no password, 1 = P1)");
             Console.Error.WriteLine("  --p1 PW       P1 password");
-            Console.Error.WriteLine("  --trace FILE  appends the exchange (frames sent -> and received <-, passwords hidden) to FILE");
-            Console.Error.WriteLine("  --r2 CODE     then reads the register CODE with R2 in programming mode");
+            Console.Error.WriteLine("  --trace FILE  readout: appends the exchange (frames sent -> and received <-, passwords hidden) to FILE");
+            Console.Error.WriteLine("  --r2 CODE     readout: then reads the register CODE with R2 in programming mode");
+            Console.Error.WriteLine("  --frame N     dump: bytes read with one R1 (default 16)");
+            Console.Error.WriteLine("  --symbols DIR dump, download: symbol folder; the file named from the meter's version (FF01) is loaded from it");
             return 2;
         }
     }

@@ -16,32 +16,14 @@ namespace Ralvenor.Comms.IEC62056P21.Example
 {
     public static partial class Program
     {
-        private static readonly string[] ScriptOptions = new string[] { "--address", "--level", "--p1" };
-
         /// <summary>
-        /// Runs "script"; the arguments after the mode word are the meter, the script file and the
-        /// options by name.
+        /// Runs "script"; the words are the meter and the script file.
         /// </summary>
-        private static int Script(string[] args)
+        private static int Script(Arguments arguments)
         {
-            Arguments arguments = new Arguments() { Mode = args[0] };
-            List<string> words = new List<string>();
-            for (int i = 1; i < args.Length; i++)
-            {
-                if (Array.IndexOf(ScriptOptions, args[i]) >= 0)
-                {
-                    if (i + 1 >= args.Length)
-                        return ScriptUsage();
-                    arguments.Options[args[i].Substring(2)] = args[++i];
-                }
-                else if (args[i].StartsWith("--"))
-                    return ScriptUsage();
-                else
-                    words.Add(args[i]);
-            }
+            List<string> words = arguments.Words;
             if (words.Count != 2)
-                return ScriptUsage();
-            arguments.Port = words[0];
+                return Usage();
 
             // As Compose, plus this example's own parts: the terminal's catalog holds its own
             // assembly too, where its script input lives. IECScript imports IIECScriptInput.
@@ -90,16 +72,6 @@ namespace Ralvenor.Comms.IEC62056P21.Example
                 else if (value.Source == IECScript.InstanceName && value.Message != null)
                     Console.WriteLine("# {0}", value.Message);
             }
-        }
-
-        private static int ScriptUsage()
-        {
-            Console.Error.WriteLine("usage: Example script HOST:PORT FILE [--address A] [--level N] [--p1 PW]");
-            Console.Error.WriteLine("  runs the script FILE against the meter at HOST:PORT and prints what it reports");
-            Console.Error.WriteLine("  --address A   device address sent in the request (default: none)");
-            Console.Error.WriteLine("  --level N     access level for programming mode (AccessLevels: 0 = no password, 1 = P1)");
-            Console.Error.WriteLine("  --p1 PW       P1 password");
-            return 2;
         }
     }
 }
