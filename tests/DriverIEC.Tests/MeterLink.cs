@@ -36,9 +36,17 @@ namespace DriverIEC.Tests
         /// </summary>
         public IECClientContext Context(string p1 = P1, string w5 = W5)
         {
+            return Context(new IECIOContext() { Channel = ComChannels.Ethernet, Port = "127.0.0.1:" + Port }, p1, w5);
+        }
+
+        /// <summary>
+        /// The same settings over the given link.
+        /// </summary>
+        public static IECClientContext Context(IECIOContext ioContext, string p1 = P1, string w5 = W5)
+        {
             return new IECClientContext()
             {
-                IOContext = new IECIOContext() { Channel = ComChannels.Ethernet, Port = "127.0.0.1:" + Port },
+                IOContext = ioContext,
                 PTContext = new IECPTContext()
                 {
                     DeviceAddress = "",

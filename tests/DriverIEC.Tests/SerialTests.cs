@@ -82,28 +82,9 @@ namespace DriverIEC.Tests
         /// </summary>
         private static IECClientContext Context(string port)
         {
-            return new IECClientContext()
-            {
-                IOContext = new IECIOContext() { Channel = ComChannels.Serial, PortType = ComPortTypes.Optical, Port = port },
-                PTContext = new IECPTContext()
-                {
-                    DeviceAddress = "",
-                    ProtocolMode = ProtocolModes.Auto,
-                    ModeControlCharY = '0',
-                    AccessLevel = AccessLevels.Level_2_PW,
-                    Password = new IECPassword(MeterLink.P1, "", "", "", MeterLink.W5, "", "", ""),
-                    ComReactionTimeMS = 10,
-                    ComTriesMax = 1,
-                    ComStartBaudrate = 300,
-                    ComMaxBaudrate = 9600,
-                    ComBdSwitchOffset = 10,
-                    ProtBlockSize = -1,
-                    FrameSize = 16,
-                    ComFirstByteTimeoutMS = 2000,
-                    ComInterByteTimeoutMS = 2000
-                },
-                SymbolContext = new IECSymContext()
-            };
+            IECClientContext context = MeterLink.Context(new IECIOContext() { Channel = ComChannels.Serial, PortType = ComPortTypes.Optical, Port = port });
+            context.PTContext.ComBdSwitchOffset = 10;
+            return context;
         }
 
         private void ReadoutAndR2(IECClientContext context)
