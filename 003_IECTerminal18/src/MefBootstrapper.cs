@@ -51,7 +51,7 @@ namespace IECTerminal18
 
                 // Brackets are removed and the text is split on whitespace. Only the first key of
                 // a gesture is used, so "[Gesture Ctrl+K, Ctrl+C]" binds Ctrl+K alone.
-                string[] triggerArgs = triggerText.Replace("[",string.Empty).Replace("]",string.Empty).Split(null, StringSplitOptions.RemoveEmptyEntries);
+                string[] triggerArgs = triggerText.Replace("[",string.Empty).Replace("]",string.Empty).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 string triggerType = triggerArgs[0];
                 switch (triggerType)
                 {
