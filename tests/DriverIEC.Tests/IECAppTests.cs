@@ -27,14 +27,6 @@ namespace DriverIEC.Tests
             _Link.Dispose();
         }
 
-        /// <summary>
-        /// All values of all data lines of the answers, joined.
-        /// </summary>
-        private static string Values(params ADataMessage[] answers)
-        {
-            return string.Concat(answers.SelectMany(a => a.DtaBlock.DatalineList).SelectMany(l => l.DatasetList).Select(d => d.Value));
-        }
-
         [Fact]
         public void ReadoutReturnsEveryDataLine()
         {
@@ -84,7 +76,7 @@ namespace DriverIEC.Tests
             ADataMessage[] read = Client.R1(context, "0200", 4, null);
 
             Assert.Equal(2, read.Length);
-            Assert.Equal("A1B2C3D4", Values(read));
+            Assert.Equal("A1B2C3D4", MeterLink.Values(read));
         }
 
         [Fact]
@@ -101,12 +93,12 @@ namespace DriverIEC.Tests
             ADataMessage r4 = Client.R4(_Link.Context(), "0.0.96.1.0.255", "", null);
             Assert.Equal(Ack, r4.Answer);
             Assert.True(r4.DtaBlock.DatalineList.Count > 1);
-            Assert.Equal("SIMMETER", Values(r4));
+            Assert.Equal("SIMMETER", MeterLink.Values(r4));
 
             ADataMessage r6 = Client.R6(_Link.Context(), "0300", "20", "", null);
             Assert.Equal(Ack, r6.Answer);
             Assert.True(r6.DtaBlock.DatalineList.Count > 1);
-            Assert.Equal(Values(Client.R1(_Link.Context(), "0300", 32, null)), Values(r6));
+            Assert.Equal(MeterLink.Values(Client.R1(_Link.Context(), "0300", 32, null)), MeterLink.Values(r6));
         }
 
         [Fact]

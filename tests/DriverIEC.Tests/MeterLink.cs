@@ -1,9 +1,11 @@
 using System;
 using System.ComponentModel.Composition.Hosting;
+using System.Linq;
 using MeterStandIn;
 using Ralvenor.Comms.IEC62056P21;
 using Ralvenor.Comms.IEC62056P21.Client;
 using Ralvenor.Comms.IEC62056P21.Client.Interfaces;
+using Ralvenor.Comms.IEC62056P21.Protocol.Msg;
 using Ralvenor.Comms.IEC62056P21.SymFile;
 
 namespace DriverIEC.Tests
@@ -65,6 +67,14 @@ namespace DriverIEC.Tests
                 },
                 SymbolContext = new IECSymContext()
             };
+        }
+
+        /// <summary>
+        /// All values of all data lines of the answers, joined.
+        /// </summary>
+        public static string Values(params ADataMessage[] answers)
+        {
+            return string.Concat(answers.SelectMany(a => a.DtaBlock.DatalineList).SelectMany(l => l.DatasetList).Select(d => d.Value));
         }
 
         public void Dispose()

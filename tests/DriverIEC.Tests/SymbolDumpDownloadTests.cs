@@ -35,14 +35,9 @@ namespace DriverIEC.Tests
             Directory.Delete(_TempFolder, true);
         }
 
-        private static string Values(params ADataMessage[] answers)
-        {
-            return string.Concat(answers.SelectMany(a => a.DtaBlock.DatalineList).SelectMany(l => l.DatasetList).Select(d => d.Value));
-        }
-
         private string Read(IECClientContext context, string address, int count)
         {
-            return Values(Client.R1(context, address, count, null));
+            return MeterLink.Values(Client.R1(context, address, count, null));
         }
 
         /// <summary>
