@@ -40,7 +40,7 @@ namespace Ralvenor.Comms.IEC62056P21.Example
             using (CompositionContainer container = Compose())
             {
                 IIECClient client = container.GetExportedValue<IIECClient>();
-                try
+                return Run(client, () =>
                 {
                     IECClientContext context = CreateContext(arguments);
                     context.PTContext.FrameSize = int.Parse(arguments.Get("frame", "16"), CultureInfo.InvariantCulture);
@@ -72,16 +72,7 @@ namespace Ralvenor.Comms.IEC62056P21.Example
                             client.DownloadVader(context, words[2], null, CancellationToken.None);
                         Console.WriteLine("downloaded {0} ({1})", words[2], downloadFormat);
                     }
-
-                    client.CloseCommunication();
-                    return 0;
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine("{0}: {1}", ex.GetType().Name, ex.Message);
-                    client.ErrorCloseCommunication();
-                    return 1;
-                }
+                });
             }
         }
     }

@@ -66,29 +66,44 @@ namespace Ralvenor.Comms.IEC62056P21.Example
                 TraceMode trace = null;
                 try
                 {
-                    IECClientContext context = CreateContext(arguments);
-                    trace = TraceMode.Start(container.GetExportedValue<IIECTracer>(), arguments.Get("trace", null), context);
-                    switch (arguments.Mode)
+                    return Run(client, () =>
                     {
-                        case "readout":
-                            Readout(client, context, trace);
-                            if (arguments.Get("r2", null) != null)
-                                R2(client, context, arguments.Get("r2", null), trace);
-                            break;
-                    }
-                    client.CloseCommunication();
-                    return 0;
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine("{0}: {1}", ex.GetType().Name, ex.Message);
-                    client.ErrorCloseCommunication();
-                    return 1;
+                        IECClientContext context = CreateContext(arguments);
+                        trace = TraceMode.Start(container.GetExportedValue<IIECTracer>(), arguments.Get("trace", null), context);
+                        switch (arguments.Mode)
+                        {
+                            case "readout":
+                                Readout(client, context, trace);
+                                if (arguments.Get("r2", null) != null)
+                                    R2(client, context, arguments.Get("r2", null), trace);
+                                break;
+                        }
+                    });
                 }
                 finally
                 {
                     trace?.End();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Runs a mode's exchange with the meter and closes the link after it; on an error, prints
+        /// it, closes the link as after an error and returns 1.
+        /// </summary>
+        private static int Run(IIECClient client, Action exchange)
+        {
+            try
+            {
+                exchange();
+                client.CloseCommunication();
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("{0}: {1}", ex.GetType().Name, ex.Message);
+                client.ErrorCloseCommunication();
+                return 1;
             }
         }
 

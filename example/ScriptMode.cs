@@ -35,7 +35,7 @@ namespace Ralvenor.Comms.IEC62056P21.Example
             {
                 IIECClient client = container.GetExportedValue<IIECClient>();
                 IIECScript script = container.GetExportedValue<IIECScript>();
-                try
+                return Run(client, () =>
                 {
                     // The terminal's script settings: mode Y '0', no break after each command, and
                     // at least progress level 2, from which the engine reports its results.
@@ -44,16 +44,7 @@ namespace Ralvenor.Comms.IEC62056P21.Example
                     context.PTContext.ProgressLevel = 2;
 
                     script.ExecuteAsync(client, context, Path.GetFullPath(words[1]), new ScriptOutput()).GetAwaiter().GetResult();
-
-                    client.CloseCommunication();
-                    return 0;
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine("{0}: {1}", ex.GetType().Name, ex.Message);
-                    client.ErrorCloseCommunication();
-                    return 1;
-                }
+                });
             }
         }
 
