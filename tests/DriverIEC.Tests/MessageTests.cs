@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Ralvenor.Comms.IEC62056P21;
@@ -31,6 +32,30 @@ namespace DriverIEC.Tests
                 listener.Stop();
                 return (err, decoded);
             }
+        }
+
+        [Fact]
+        public void AReadEndsWithAnIOErrorWhenTheMeterIsSilentOrClosesTheLink()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var io = new EthernetIO();
+            io.Setup(new IOContextEthernet { TcpAddress = "127.0.0.1", TcpPort = ((IPEndPoint)listener.LocalEndpoint).Port }, null);
+            io.SetParameter("ReadTimeoutMS", "300");
+            io.OpenCommunication();
+            using (TcpClient peer = listener.AcceptTcpClient())
+            {
+                Assert.Throws<IECIOException>(() => io.ReceiveOneByte());
+
+                // Cut off inside a frame: each read ends instead of waiting forever.
+                peer.GetStream().Write(new byte[] { 0x02, (byte)'C' }, 0, 2);
+                peer.Close();
+                Assert.ThrowsAny<IOException>(() => io.Receive(4));
+                Assert.ThrowsAny<IOException>(() => io.Receive(Characters.ETX, 1));
+                Assert.ThrowsAny<IOException>(() => io.ReceiveOneByte());
+            }
+            io.CloseCommunication();
+            listener.Stop();
         }
 
         [Fact]

@@ -180,7 +180,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 }
 
                 // Read 7 bit ( according to HDLC-Framemodell)!
-                byte result = Convert8NTo7E((byte)_Stream.ReadByte());
+                byte result = Convert8NTo7E(ReadStreamByte());
                 _TimeStampLastRead = TimeStampMS();
                 PostPg(new PgData(ProgressDoLevel, InstanceName, new byte[] { result }, PgData.Directions.In));
                 return result;
@@ -188,6 +188,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             catch (TimeoutException)
             {
                 throw new IECIOException(Resources.ComPortIO_ReadTimout);
+            }
+            catch (IOException ex) when ((ex.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
+            {
+                // The network stream reports its read timeout this way.
+                throw new IECIOException(Resources.EthernetIO_ReceiveTimeout, ex);
             }
             catch (Exception)
             {
@@ -224,7 +229,10 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 // buffer is full.
                 while (count < result.Length)
                 {
-                    count += _Stream.Read(result, count, result.Length - count);
+                    int read = _Stream.Read(result, count, result.Length - count);
+                    // Zero bytes means the peer has closed the connection.
+                    if (read == 0) throw new EndOfStreamException();
+                    count += read;
                 }
                 _TimeStampLastRead = TimeStampMS();
                 // Read 7 bit ( according to HDLC-Framemodell)!
@@ -235,6 +243,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             catch (TimeoutException)
             {
                 throw new IECIOException(Resources.ComPortIO_ReadTimout);
+            }
+            catch (IOException ex) when ((ex.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
+            {
+                // The network stream reports its read timeout this way.
+                throw new IECIOException(Resources.EthernetIO_ReceiveTimeout, ex);
             }
             catch (Exception)
             {
@@ -267,7 +280,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 else
                 {
                     // Read 7 bit ( according to HDLC-Framemodell)!
-                    received = Convert8NTo7E((byte)_Stream.ReadByte());
+                    received = Convert8NTo7E(ReadStreamByte());
                 }
 
                 // This ends on an end character, ACK or NAK. Trailing bytes are read only after an
@@ -285,7 +298,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                     }
 
                     // Read 7 bit ( according to HDLC-Framemodell)!
-                    received = Convert8NTo7E((byte)_Stream.ReadByte());
+                    received = Convert8NTo7E(ReadStreamByte());
                 }
 
                 bytes.Add(received);
@@ -293,7 +306,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 {
                     for (int i = 0; i < charsAfterEnd; i++)
                     {
-                        bytes.Add((byte)_Stream.ReadByte());
+                        bytes.Add(ReadStreamByte());
                     }
                 }
                 _TimeStampLastRead = TimeStampMS();
@@ -305,11 +318,27 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             {
                 throw new IECIOException(Resources.ComPortIO_ReadTimout);
             }
+            catch (IOException ex) when ((ex.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
+            {
+                // The network stream reports its read timeout this way.
+                throw new IECIOException(Resources.EthernetIO_ReceiveTimeout, ex);
+            }
             catch (Exception)
             {
                 throw;
             }
             return result;
+        }
+
+        /// <summary>
+        /// One byte from the stream; a connection closed by the peer ends the read with
+        /// EndOfStreamException.
+        /// </summary>
+        private byte ReadStreamByte()
+        {
+            int b = _Stream.ReadByte();
+            if (b < 0) throw new EndOfStreamException();
+            return (byte)b;
         }
 
         public Task<int> TransmitAsync(byte[] bytes)
