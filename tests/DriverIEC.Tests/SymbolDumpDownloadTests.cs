@@ -136,7 +136,13 @@ namespace DriverIEC.Tests
         [Fact]
         public async Task DownloadVaderWritesEachUnit()
         {
-            await Client.DownloadVaderAsync(_Link.Context(), Path.Combine(DataFolder, "vader.txt"), null, CancellationToken.None);
+            IECClientContext context = _Link.Context();
+            context.PTContext.ComTriesMax = 3;
+
+            await Client.DownloadVaderAsync(context, Path.Combine(DataFolder, "vader.txt"), null, CancellationToken.None);
+
+            // Only the download's own commands send once; the caller's retries stay.
+            Assert.Equal(3, context.PTContext.ComTriesMax);
 
             Assert.Equal("0011223344", Client.R2(_Link.Context(), "1003", "", null).GetFirstValueOrNull());
             Assert.Equal("AABBCCDD", Client.R2(_Link.Context(), "1001", "", null).GetFirstValueOrNull());
@@ -172,6 +178,10 @@ namespace DriverIEC.Tests
 
             Assert.Equal(ADataMessage.AnswerTypes.Acknowledge, Client.W2(context, "Meter.Mode", "", null).Answer);
             Assert.Equal("07", Client.R2(_Link.Context(), "C.90.2", "", null).GetFirstValueOrNull());
+
+            // Config's header follows Meter's last row directly, with no empty line between them.
+            Assert.Equal(ADataMessage.AnswerTypes.Acknowledge, Client.W2(context, "Config.Baud", "", null).Answer);
+            Assert.Equal("05", Client.R2(_Link.Context(), "C.7.0", "", null).GetFirstValueOrNull());
         }
 
         [Fact]

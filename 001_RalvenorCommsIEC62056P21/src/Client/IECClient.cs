@@ -1648,9 +1648,10 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             CancellationToken cancellationToken)
         {
             int tryMax = iecClientContext.PTContext.ComTriesMax;
-            // Per-command retries are forced to 1, so a failure resends the whole group in
-            // WritePdu instead of a single frame. The original count becomes the group retry
-            // limit.
+            // Per-command retries are forced to 1 on a copy of the caller's context, so a failure
+            // resends the whole group in WritePdu instead of a single frame. The original count
+            // becomes the group retry limit.
+            iecClientContext = iecClientContext.DeepCopy();
             iecClientContext.PTContext.ComTriesMax = 1;
 
             using (TextReader tr = new StreamReader(fileName))
@@ -1774,6 +1775,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             CancellationToken cancellationToken)
         {
             int tryMax = iecClientContext.PTContext.ComTriesMax;
+            iecClientContext = iecClientContext.DeepCopy();
             iecClientContext.PTContext.ComTriesMax = 1;
 
             using (TextReader reader = new StreamReader(fileName))

@@ -264,7 +264,9 @@ namespace Ralvenor.Comms.IEC62056P21.SymFile
                     do
                     {
                         NextStreamLine(tr);
-                        if (streamLineType == LineTypes.line_o)
+                        // ProcessObject leaves the line that ended the object, which may be the
+                        // next object's header.
+                        while (streamLineType == LineTypes.line_o)
                         {
                             ProcessObject(tr, symbolKey);
                         }
