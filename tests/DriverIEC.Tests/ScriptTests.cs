@@ -300,7 +300,7 @@ MSG.TEXT = ""x="" + x + "" y="" + y + "" "" + e; MSG.RUN;
         [Fact]
         public void SetDefaultGoesBackToTheContextHandedIn()
         {
-            Assert.Equal(new[] { "5/1" }, Run("VAR t;\nSET.TRIALS = 5;\nt = GET.TRIALS;\nSET.DEFAULT;\nMSG.TEXT = t + \"/\" + GET.TRIALS; MSG.RUN;\n"));
+            Assert.Equal(new[] { "5/1", "True/1" }, Run("VAR t, r;\nSET.TRIALS = 5;\nt = GET.TRIALS;\nSET.DEFAULT;\nMSG.TEXT = t + \"/\" + GET.TRIALS; MSG.RUN;\nSET.TRIALS = 6;\nr = SET.DEFAULT;\nMSG.TEXT = r + \"/\" + GET.TRIALS; MSG.RUN;\n"));
         }
 
         [Fact]

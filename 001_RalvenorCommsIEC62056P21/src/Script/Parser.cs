@@ -1471,13 +1471,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     _OperandenStack.Push(new Operand(result));
                 }
               
-                // As a statement, the symbol after DEFAULT has to be read here because no value
-                // expression consumed it. As a factor, the reading is left to the surrounding
-                // code.
-                if (opProperty == OperandProperties.LeftSideOperand) // wenn property nur SET sein soll
-                {
-                    _Lexer.GetSymbol();
-                }
+                // As a statement and as a factor, the symbol after DEFAULT has to be read here
+                // because no value expression consumed it.
+                _Lexer.GetSymbol();
             }
 
         }
