@@ -308,5 +308,12 @@ MSG.TEXT = ""x="" + x + "" y="" + y + "" "" + e; MSG.RUN;
         {
             Assert.Equal(new[] { "2" }, Run("VAR n;\nn = 0;\nWHILE n < 3 DO\n  n = n + 1;\n  IF n = 2 THEN MSG.TEXT = n; MSG.RUN; SCRIPT.EXIT; END;\nEND;\nMSG.TEXT = \"after\"; MSG.RUN;\n"));
         }
+
+        [Fact]
+        public void SkippedCodeConvertsNothing()
+        {
+            // the last pass of a WHILE and a branch not taken, on values they could not convert
+            Assert.Equal(new[] { "255" }, Run("VAR v, n, u, w;\nv = \"FF\";\nWHILE v <> \"\" DO n = v.HEXDEC; v = \"\"; END;\nu = \"F\";\nIF n <> 255 THEN MSG.TEXT = v.HEXDEC + u.DECHEX + u.HEXASC + u.HEXREV + w.ASCHEX + w.LENGTH; MSG.RUN; END;\nMSG.TEXT = n; MSG.RUN;\n"));
+        }
     }
 }

@@ -1360,15 +1360,18 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         // Each character becomes its code as uppercase hex, at least two digits:
                         // "AB" gives "4142". Characters above 0xFF give more than two digits, so
                         // the output is not always twice the input length.
-                        StringBuilder sb = new StringBuilder();
-                        var chars = varLeftSide.VariableValue;
-                        for (int i = 0; i < chars.Length; i++)
+                        if (ExecuteCondition)
                         {
-                            var c = chars[i];
-                            sb.AppendFormat("{0:X2}", Convert.ToUInt32(((int)c).ToString()));
-                        }
+                            StringBuilder sb = new StringBuilder();
+                            var chars = varLeftSide.VariableValue;
+                            for (int i = 0; i < chars.Length; i++)
+                            {
+                                var c = chars[i];
+                                sb.AppendFormat("{0:X2}", Convert.ToUInt32(((int)c).ToString()));
+                            }
 
-                        OperandPush(sb.ToString());
+                            OperandPush(sb.ToString());
+                        }
 
                         _Lexer.GetSymbol();
                         break;
@@ -1378,14 +1381,17 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         // Reads pairs of hex digits as byte codes: "4142" gives "AB". An odd
                         // length makes the last Substring throw, and a non-hex pair throws a
                         // FormatException. Neither is wrapped in a script message.
-                        StringBuilder sb = new StringBuilder();
-                        for (int i = 0; i < varLeftSide.VariableValue.Length; i += 2)
+                        if (ExecuteCondition)
                         {
-                            Char c = (Char)(Convert.ToByte(varLeftSide.VariableValue.Substring(i, 2), 16));
-                            sb.Append(c);
-                        }
+                            StringBuilder sb = new StringBuilder();
+                            for (int i = 0; i < varLeftSide.VariableValue.Length; i += 2)
+                            {
+                                Char c = (Char)(Convert.ToByte(varLeftSide.VariableValue.Substring(i, 2), 16));
+                                sb.Append(c);
+                            }
 
-                        OperandPush(sb.ToString());
+                            OperandPush(sb.ToString());
+                        }
 
                         _Lexer.GetSymbol();
                         break;
@@ -1394,8 +1400,11 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     {
                         // Unsigned 64-bit conversion: "FF" gives "255". An empty value or more
                         // than 16 hex digits throws.
-                        UInt64 u = Convert.ToUInt64(varLeftSide.VariableValue, 16);
-                        OperandPush(u.ToString());
+                        if (ExecuteCondition)
+                        {
+                            UInt64 u = Convert.ToUInt64(varLeftSide.VariableValue, 16);
+                            OperandPush(u.ToString());
+                        }
 
                         _Lexer.GetSymbol();
                         break;
@@ -1404,9 +1413,12 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     {
                         // The reverse of HEXDEC: "255" gives "FF", with no leading zeros. Negative
                         // or fractional text throws.
-                        UInt64 u = Convert.ToUInt64(varLeftSide.VariableValue);
-                        string hexValue = string.Format("{0:X}", u);
-                        OperandPush(hexValue);
+                        if (ExecuteCondition)
+                        {
+                            UInt64 u = Convert.ToUInt64(varLeftSide.VariableValue);
+                            string hexValue = string.Format("{0:X}", u);
+                            OperandPush(hexValue);
+                        }
                         _Lexer.GetSymbol();
                         break;
                     }
@@ -1415,25 +1427,31 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         // Reverses byte order, two hex characters at a time: "A1B2C3" gives
                         // "C3B2A1". An odd length is rejected first, so the loop always lands on
                         // index 0.
-                        if ((varLeftSide.VariableValue.Length % 2) != 0)
+                        if (ExecuteCondition)
                         {
-                            throw new ApplicationException(
-                                string.Format("IEC-Script-Error in methode 'HEXREV' ({0})", "HEX string length not even!"));
+                            if ((varLeftSide.VariableValue.Length % 2) != 0)
+                            {
+                                throw new ApplicationException(
+                                    string.Format("IEC-Script-Error in methode 'HEXREV' ({0})", "HEX string length not even!"));
+                            }
+                            StringBuilder sb = new StringBuilder();
+                            for (int i = varLeftSide.VariableValue.Length-2; i >= 0; i -= 2)
+                            {
+                                sb.Append(varLeftSide.VariableValue.Substring(i, 2));
+                            }
+                            OperandPush(sb.ToString());
                         }
-                        StringBuilder sb = new StringBuilder();
-                        for (int i = varLeftSide.VariableValue.Length-2; i >= 0; i -= 2)
-                        {
-                            sb.Append(varLeftSide.VariableValue.Substring(i, 2));
-                        }
-                        OperandPush(sb.ToString());
 
                         _Lexer.GetSymbol();
                         break;
                     }
                 case Symbols.SymFuncLENGTH:
                     {
-                        int length = varLeftSide.VariableValue.Length;
-                        OperandPush(length.ToString());
+                        if (ExecuteCondition)
+                        {
+                            int length = varLeftSide.VariableValue.Length;
+                            OperandPush(length.ToString());
+                        }
                         _Lexer.GetSymbol();
                         break;
                     }
