@@ -2267,8 +2267,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         AssignInt32ValueToVariable(variableName, propertyName);
                         break;
                 }
-                // After an assignment, only ';', ELSE or END may follow, which ends the statement.
-                CheckForSymbols(new Symbols[] { Symbols.SymSemiColon, Symbols.SymELSE, Symbols.SymEND}, (Symbols)_Lexer.Symbol, true);
+                // After an assignment, only ';', ELSE, END or the file end may follow, which ends
+                // the statement.
+                CheckForSymbols(new Symbols[] { Symbols.SymSemiColon, Symbols.SymELSE, Symbols.SymEND, Symbols.SymFileEnd}, (Symbols)_Lexer.Symbol, true);
             }
             else if (_Lexer.Symbol == Symbols.SymPoint)
             {
