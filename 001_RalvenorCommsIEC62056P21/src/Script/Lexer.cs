@@ -289,9 +289,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
 						}
 						else
 						{
-							// A lone '/' has already been passed over here, so the character after
-							// it is what gets stored as the token.
-							token.Append( _Ch );
+							// A lone '/' has already been passed over here, so the slash itself is
+							// stored as the token and the character after it waits in Ch.
+							token.Append( '/' );
 							_Symbol = Parser.Symbols.SymSlash;
 						}
 					}
