@@ -1973,13 +1973,19 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         break;
                     case Symbols.SymPropPasswordW5:
                         ProcessCommandProperty(opProperty, ValueTypes.Any, "__W5_PASSWORD", properyName);
-                        // Set after the assignment, so in skipped code the flag is set even though
-                        // the value did not change.
-                        isPasswordW5Defined = true;
+                        // Only an assignment that runs sets the flag; a read in an expression or
+                        // skipped code leaves it as it was.
+                        if (ExecuteCondition && opProperty == OperandProperties.LeftSideOperand)
+                        {
+                            isPasswordW5Defined = true;
+                        }
                         break;
                     case Symbols.SymPropPasswordW5V:
                         ProcessCommandProperty(opProperty, ValueTypes.Any, "__W5_PASSWORDV", properyName);
-                        isPasswordW5VDefined = true;
+                        if (ExecuteCondition && opProperty == OperandProperties.LeftSideOperand)
+                        {
+                            isPasswordW5VDefined = true;
+                        }
                         break;
                     case Symbols.SymPropBackupAddress:
                         break;
