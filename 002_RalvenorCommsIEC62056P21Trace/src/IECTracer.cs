@@ -194,10 +194,17 @@ namespace Ralvenor.Comms.IEC62056P21.Trace
         private void TraceToFile( IOTraceData traceData )
         {
             // The file is opened in append mode and closed for every record. The file is created
-            // if it does not exist. Any IO exception here escapes on the worker thread.
-            using( TextWriter tw = new StreamWriter( _TracePathFileName, true ) )
+            // if it does not exist. A record that can't be written (file locked, folder missing,
+            // access denied) is left out of the file, so the worker thread goes on.
+            try
             {
-                tw.WriteLine( traceData.ToString() );
+                using( TextWriter tw = new StreamWriter( _TracePathFileName, true ) )
+                {
+                    tw.WriteLine( traceData.ToString() );
+                }
+            }
+            catch( Exception ex ) when ( ex is IOException || ex is UnauthorizedAccessException )
+            {
             }
         }
 

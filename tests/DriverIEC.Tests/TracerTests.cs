@@ -125,6 +125,21 @@ namespace DriverIEC.Tests
         }
 
         [Fact]
+        public void AFileThatCannotBeWrittenLeavesTheTracerRunning()
+        {
+            // The folder is not made.
+            _Tracer.Setup(_Folder, "trace.log", 0, 3, true);
+            var second = new ManualResetEventSlim();
+            _Tracer.IOTraceDataEvent += (s, e) => { if (e.TraceData.Message == "second") second.Set(); };
+
+            // The worker writes the first record to the file before it raises the second's event.
+            _Tracer.Trace(_Tracer.CreateMessage("Test", "first"));
+            _Tracer.Trace(_Tracer.CreateMessage("Test", "second"));
+
+            Assert.True(second.Wait(5000));
+        }
+
+        [Fact]
         public void RecordsAboveTheFileLevelAreLeftOut()
         {
             // File level 2: the app's level-2 records are written, the IO's level-3 frames are not.
