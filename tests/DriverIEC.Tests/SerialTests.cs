@@ -2,13 +2,18 @@ using System;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using MeterStandIn;
 using Ralvenor.Comms.IEC62056P21;
 using Ralvenor.Comms.IEC62056P21.Client;
 using Ralvenor.Comms.IEC62056P21.Client.Interfaces;
 using Ralvenor.Comms.IEC62056P21.Interfaces;
+using Ralvenor.Comms.IEC62056P21.Protocol;
+using Ralvenor.Comms.IEC62056P21.Protocol.Phys;
 using Ralvenor.Comms.IEC62056P21.Protocol.Msg;
 using Ralvenor.Comms.IEC62056P21.SymFile;
 using Xunit;
@@ -19,7 +24,8 @@ namespace DriverIEC.Tests
     /// The serial transports against the stand-in meter, which serves one end of a socat
     /// pseudo-terminal pair while the library opens the other: ComPortIO chosen by IECApp for the
     /// Serial channel, and FtdiUSBPortIO set as the client's PhysicalIO, its serial number mapped
-    /// to the device by FTDI_SERIAL_&lt;serial number&gt;.
+    /// to the device by FTDI_SERIAL_&lt;serial number&gt;. Without the meter, a test's own port
+    /// on the meter's end plays the meter byte by byte.
     /// </summary>
     public class SerialTests : IDisposable
     {
@@ -47,7 +53,6 @@ namespace DriverIEC.Tests
                 throw new InvalidOperationException("socat made no pty pair");
             }
 
-            _Meter.ServeSerial(MeterDevice);
             _Client = _Container.GetExportedValue<IIECClient>();
         }
 
@@ -89,6 +94,7 @@ namespace DriverIEC.Tests
 
         private void ReadoutAndR2(IECClientContext context)
         {
+            _Meter.ServeSerial(MeterDevice);
             RDataMessage readout = _Client.Readout(context, null);
             Assert.Equal("001234.5", readout.DtaBlock.DatalineList.SelectMany(l => l.DatasetList).Single(d => d.Address == "1.8.0").Value);
             Assert.Equal("/SIM5METER01", _Client.FullIdentifier);
@@ -114,6 +120,98 @@ namespace DriverIEC.Tests
                 _Client.PhysicalIO = _Container.GetExportedValue<IIECPhysicalIO>("SerialUSB");
 
                 ReadoutAndR2(Context(serial));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FTDI_SERIAL_" + serial, null);
+            }
+        }
+
+        /// <summary>
+        /// The transport on the client's end, set up as IECApp does (7E1, or 8N1 with eightBits),
+        /// and the meter's end as a plain 8N1 port.
+        /// </summary>
+        private (T, SerialPort) Open<T>(T io, string port, bool eightBits = false, bool hasEcho = false) where T : IIECPhysicalIO
+        {
+            io.Setup(new IOContextComPort { PortName = port, DataBits = eightBits ? 8 : 7, Parity = eightBits ? Parity.None : Parity.Even, Baudrate = 9600, HasEcho = hasEcho, ReceiveTimeout = 2000 }, null);
+            io.SetParameter("ReadTimeoutMS", "2000");
+            io.SetParameter("ReactionTimeMS", "0");
+            io.OpenCommunication();
+            var meter = new SerialPort(MeterDevice, 9600, Parity.None, 8, StopBits.One) { ReadTimeout = 2000 };
+            meter.Open();
+            return (io, meter);
+        }
+
+        private static byte[] ReadFrom(SerialPort port, int count)
+        {
+            var bytes = new byte[count];
+            for (int n = 0; n < count; )
+                n += port.Read(bytes, n, count - n);
+            return bytes;
+        }
+
+        [Fact]
+        public async Task ComPortIOReadsAPeekedByteFirstAndSendsEvenParityWith8DataBits()
+        {
+            var (io, meter) = Open(new ComPortIO(), ClientDevice, eightBits: true);
+            using (io)
+            using (meter)
+            {
+                meter.Write("XYAB\r");
+                Assert.Equal((byte)'X', io.PeekOneByte());
+                Assert.Equal((byte)'X', await io.ReceiveOneByteAsync());
+                Assert.Equal((byte)'Y', io.PeekOneByte());
+                Assert.Equal("YAB\r", Encoding.ASCII.GetString(await io.ReceiveAsync(Characters.CR, 0)));
+
+                await io.TransmitAsync(Encoding.ASCII.GetBytes("/?!\r\n"));
+                Assert.Equal(new byte[] { 0xAF, 0x3F, 0x21, 0x8D, 0x0A }, ReadFrom(meter, 5));
+            }
+        }
+
+        [Fact]
+        public void ComPortIOReadsAnEchoThatComesInParts()
+        {
+            var (io, meter) = Open(new ComPortIO(), ClientDevice, hasEcho: true);
+            using (io)
+            using (meter)
+            {
+                Task echo = Task.Run(() =>
+                {
+                    ReadFrom(meter, 4);
+                    meter.Write("AB");
+                    Thread.Sleep(300);
+                    meter.Write("CDR\r");
+                });
+                io.Transmit(Encoding.ASCII.GetBytes("ABCD"));
+                echo.Wait();
+
+                Assert.Equal("R\r", Encoding.ASCII.GetString(io.Receive(Characters.CR, 0)));
+            }
+        }
+
+        [Fact]
+        public async Task FtdiUsbPortIOReadsParityBytesKeepsItsTimeoutAfterAMissingEchoAndClosesWhenDisposed()
+        {
+            string serial = "FT" + _Name.Substring(4).ToUpperInvariant();
+            Environment.SetEnvironmentVariable("FTDI_SERIAL_" + serial, ClientDevice);
+            try
+            {
+                var (io, meter) = Open(new FtdiUSBPortIO(), serial, eightBits: true, hasEcho: true);
+                using (meter)
+                {
+                    // CR with its parity bit
+                    meter.Write(new byte[] { 0x41, 0x42, 0x8D }, 0, 3);
+                    Assert.Equal("AB\r", Encoding.ASCII.GetString(io.Receive(Characters.CR, 0)));
+
+                    await Assert.ThrowsAsync<IECIOException>(() => io.TransmitAsync(Encoding.ASCII.GetBytes("ABCD")));
+                    ReadFrom(meter, 4);
+                    Task late = Task.Run(() => { Thread.Sleep(300); meter.Write("R\r"); });
+                    Assert.Equal("R\r", Encoding.ASCII.GetString(io.Receive(Characters.CR, 0)));
+                    late.Wait();
+
+                    io.Dispose();
+                    Assert.False(io.IsOpen);
+                }
             }
             finally
             {

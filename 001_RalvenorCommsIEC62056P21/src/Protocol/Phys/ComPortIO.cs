@@ -172,8 +172,15 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
         public async Task<byte> ReceiveOneByteAsync()
         {
             _Port.ReadTimeout = _ReadTimeoutMS;
+            if (_PeekedByte.HasValue)
+            {
+                byte w = _PeekedByte.Value;
+                _PeekedByte = null;
+                return w;
+            }
+
             byte[] buffer = new byte[1];
-            await _Port.BaseStream.ReadAsync(buffer, 0, 1);
+            await ReadBaseStreamAsync(buffer, 1);
             _TimeStampLastRead = TimeStampMS();
             PostPg(new PgData(ProgressDoLevel, InstanceName, buffer, PgData.Directions.In));
             return Convert8NTo7E(buffer[0]);
@@ -196,8 +203,16 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             try
             {
                 byte received = 0;
-                await _Port.BaseStream.ReadAsync(buffer, 0, 1);
-                received = Convert8NTo7E(buffer[0]);
+                if (_PeekedByte.HasValue)
+                {
+                    received = _PeekedByte.Value;
+                    _PeekedByte = null;
+                }
+                else
+                {
+                    await ReadBaseStreamAsync(buffer, 1);
+                    received = Convert8NTo7E(buffer[0]);
+                }
 
                 // Reading stops at an end character, ACK or NAK, and that final byte is kept in
                 // the result.
@@ -213,7 +228,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                         traceStartIdx = bytes.Count;
                     }
 
-                    await _Port.BaseStream.ReadAsync(buffer, 0, 1);
+                    await ReadBaseStreamAsync(buffer, 1);
                     received = Convert8NTo7E(buffer[0]);
                 }
 
@@ -223,7 +238,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 if (IsEndChar(endChars, received) && charsAfterEnd > 0)
                 {
                     buffer = new byte[charsAfterEnd];
-                    await _Port.BaseStream.ReadAsync(buffer, 0, charsAfterEnd);
+                    await ReadBaseStreamAsync(buffer, charsAfterEnd);
                     bytes.AddRange(buffer);
                 }
                 _TimeStampLastRead = TimeStampMS();
@@ -246,6 +261,23 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
         public async Task<byte[]> ReceiveAsync(int numberOfBytes)
         {
             return await Task.Run(() => Receive(numberOfBytes));
+        }
+
+        /// <summary>
+        /// Fills the first count bytes of buffer from the port's stream, which may hand them out in
+        /// parts; a read that returns no data has run into the read timeout.
+        /// </summary>
+        private async Task ReadBaseStreamAsync(byte[] buffer, int count)
+        {
+            for (int n = 0; n < count; )
+            {
+                int read = await _Port.BaseStream.ReadAsync(buffer, n, count - n);
+                if (read == 0)
+                {
+                    throw new IECIOException(Resources.ComPortIO_ReadTimout);
+                }
+                n += read;
+            }
         }
 
         /// <summary>
@@ -435,7 +467,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 PostPg(new PgData(ProgressDoLevel, InstanceName, bytes, PgData.Directions.Out));
             }
 
-            _Port.Write(bytes, 0, bytes.Length);
+            // With 8 data bits the bytes go out with even parity, as in Transmit; the echo is
+            // compared in its 7-bit form.
+            _Port.Write(_Port.DataBits == 8 ? Convert7ETo8N(bytes) : bytes, 0, bytes.Length);
 
             if (_Context.HasEcho)
             {
@@ -514,8 +548,12 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
 
                 PostPg(new PgData(ProgressDoLevel, InstanceName, "Reading echo", PgData.Directions.None));
 
-                // Here the echo is read and reported, and the write length is returned.
-                _Port.Read(echo, 0, echo.Length);
+                // Here the echo is read, which may come in several parts, and reported, and the
+                // write length is returned.
+                for (int n = 0; n < echo.Length; )
+                {
+                    n += _Port.Read(echo, n, echo.Length - n);
+                }
 
                 if (_IOContext.HidPassword)
                 {

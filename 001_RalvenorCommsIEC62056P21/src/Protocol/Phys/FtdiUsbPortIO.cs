@@ -341,8 +341,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 }
 
                 // ACK (6) and NAK (21) also end the read, so a one-byte acknowledgement reply ends
-                // it even without an end marker.
-                while (!IsEndChar(endChars, b) && b != 6 && b != 21)
+                // it even without an end marker. With 8 data bits bit 7 holds the parity, so the
+                // bytes are compared without it.
+                while (!IsEndChar(endChars, Convert8NTo7E(b)) && Convert8NTo7E(b) != 6 && Convert8NTo7E(b) != 21)
                 {
                     bytes.Add(b);
                     if (b == 10)
@@ -357,7 +358,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 bytes.Add(b);
                 // Trailing bytes, such as a block check character, are read only after a real end
                 // marker, never after ACK or NAK.
-                if (IsEndChar(endChars, b))
+                if (IsEndChar(endChars, Convert8NTo7E(b)))
                 {
                     for (int i = 0; i < charsAfterEnd; i++)
                     {
@@ -424,10 +425,17 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             {
                 PostPg(new PgData(ProgressDoLevel, this.InstanceName, "Reading echo", PgData.Directions.None));
                 // The echo should arrive within the transmit time of the frame plus a 50 ms
-                // margin; the normal timeout is restored after that.
+                // margin; the normal timeout is restored after that, also when the echo read fails.
                 int timeoutBak = _ReadTimeoutMS; _ReadTimeoutMS = (int)(CalculateTransmitTime(_Port.BaudRate, bytes.Length) + 50);
-                byte[] echoBytes = await ReceiveAsync(bytes.Length);
-                _ReadTimeoutMS = timeoutBak;
+                byte[] echoBytes;
+                try
+                {
+                    echoBytes = await ReceiveAsync(bytes.Length);
+                }
+                finally
+                {
+                    _ReadTimeoutMS = timeoutBak;
+                }
                 // The echo is compared after the receive path strips bit 7 in 8-bit mode, so it
                 // equals the frame only when the sent bytes are 7-bit.
                 if (!bytes.SequenceEqual(echoBytes))  // Receive has to be equal to transmit. Otherwise CommunicationError.
@@ -490,6 +498,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
         {
             if (!disposedValue)
             {
+                // The driver's port is closed, so the device can be opened again.
+                if (disposing)
+                {
+                    CloseCommunication();
+                }
                 disposedValue = true;
             }
         }
