@@ -92,6 +92,8 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             }
             catch (Exception ex)
             {
+                // A client that could not connect is released at once.
+                _TcpClient?.Close();
                 throw new IECIOException(ex.Message);
             }
         }
@@ -416,8 +418,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
         {
             if (!disposedValue)
             {
-                // Dispose only sets the flag. The stream and client are released through
-                // CloseCommunication.
+                // The client is closed with its stream, as CloseCommunication does.
+                if (disposing && _TcpClient != null)
+                {
+                    _TcpClient.Close();
+                }
                 disposedValue = true;
             }
         }
