@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Ralvenor.Comms.IEC62056P21;
@@ -56,6 +57,17 @@ namespace DriverIEC.Tests
             }
             io.CloseCommunication();
             listener.Stop();
+        }
+
+        [Fact]
+        public void ABreakDecodesAfterAnotherMessageFromTheSameBuffer()
+        {
+            byte[] data = new PDataMessage("C.1.0", "1234", "", "", true, 128, null).Encode();
+            byte[] frames = data.Append(Utilities.CalcBCC(0, data)).Concat(new PBreakMessage(null).Encode()).ToArray();
+            var context = new DecodeContext(frames);
+
+            Assert.Equal(Errors.Success, new PDataMessage(null).Decode(context).Error);
+            Assert.Equal(Errors.Success, new PBreakMessage(null).Decode(context).Error);
         }
 
         [Fact]

@@ -362,8 +362,8 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             }
             else
             {
-                // No "*" is placed between value and unit here, unlike the encoded form.
-                return string.Format("{0}({1}{2})", this.Address, this.Value, this.Unit);
+                // "*" separates value and unit, as in the encoded form.
+                return string.Format("{0}({1}*{2})", this.Address, this.Value, this.Unit);
             }
         }
     }

@@ -54,7 +54,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x01, nextByte) };
             }
 
-            // Switched on after SOH, so SOH is left out of the checksum.
+            // Reset and switched on after SOH, so SOH and any message decoded before are left out
+            // of the checksum.
+            context.BCC = 0;
             context.CalcChecksum = true;
             nextByte = context.GetNextByte(_RawDataList);
             if (nextByte != (byte)'B')
@@ -69,6 +71,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 return err;
             }
 
+            _D = (char)nextByte;
             // Set before the ETX check, so it stays set even if the ETX check fails.
             context.IsLastDataMessage = true;
             nextByte = context.GetNextByte(_RawDataList);
@@ -94,8 +97,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             writeBuffer.Add((byte)'B');
             writeBuffer.Add((byte)D);
             writeBuffer.Add((byte)0x03);
-            // The encoded checksum includes SOH, while decoding leaves it out; both the encoder
-            // and decoder shown must change together to agree.
+            // CalcBCC leaves the leading SOH out of the checksum, as decoding does.
             writeBuffer.Add(Utilities.CalcBCC((byte)0, writeBuffer.ToArray()));
 
             _RawDataList.AddRange(writeBuffer.ToArray());

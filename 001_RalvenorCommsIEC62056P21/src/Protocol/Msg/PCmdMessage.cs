@@ -181,8 +181,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             writeBuffer.Add((byte)C);
             writeBuffer.Add((byte)D);
             writeBuffer.AddRange(this.DataMessage.Encode());
-            // The encoded BCC covers SOH too, unlike decoding, which starts the checksum after
-            // SOH.
+            // CalcBCC leaves the leading SOH out, so the BCC starts at C, as in decoding.
             writeBuffer.Add(Utilities.CalcBCC((byte)0, writeBuffer.ToArray()));
             this._RawDataList.AddRange(writeBuffer.ToArray());
             return writeBuffer.ToArray();

@@ -114,6 +114,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 }
             }
 
+            IsLastBlock = (nextByte == (byte)0x03);
             context.CalcChecksum = false;
             // Holds the received BCC byte, compared against the computed one.
             byte calculatedBCC = context.GetNextByte(_RawDataList);

@@ -41,8 +41,10 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
         public ProtocolError Decode(DecodeContext context)
         {
+            _RawDataList.Clear();
             context.IsReadoutMode = true;
             // STX is peeked so a readout without STX is handled as having no checksum.
+            WithChecksum = false;
             byte peek = context.IO.PeekOneByte();
             if (peek == (byte)0x02)
             {
