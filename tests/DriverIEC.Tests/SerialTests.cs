@@ -204,7 +204,7 @@ namespace DriverIEC.Tests
                     Assert.Equal("AB\r", Encoding.ASCII.GetString(io.Receive(Characters.CR, 0)));
 
                     await Assert.ThrowsAsync<IECIOException>(() => io.TransmitAsync(Encoding.ASCII.GetBytes("ABCD")));
-                    ReadFrom(meter, 4);
+                    Assert.Equal(new byte[] { 0x41, 0x42, 0xC3, 0x44 }, ReadFrom(meter, 4));
                     Task late = Task.Run(() => { Thread.Sleep(300); meter.Write("R\r"); });
                     Assert.Equal("R\r", Encoding.ASCII.GetString(io.Receive(Characters.CR, 0)));
                     late.Wait();

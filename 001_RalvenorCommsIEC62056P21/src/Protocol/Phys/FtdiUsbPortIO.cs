@@ -419,7 +419,8 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             {
                 PostPg(new PgData(ProgressDoLevel, this.InstanceName, bytes, PgData.Directions.Out));
             }
-            _Port.Write(bytes);
+            // With 8 data bits the bytes go out with even parity in bit 7, as received bytes carry it.
+            _Port.Write(_Port.DataBits == 8 ? Convert7ETo8N(bytes) : bytes);
 
             if (_Context.HasEcho)
             {
@@ -465,7 +466,8 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
             {
                 PostPg(new PgData(ProgressDoLevel, this.InstanceName, bytes, PgData.Directions.Out));
             }
-            _Port.Write(bytes);
+            // With 8 data bits the bytes go out with even parity in bit 7, as received bytes carry it.
+            _Port.Write(_Port.DataBits == 8 ? Convert7ETo8N(bytes) : bytes);
 
             if (_Context.HasEcho)
             {
