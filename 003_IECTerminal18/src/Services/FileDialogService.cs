@@ -72,7 +72,7 @@ namespace IECTerminal18.Services
                 // relative path
                 string folderPath =  System.IO.Path.GetFullPath(
                     System.IO.Path.Combine(
-                        openFolderDialog.InitialDirectory, startPath));
+                        openFolderDialog.InitialDirectory, startPath ?? string.Empty));
 
                 if (System.IO.Directory.Exists(folderPath))
                 {
