@@ -136,10 +136,9 @@ namespace IECTerminal18
                       }
                    }
                 }
-                // ComCntr is the number of C. ports before the FTDI scan. Each mapped device
-                // removes one C. entry and adds one S. entry, so this count does not equal the
-                // number of S. entries.
-                FTDICntr = ports.Count - ComCntr;
+                // Each mapped device removes one C. entry and adds one S. entry, so the S. entries
+                // are counted rather than the growth of the list.
+                FTDICntr = ports.Count(p => p.PortName.StartsWith("S."));
              }
              this.IsCOMAvailable = (ComCntr > 0);
              this.IsFTDIAvailable = (FTDICntr > 0);
