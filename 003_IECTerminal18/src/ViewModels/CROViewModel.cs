@@ -215,8 +215,12 @@ namespace IECTerminal18.ViewModels
         {
             base.CommandExecute();
 
-            // This throws a NullReferenceException when no readout mode is selected. That can
-            // happen when the saved ProtReadoutMode is not in the filtered list.
+            // No readout mode is selected when the saved ProtReadoutMode is not in the filtered
+            // list; then nothing is sent until the user picks one.
+            if (this.SelectedProtReadoutMode == null)
+            {
+                return;
+            }
             var info = $"ROut: Mode = {this.SelectedProtReadoutMode.Y.ToString()}";
             this.DispatchResult(info);
 
