@@ -314,8 +314,12 @@ namespace IECTerminal18.ViewModels
                     if (result.Value == true)
                     {
                         // Save As always prompts for a file. If that dialog is cancelled, the text
-                        // is still cleared below.
+                        // is still modified and is kept.
                         SaveAsCommandExecute();
+                        if (Editor.IsTextModified == true)
+                        {
+                            return;
+                        }
                     }
                     Editor.Document.Text = "";
                     Editor.DocumentFileName = string.Empty;
@@ -459,6 +463,10 @@ namespace IECTerminal18.ViewModels
                     if (result.Value == true)
                     {
                         SaveAsCommandExecute();
+                        if (Editor.IsTextModified == true)
+                        {
+                            return;
+                        }
                     }
                     Editor.Document.Text = "";
                     Editor.DocumentFileName = string.Empty;
