@@ -33,6 +33,7 @@ namespace IECTerminal18.ViewModels
         private IIECService _IECService;
         private TextEditorViewModel _Editor;
         private bool _CanScriptExecute;
+        private bool _IsScriptRunning;
 
         /// <summary>
         /// The tracer argument is accepted but never stored. The subscriptions made here are never
@@ -122,11 +123,15 @@ namespace IECTerminal18.ViewModels
         }
 
         /// <summary>
-        /// Any edit turns execution on when the document has text and off when it is empty. This
-        /// also re-enables the button during a running script if the user types.
+        /// Any edit turns execution on when the document has text and off when it is empty. While
+        /// a script runs, edits leave Execute and Stop as the run set them.
         /// </summary>
         private void EditorTextModifiedHandler(object sender, bool e)
         {
+            if (_IsScriptRunning == true)
+            {
+                return;
+            }
             CanScriptExecute = (_Editor.Document.TextLength > 0) ? true : false;
         }
 
@@ -191,6 +196,7 @@ namespace IECTerminal18.ViewModels
             // Cleared before the await so that the button cannot start a second run. It also makes
             // CanScriptStopExecute true during the run.
             CanScriptExecute = false;
+            _IsScriptRunning = true;
 
             var filePathname = Editor.DocumentFilePathName;
             try
@@ -224,6 +230,7 @@ namespace IECTerminal18.ViewModels
             }
             finally
             {
+                _IsScriptRunning = false;
                 CanScriptExecute = true;
                 // The footer says SUCCESS only if the service left the state as Ready. Any other
                 // state, including Processing, is reported as ERROR.
