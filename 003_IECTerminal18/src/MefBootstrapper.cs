@@ -180,12 +180,12 @@ namespace IECTerminal18
                 //
                 DisplayRootViewFor<IShell>();
             }
-            catch
+            catch (Exception ex)
             {
                 //
                 // License not OK => close the application
                 //
-                throw new ApplicationException(Properties.Resources.MefBootstrapper_LicenseNotValid);
+                throw new ApplicationException(Properties.Resources.MefBootstrapper_LicenseNotValid, ex);
             }
 
         }
