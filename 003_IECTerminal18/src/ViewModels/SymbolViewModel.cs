@@ -125,10 +125,10 @@ namespace IECTerminal18.ViewModels
 				if (_SymbolFileList == null)
 				{
 					_SymbolFileList = new BindableCollection<string>();
-					string firstKey = string.Empty;
+					string firstKey = null;
 					// Every key is added, but firstKey ends up holding the last one enumerated, so
 					// the initial selection is the last symbol file, not the first. With no keys,
-					// SelectedSymbolItem gets the empty string.
+					// SelectedSymbolItem is set to null, so no symbol list is looked up.
 					foreach (string symFileName in _SymbolFileService.SymbolDictionary.Keys)
 					{
 						_SymbolFileList.Add(symFileName);
