@@ -216,17 +216,17 @@ namespace IECTerminal18.ViewModels
 
                 DispatchResult(headerText);
 
-                // Any exception other than CommandContextException is swallowed. The footer then
-                // reports success or failure only through the application state.
+                // Any exception other than CommandContextException, e.g. from the save before the
+                // run, sets the Error state with its message, and the footer reports that state.
                 await _IECService.ExecuteScriptAsync(filePathname, headerText, progress);
             }
             catch (CommandContextException ex)
             {
                 _MsgBoxService.ShowErrorBox(ex.Message, Resources.ScriptViewModel_CommandHeader);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignore
+                _AppStatus.UpdateStateAndMessage(AppStates.Error, ex.Message);
             }
             finally
             {
