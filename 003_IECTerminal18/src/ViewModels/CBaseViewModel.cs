@@ -516,9 +516,9 @@ namespace IECTerminal18.ViewModels
                 TagList.Add(new CheckValueItem(Tag));
             }
 
-            // A mapping is only recorded when the address and the value were both new to their
-            // lists. Sending a known address with a new value leaves the old mapping in place.
-            if (addAddr && addValue)
+            // A mapping is recorded or updated when an address and a value are both given and
+            // either of them is new to its list.
+            if ((addAddr || addValue) && !String.IsNullOrWhiteSpace(Address) && !String.IsNullOrWhiteSpace(Value))
             {
                 //The mapping dict( Address (KEY) vs Value (VALUE) )
                 ValueToAddressMappingDict[Address] = Value;
