@@ -257,7 +257,7 @@ namespace IECTerminal18.Properties
 
         [UserScopedSetting]
         [DebuggerNonUserCode]
-        [DefaultSettingValue("False")]
+        [DefaultSettingValue("True")]
         public bool TracePrintableFormat
         {
             get { return ((bool)(this["TracePrintableFormat"])); }

@@ -39,7 +39,7 @@ namespace IECTerminal18.ViewModels
             _Tracer = tracer;
             _Tracer.IOTraceDataEvent += _Tracer_IOTraceDataEvent;
 
-            IsPrintableFormat = true;
+            IsPrintableFormat = Properties.Settings.Default.TracePrintableFormat;
             _Tracer.FormatToPrintableString = IsPrintableFormat;
 
             _Dispatcher = Dispatcher.CurrentDispatcher;
