@@ -211,8 +211,8 @@ namespace IECTerminal18.ViewModels
 				// zero hex digits per byte. For example, 4 becomes 00000000.
 				if (e.SizeKind == SymbolItem.SizeKinds.Size)
 				{
-					// A Size that is not numeric throws here. The catch below then leaves Value
-					// unchanged, although Address is already set.
+					// A Size that is not numeric throws here. The catch below then shows the error
+					// and leaves Value unchanged, although Address is already set.
 					Value = new String('0', 2 * Convert.ToInt32(e.Size));
 				}
 				else
@@ -220,9 +220,9 @@ namespace IECTerminal18.ViewModels
 					Value = e.Size;
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
-				// Nothing trapping.
+				_MsgBoxService.ShowErrorBox(ex.Message, Properties.Resources.CR4ViewModel_Header);
 			}
 		}
 

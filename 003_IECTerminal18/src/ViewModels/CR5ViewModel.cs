@@ -174,11 +174,13 @@ namespace IECTerminal18.ViewModels {
                 else {
                     // A Size symbol's Size is taken as a byte count, and each byte needs
                     // two hex digits, so a size of 4 gives eight zeros; a Size that does not parse
-                    // throws and is swallowed below.
+                    // throws and is shown below.
                     Value = new string('0', 2 * Convert.ToInt32(e.Size));
                 }
             }
-            catch { }
+            catch (Exception ex) {
+                _MsgBoxService.ShowErrorBox(ex.Message, Properties.Resources.CR5ViewModel_Header);
+            }
         }
 
         protected override void UpdateAddress(string address) {

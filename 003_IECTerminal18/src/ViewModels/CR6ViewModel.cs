@@ -257,8 +257,9 @@ namespace IECTerminal18.ViewModels
                     Value = new string('0', (2 * Convert.ToInt32(e.Size)));
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                _MsgBoxService.ShowErrorBox(ex.Message, Resources.CR6ViewModel_Header);
             }
         }
 

@@ -143,11 +143,12 @@ namespace IECTerminal18.ViewModels
       {
         Address = _SymbolFileService.BuildSymbolAddress(e);
         // The value is filled with two hex zeros per byte, so a Size of "4" gives "00000000"; a
-        // non-numeric Size throws and leaves Value unchanged.
+        // non-numeric Size throws, shows the error and leaves Value unchanged.
         Value = new string('0', 2 * Convert.ToInt32(e.Size));
       }
-      catch 
+      catch (Exception ex)
       {
+        _MsgBoxService.ShowErrorBox(ex.Message, Resources.CW1ViewModel_Header);
       }
     }
 

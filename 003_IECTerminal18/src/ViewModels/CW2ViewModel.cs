@@ -142,8 +142,9 @@ namespace IECTerminal18.ViewModels
         else
           Value = new string('0', 2 * Convert.ToInt32(e.Size));
       }
-      catch 
+      catch (Exception ex)
       {
+        _MsgBoxService.ShowErrorBox(ex.Message, Resources.CW2ViewModel_Header);
       }
     }
     

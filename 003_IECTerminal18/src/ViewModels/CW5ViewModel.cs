@@ -221,7 +221,10 @@ namespace IECTerminal18.ViewModels
         else
           Value = new string('0', 2 * Convert.ToInt32(e.Size));
       }
-      catch (Exception) { }
+      catch (Exception ex)
+      {
+        _MsgBoxService.ShowErrorBox(ex.Message, Resources.CW5ViewModel_Header);
+      }
     }
 
     protected override void UpdateAddress(string address)
