@@ -123,7 +123,7 @@ namespace IECTerminal18.ViewModels {
             // Each data set adds its value plus a three-character " - " separator, so the final
             // separator is dropped; with no data sets the builder stays empty and an empty string
             // is dispatched.
-            if (sb.Length > 3) sb.Remove(sb.Length - 3, 3);
+            if (sb.Length >= 3) sb.Remove(sb.Length - 3, 3);
 
             DispatchResult(sb.ToString());
         }

@@ -184,7 +184,7 @@ namespace IECTerminal18.ViewModels
                 // This removes the trailing " - " separator, which is 3 characters. For example,
                 // values "1" and "2" build "1 - 2 - ", which becomes "1 - 2". An empty list
                 // dispatches an empty string.
-                if (sb.Length > 3)
+                if (sb.Length >= 3)
                 {
                     sb.Remove(sb.Length - 3, 3);
                 }
