@@ -46,10 +46,10 @@ namespace IECTerminal18.Services
             // The first application window is taken as the main window and used as the dialog
             // owner for centering.
             settings.Owner = Application.Current.Windows[0];
-            _WindowManager.ShowDialog(model, null, settings);
-
-            // This returns whatever was typed, even if the dialog was cancelled; a null value
-            // becomes an empty string in GetInput.
+            // A cancelled dialog gives no input; a null value becomes an empty string in
+            // GetInput.
+            if (_WindowManager.ShowDialog(model, null, settings) != true)
+                return string.Empty;
             return model.InputMessage;
         }
     }

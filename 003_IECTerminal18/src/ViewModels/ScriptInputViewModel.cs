@@ -62,11 +62,11 @@ namespace IECTerminal18.ViewModels
         }
 
         /// <summary>
-        /// Only closes the dialog; the caller reads InputMessage once the dialog has closed.
+        /// Closes the dialog as confirmed; the caller reads InputMessage once the dialog has closed.
         /// </summary>
         public void OkExecute()
         {
-            TryClose();
+            TryClose(true);
         }
     }
 }
