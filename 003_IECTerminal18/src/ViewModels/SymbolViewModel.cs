@@ -183,7 +183,8 @@ namespace IECTerminal18.ViewModels
 				filePathName = symbolFilePathName;
 			}
 
-			if (_SymbolFileService.LoadSymbolFile(filePathName)) {
+			bool isLoaded = _SymbolFileService.LoadSymbolFile(filePathName);
+			if (isLoaded) {
 				string symbolFileName =Path.GetFileNameWithoutExtension(filePathName);
 				// The file list is added to only if it already exists; otherwise the lazy getter
 				// builds it later from the service's dictionary, which includes the file just
@@ -203,10 +204,10 @@ namespace IECTerminal18.ViewModels
 				SelectedSymbolItem = null; // Reset to null to force UI updating
 				SelectedSymbolItem = symbolFileName;
 			}
-			// Runs even when the service fails to load the file, and true is returned in that case
-			// too; false means only that the dialog was cancelled.
+			// Runs even when the service finds no symbols in the file; false is then returned, as
+			// for a cancelled dialog.
 			NotifyOfPropertyChange("WindowTitle");
-			return true;
+			return isLoaded;
 		}
 
 		public IObservableCollection<SymbolItem> SymbolList
