@@ -134,11 +134,11 @@ namespace IECTerminal18.ViewModels
             }
             catch
             {
-                // Falls back to the first manufacturer and the first entry of the unfiltered level
-                // list. The flag is still set, so neither is saved, and ProtAccessLevelList keeps
-                // the filter applied above.
+                // Falls back to the first manufacturer and the first of its levels. The flag is
+                // still set, so neither is saved, and the level list is rebuilt here.
                 this.SelectedAccessManu = IEC.AccessManuList[0];
-                this.SelectedAccessLevel = IEC.AccessLevelList[0];
+                ProtAccessLevelList = IEC.AccessLevelList.Where(p => p.Manufacturer == SelectedAccessManu.Manufacturer).ToArray();
+                this.SelectedAccessLevel = ProtAccessLevelList[0];
             }
 
             ProtDeviceAddress = Properties.Settings.Default.ProtDeviceAddress;
