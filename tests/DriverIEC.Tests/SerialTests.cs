@@ -203,6 +203,8 @@ namespace DriverIEC.Tests
                     meter.Write(new byte[] { 0x41, 0x42, 0x8D }, 0, 3);
                     Assert.Equal("AB\r", Encoding.ASCII.GetString(io.Receive(Characters.CR, 0)));
 
+                    // No echo comes: the echo's short timeout ends the transmit, the answer after it
+                    // is read with the normal timeout again.
                     await Assert.ThrowsAsync<IECIOException>(() => io.TransmitAsync(Encoding.ASCII.GetBytes("ABCD")));
                     Assert.Equal(new byte[] { 0x41, 0x42, 0xC3, 0x44 }, ReadFrom(meter, 4));
                     Task late = Task.Run(() => { Thread.Sleep(300); meter.Write("R\r"); });
