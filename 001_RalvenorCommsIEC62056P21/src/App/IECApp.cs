@@ -8,7 +8,6 @@ namespace Ralvenor.Comms.IEC62056P21.App
     using System.Globalization;
     using System.IO;
     using System.Linq;
-    using System.Net.Sockets;
     using System.Text;
     using System.Threading.Tasks;
     using Ralvenor.Comms.IEC62056P21.App.Interfaces;
@@ -305,7 +304,7 @@ namespace Ralvenor.Comms.IEC62056P21.App
                 catch (IOException ex)
                 {
                     this._IsProgrammingMode = false;
-                    throw IECApp.ToIECIOException(ex);
+                    throw new IECIOException(ex.Message, ex);
                 }
             }
         }
@@ -338,7 +337,7 @@ namespace Ralvenor.Comms.IEC62056P21.App
                 catch (IOException ex)
                 {
                     this._IsProgrammingMode = false;
-                    throw IECApp.ToIECIOException(ex);
+                    throw new IECIOException(ex.Message, ex);
                 }
             }
         }
@@ -425,7 +424,7 @@ namespace Ralvenor.Comms.IEC62056P21.App
                 catch (IOException ex)
                 {
                     this._IsProgrammingMode = false;
-                    throw IECApp.ToIECIOException(ex);
+                    throw new IECIOException(ex.Message, ex);
                 }
                 catch (Exception)
                 {
@@ -783,15 +782,6 @@ namespace Ralvenor.Comms.IEC62056P21.App
                 return count.ToString("X4");
             else
                 return count.ToString("X8");
-        }
-
-        private static IECIOException ToIECIOException(IOException ex)
-        {
-            SocketException socketException = ex.InnerException as SocketException;
-            if (socketException != null && socketException.SocketErrorCode == SocketError.TimedOut)
-                return new IECIOException(Resources.EthernetIO_ReceiveTimeout, ex);
-
-            return new IECIOException(ex.Message, ex);
         }
 
         private void PostPg(IProgress<PgData> progress, string message)
