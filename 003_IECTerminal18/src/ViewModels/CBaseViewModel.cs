@@ -220,7 +220,7 @@ namespace IECTerminal18.ViewModels
                     // Clearing the combo text is posted to the dispatcher rather than done at
                     // once, so the combo box finishes its own selection update first and does not
                     // write the picked text back over the null.
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { ComboAddressText = null; }));
+                    Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => { ComboAddressText = null; }));
 
                     // Fills in the value last sent with this address. This runs after Address is
                     // set, so a subclass's UpdateAddress sees the new address before the value
@@ -264,7 +264,7 @@ namespace IECTerminal18.ViewModels
                 if (value >= 0)
                 {
                     Value = ValueList[value].Value;
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { ComboValueText = null; }));
+                    Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => { ComboValueText = null; }));
                 }
                 _SelectedValueListIndex = value;
                 NotifyOfPropertyChange("SelectedValueListIndex");
@@ -315,7 +315,7 @@ namespace IECTerminal18.ViewModels
                 if (value >= 0)
                 {
                     Tag = TagList[value].Value;
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { ComboTagText = null; }));
+                    Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => { ComboTagText = null; }));
                 }
                 _SelectedTagListIndex = value;
                 NotifyOfPropertyChange("SelectedTagListIndex");
