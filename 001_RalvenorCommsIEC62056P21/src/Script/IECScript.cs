@@ -10,6 +10,7 @@ using Ralvenor.Comms.IEC62056P21.Client;
 using Ralvenor.Comms.IEC62056P21.Client.Interfaces;
 using Ralvenor.Comms.IEC62056P21.Interfaces;
 using Ralvenor.Comms.IEC62056P21.Models;
+using Ralvenor.Comms.IEC62056P21.Protocol;
 using Ralvenor.Comms.IEC62056P21.Protocol.Msg;
 using Ralvenor.Comms.IEC62056P21.Script.Interfaces;
 
@@ -128,10 +129,10 @@ namespace Ralvenor.Comms.IEC62056P21.Script
 
       // A new parser is created for each run, so the handler is attached to that parser only.
       _Parser = new Parser(progress);
-      ((IProgressLevel)_Parser).ProgressLevel = ProgressLevel;
+      _Parser.ProgressLevel = ProgressLevel;
       // Each command the parser meets is executed here. The returned string becomes the command's
       // result value in the script.
-      _Parser.CommandExecuteEvent += new Func<object, IECScriptExecEventArgs, string>(ParserCommandExecuteHandler);
+      _Parser.CommandExecuteEvent += ParserCommandExecuteHandler;
 
       _ClientContext = clientContext;
       // The context as handed in is what SET DEFAULT goes back to.
@@ -454,16 +455,16 @@ namespace Ralvenor.Comms.IEC62056P21.Script
           break;
 
         case IECScriptParams.ScriptParameters.AUTOLOADSYMBOLFILE:
-          bool flag = false;
+          bool autoLoadFile = false;
           // A value that bool.TryParse rejects sets the flag to false.
-          bool.TryParse(paramValue, out flag);
-          _ClientContext.SymbolContext.R2AutoLoadFile = flag;
+          bool.TryParse(paramValue, out autoLoadFile);
+          _ClientContext.SymbolContext.R2AutoLoadFile = autoLoadFile;
           break;
 
         case IECScriptParams.ScriptParameters.SUBVERSION:
-          bool flag1 = false;
-          bool.TryParse(paramValue, out flag1);
-          _ClientContext.SymbolContext.R2UseSubVersion = flag1;
+          bool useSubVersion = false;
+          bool.TryParse(paramValue, out useSubVersion);
+          _ClientContext.SymbolContext.R2UseSubVersion = useSubVersion;
           break;
 
         case IECScriptParams.ScriptParameters.UDEF:
@@ -585,8 +586,8 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("SLEEP: calculated param=[{0}] (ms)", diff.ToString()), Progress = e.Progress }); 
               if (diff>0)
                 Task.Delay(diff).Wait();
-              trRes.AppendFormat("{0}", true.ToString());
-              OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("SLEEP: done"), Progress = e.Progress });
+              trRes.Append(bool.TrueString);
+              OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = "SLEEP: done", Progress = e.Progress });
               }
             break;
 
@@ -618,7 +619,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
               trRes.Append(GetContextParam(e.Parameters[0]));
             else
               trRes.Append("NULL");
-            OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("{0}", trRes.ToString()), Progress = e.Progress });
+            OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = trRes.ToString(), Progress = e.Progress });
             break;
 
           case Parser.Symbols.SymObjSet:
@@ -637,29 +638,29 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             }
             else
               trRes.Append(bool.FalseString);
-            OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("{0}", trRes.ToString()), Progress = e.Progress });
+            OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = trRes.ToString(), Progress = e.Progress });
             break;
 
           case Parser.Symbols.SymObjReadout:
             if (e.Command == Parser.Symbols.SymMethRun)
             {
               // Readout always forces mode control character '0' before reading.
-              _ClientContext.PTContext.ModeControlCharY = '0';
+              _ClientContext.PTContext.ModeControlCharY = Characters.MODE_CTRL_DATAREADOUT;
               // An empty device address keeps the address already in the context. The same rule
               // holds for every meter command below.
               if (!string.IsNullOrEmpty(e.Parameters[0]))
                 _ClientContext.PTContext.DeviceAddress = e.Parameters[0];
               OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Command, Success = true, Result = string.Format("Readout device={0}", _ClientContext.PTContext.DeviceAddress), Progress = e.Progress });
-              var rdt = _IECClient.Readout(_ClientContext, e.Progress).DtaBlock;
+              var dataBlock = _IECClient.Readout(_ClientContext, e.Progress).DtaBlock;
               // Each data line becomes its datasets joined together and ended by ';'.
-              foreach (var dl in rdt.DatalineList)
+              foreach (var dl in dataBlock.DatalineList)
               {
-                var sdlr = "";
+                var lineText = "";
                 foreach (var sd in dl.DatasetList)
-                  sdlr += sd.ToString();
-                trRes.Append(sdlr + ";");
+                  lineText += sd.ToString();
+                trRes.Append(lineText + ";");
               }
-              OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Data, Success = true, Result = string.Format("{0}", trRes.ToString()), Progress = e.Progress });
+              OnCommandExecutionResult(new IECScriptResult { Kind = IECScriptResult.ResultKinds.Data, Success = true, Result = trRes.ToString(), Progress = e.Progress });
             }
             break;
 

@@ -122,7 +122,6 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             // The header must come first in a script, because it declares Result, which every
             // recorded block assigns.
             StringBuilder sb = new StringBuilder();
-            sb = new StringBuilder();
             sb.AppendFormat("// RALVENOR Engineering AG IEC-Terminal18 version {0}\n", version);
             sb.AppendFormat("// IEC Script Recorder generated code\n");
             // DateTime.Now.ToString() uses the current culture, so the date format in the header

@@ -641,11 +641,11 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 if (_Lexer.Symbol == Symbols.SymComma)
                 {
                     _Lexer.GetSymbol();
-                    CheckForSymbol(Symbols.SymIdentifier, (Symbols)_Lexer.Symbol, true);
+                    CheckForSymbol(Symbols.SymIdentifier, _Lexer.Symbol, true);
                 }
                 else
                 {
-                    CheckForSymbol(Symbols.SymSemiColon, (Symbols)_Lexer.Symbol, true);
+                    CheckForSymbol(Symbols.SymSemiColon, _Lexer.Symbol, true);
                 }
             }
         }
@@ -658,7 +658,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Variable varLeftSide = FindVariable(_Lexer.Token);
             Trace(@"Variable");
-            CheckForSymbol(Symbols.SymEQL, (Symbols)_Lexer.GetSymbol(), true);
+            CheckForSymbol(Symbols.SymEQL, _Lexer.GetSymbol(), true);
             _Lexer.GetSymbol();
             ProcessExpression();
             AssignAnyValueToVariable(varLeftSide, "");
@@ -681,7 +681,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             {
                 ExecuteCondition = (_OperandenStack.Pop().ToString() == bool.TrueString);
             }
-            CheckForSymbol(Symbols.SymTHEN, (Symbols)_Lexer.Symbol, true);
+            CheckForSymbol(Symbols.SymTHEN, _Lexer.Symbol, true);
 
             ProcessStatementBlock();
             if (_Lexer.Symbol == Symbols.SymELSE)
@@ -695,7 +695,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 ProcessStatementBlock();
             }
 
-            CheckForSymbol(Symbols.SymEND, (Symbols)_Lexer.Symbol, true);
+            CheckForSymbol(Symbols.SymEND, _Lexer.Symbol, true);
             _Lexer.GetSymbol();
 
             // Restores the enclosing state, so whatever the branches did to ExecuteCondition ends
@@ -728,7 +728,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 _Lexer.NextChar(charPos);
                 _Lexer.GetSymbol();
                 ProcessBooleanCondition();
-                CheckForSymbol(Symbols.SymDO, (Symbols)_Lexer.Symbol, true);
+                CheckForSymbol(Symbols.SymDO, _Lexer.Symbol, true);
                 // In skipped code, loopCondition stays false, so the body is parsed exactly once
                 // without running. After SCRIPT.EXIT the condition pushed nothing and the loop ends.
                 if (preCond)
@@ -737,7 +737,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     ExecuteCondition = loopCondition;
                 }
                 ProcessStatementBlock();
-                CheckForSymbol(Symbols.SymEND, (Symbols)_Lexer.Symbol, true);
+                CheckForSymbol(Symbols.SymEND, _Lexer.Symbol, true);
             }
             while (loopCondition);
 
@@ -779,7 +779,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 processCondition();
                 while (_Lexer.Symbol == Symbols.SymAND || _Lexer.Symbol == Symbols.SymOR)
                 {
-                    symOpp = (Symbols)_Lexer.Symbol;
+                    symOpp = _Lexer.Symbol;
                     _Lexer.GetSymbol();
                     processCondition();
                     if (ExecuteCondition)
@@ -828,14 +828,14 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             { //check "("
                 _Lexer.GetSymbol();
                 ProcessBooleanCondition();
-                CheckForSymbol(Symbols.SymRightParent, (Symbols)_Lexer.Symbol, true);
+                CheckForSymbol(Symbols.SymRightParent, _Lexer.Symbol, true);
                 _Lexer.GetSymbol();
             }
             else
             {
                 ProcessExpression();
-                CheckForSymbols(new Symbols[] { Symbols.SymEQL, Symbols.SymGTR, Symbols.SymLSS, Symbols.SymLEQ, Symbols.SymGEQ, Symbols.SymNEQ }, (Symbols)_Lexer.Symbol, true);
-                Symbols symOpp = (Symbols)_Lexer.Symbol; //operator
+                CheckForSymbols(new Symbols[] { Symbols.SymEQL, Symbols.SymGTR, Symbols.SymLSS, Symbols.SymLEQ, Symbols.SymGEQ, Symbols.SymNEQ }, _Lexer.Symbol, true);
+                Symbols symOpp = _Lexer.Symbol; //operator
                 _Lexer.GetSymbol();
                 ProcessExpression();
                 if (ExecuteCondition)
@@ -1008,7 +1008,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             Symbols symOpp = Symbols.SymUnknown; //none
             if (_Lexer.Symbol == Symbols.SymPlus || _Lexer.Symbol == Symbols.SymMinus)
             {
-                symOpp = (Symbols)_Lexer.Symbol;
+                symOpp = _Lexer.Symbol;
                 _Lexer.GetSymbol();
                 ProcessTerm();
                 if (symOpp == Symbols.SymMinus && ExecuteCondition)
@@ -1033,7 +1033,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
 
             while (_Lexer.Symbol == Symbols.SymPlus || _Lexer.Symbol == Symbols.SymMinus)
             {
-                symOpp = (Symbols)_Lexer.Symbol;
+                symOpp = _Lexer.Symbol;
                 _Lexer.GetSymbol();
                 ProcessTerm();
                 if (ExecuteCondition)
@@ -1049,7 +1049,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         {
                             // Results go back on the stack as strings with '.' as the decimal
                             // point, as the lexer reads numbers.
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue + rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
+                            _OperandenStack.Push(new Operand((leftSideOperand.NumberValue + rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture)));
                         }
                         else
                         {
@@ -1061,7 +1061,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                         // '-' has no string form, so a non-numeric side is an error.
                         if (leftSideOperand.IsNumber && rightSideOperand.IsNumber)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue - rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
+                            _OperandenStack.Push(new Operand((leftSideOperand.NumberValue - rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture)));
                         }
                         else
                         {
@@ -1083,7 +1083,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             ProcessFactor();
             while (_Lexer.Symbol == Symbols.SymStar || _Lexer.Symbol == Symbols.SymSlash || _Lexer.Symbol == Symbols.SymPercent)
             {
-                symOpp = (Symbols)_Lexer.Symbol;
+                symOpp = _Lexer.Symbol;
                 _Lexer.GetSymbol();
                 ProcessFactor();
                 if (ExecuteCondition)
@@ -1098,15 +1098,15 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     {
                         if (symOpp == Symbols.SymStar)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue * rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
+                            _OperandenStack.Push(new Operand((leftSideOperand.NumberValue * rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture)));
                         }
                         else if (symOpp == Symbols.SymSlash)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue / rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
+                            _OperandenStack.Push(new Operand((leftSideOperand.NumberValue / rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture)));
                         }
                         else if (symOpp == Symbols.SymPercent)
                         {
-                            _OperandenStack.Push(new Operand(string.Format(@"{0}", (leftSideOperand.NumberValue % rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture))));
+                            _OperandenStack.Push(new Operand((leftSideOperand.NumberValue % rightSideOperand.NumberValue).ToString(CultureInfo.InvariantCulture)));
                         }
                     }
                 }
@@ -1120,13 +1120,13 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         /// </summary>
         void ProcessFactor()
         {
-            Variable var = null;
+            Variable variable = null;
 
             switch (_Lexer.Symbol)
             {
                 case Symbols.SymVariable:
                     string variableName = _Lexer.Token;
-                    var = FindVariable(variableName);
+                    variable = FindVariable(variableName);
                     _Lexer.GetSymbol();
                     // name.FUNC reads the named variable through processPropertyFunction instead
                     // of pushing its value.
@@ -1138,7 +1138,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                     }
                     else
                     {
-                        OperandPush(var.VariableValue);
+                        OperandPush(variable.VariableValue);
                     }
                     break;
                 case Symbols.SymNumber:
@@ -1152,7 +1152,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 case Symbols.SymLeftParent:
                     _Lexer.GetSymbol();
                     ProcessExpression();
-                    CheckForSymbol(Symbols.SymRightParent, (Symbols)_Lexer.Symbol, true);
+                    CheckForSymbol(Symbols.SymRightParent, _Lexer.Symbol, true);
                     _Lexer.GetSymbol();
                     break;
 
@@ -1233,8 +1233,8 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         void processPropertyFunction(string variableName)
         {
             Symbols symbol = Symbols.SymUnknown; //none
-            CheckForSymbols(new Symbols[] { Symbols.SymFuncSUBSTR, Symbols.SymFuncFIND, Symbols.SymFuncHEXASC, Symbols.SymFuncASCHEX, Symbols.SymFuncHEXDEC, Symbols.SymFuncDECHEX, Symbols.SymFuncLENGTH, Symbols.SymFuncCONCAT, Symbols.SymFuncHEXREV }, (Symbols)_Lexer.Symbol, true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbols(new Symbols[] { Symbols.SymFuncSUBSTR, Symbols.SymFuncFIND, Symbols.SymFuncHEXASC, Symbols.SymFuncASCHEX, Symbols.SymFuncHEXDEC, Symbols.SymFuncDECHEX, Symbols.SymFuncLENGTH, Symbols.SymFuncCONCAT, Symbols.SymFuncHEXREV }, _Lexer.Symbol, true);
+            symbol = _Lexer.Symbol;
             Variable varLeftSide = FindVariable(variableName);
             switch (symbol)
             {
@@ -1462,13 +1462,13 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         void ProcessSET(OperandProperties opProperty)
         {
             string[] commandParameter = new string[2];
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDefault, Symbols.SymPropPort, Symbols.SymPropIniBaud, Symbols.SymPropMaxBaud, Symbols.SymPropEcho, Symbols.SymPropInterfacePower, Symbols.SymPropResponseTime, Symbols.SymPropFristByteTimeout, Symbols.SymPropInterByteTimeout, Symbols.SymPropBaudrateSwitchTime, Symbols.SymPropDatabits, Symbols.SymPropParity, Symbols.SymPropSoftParity, Symbols.SymPropProtocolMode, Symbols.SymPropSecurityLevel, Symbols.SymPropPasswordP1, Symbols.SymPropPasswordP2, Symbols.SymPropPasswordW5, Symbols.SymPropTeaKey, Symbols.SymPropPasswordP1V, Symbols.SymPropPasswordP2V, Symbols.SymPropPasswordW5V, Symbols.SymPropTeaKeyV, Symbols.SymPropTrials, Symbols.SymPropShortByteCount, Symbols.SymPropSymbolFilePath, Symbols.SymPropSymbolFile, Symbols.SymPropAutoLoadSymbolFile, Symbols.SymPropSubVersion }, (Symbols)_Lexer.GetSymbol(), true);
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDefault, Symbols.SymPropPort, Symbols.SymPropIniBaud, Symbols.SymPropMaxBaud, Symbols.SymPropEcho, Symbols.SymPropInterfacePower, Symbols.SymPropResponseTime, Symbols.SymPropFristByteTimeout, Symbols.SymPropInterByteTimeout, Symbols.SymPropBaudrateSwitchTime, Symbols.SymPropDatabits, Symbols.SymPropParity, Symbols.SymPropSoftParity, Symbols.SymPropProtocolMode, Symbols.SymPropSecurityLevel, Symbols.SymPropPasswordP1, Symbols.SymPropPasswordP2, Symbols.SymPropPasswordW5, Symbols.SymPropTeaKey, Symbols.SymPropPasswordP1V, Symbols.SymPropPasswordP2V, Symbols.SymPropPasswordW5V, Symbols.SymPropTeaKeyV, Symbols.SymPropTrials, Symbols.SymPropShortByteCount, Symbols.SymPropSymbolFilePath, Symbols.SymPropSymbolFile, Symbols.SymPropAutoLoadSymbolFile, Symbols.SymPropSubVersion }, _Lexer.GetSymbol(), true);
             // The property name is passed upper-cased, as the host compares it.
             commandParameter[0] = _Lexer.TokenUpperCase;
             if (_Lexer.Symbol != Symbols.SymPropDefault)
             {
-                CheckForSymbol(Symbols.SymEQL, (Symbols)_Lexer.GetSymbol(), true);
+                CheckForSymbol(Symbols.SymEQL, _Lexer.GetSymbol(), true);
                 _Lexer.GetSymbol();
                 ProcessExpression();
                 if (ExecuteCondition)
@@ -1502,12 +1502,12 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         void ProcessGET(OperandProperties opProperty)
         {
             string[] commandParameter = new string[1];
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropPort, Symbols.SymPropIniBaud, Symbols.SymPropMaxBaud, Symbols.SymPropEcho, Symbols.SymPropInterfacePower, Symbols.SymPropResponseTime, Symbols.SymPropFristByteTimeout, Symbols.SymPropInterByteTimeout, Symbols.SymPropBaudrateSwitchTime, Symbols.SymPropDatabits, Symbols.SymPropParity, Symbols.SymPropSoftParity, Symbols.SymPropProtocolMode, Symbols.SymPropSecurityLevel, Symbols.SymPropPasswordP1, Symbols.SymPropPasswordP2, Symbols.SymPropPasswordW5, Symbols.SymPropTeaKey, Symbols.SymPropPasswordP1V, Symbols.SymPropPasswordP2V, Symbols.SymPropPasswordW5V, Symbols.SymPropTeaKeyV, Symbols.SymPropTrials, Symbols.SymPropShortByteCount, Symbols.SymPropSymbolFilePath, Symbols.SymPropSymbolFile, Symbols.SymPropAutoLoadSymbolFile, Symbols.SymPropSubVersion, Symbols.SymPropDeviceIdent }, (Symbols)_Lexer.GetSymbol(), true);
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropPort, Symbols.SymPropIniBaud, Symbols.SymPropMaxBaud, Symbols.SymPropEcho, Symbols.SymPropInterfacePower, Symbols.SymPropResponseTime, Symbols.SymPropFristByteTimeout, Symbols.SymPropInterByteTimeout, Symbols.SymPropBaudrateSwitchTime, Symbols.SymPropDatabits, Symbols.SymPropParity, Symbols.SymPropSoftParity, Symbols.SymPropProtocolMode, Symbols.SymPropSecurityLevel, Symbols.SymPropPasswordP1, Symbols.SymPropPasswordP2, Symbols.SymPropPasswordW5, Symbols.SymPropTeaKey, Symbols.SymPropPasswordP1V, Symbols.SymPropPasswordP2V, Symbols.SymPropPasswordW5V, Symbols.SymPropTeaKeyV, Symbols.SymPropTrials, Symbols.SymPropShortByteCount, Symbols.SymPropSymbolFilePath, Symbols.SymPropSymbolFile, Symbols.SymPropAutoLoadSymbolFile, Symbols.SymPropSubVersion, Symbols.SymPropDeviceIdent }, _Lexer.GetSymbol(), true);
             commandParameter[0] = _Lexer.TokenUpperCase;
             // The next symbol is read as an argument here, so the lexer is already past the
             // property when the host is called.
-            ExecuteIecCommand(Symbols.SymObjGet, Symbols.SymObjGet, commandParameter, (Symbols)_Lexer.GetSymbol());
+            ExecuteIecCommand(Symbols.SymObjGet, Symbols.SymObjGet, commandParameter, _Lexer.GetSymbol());
         }
 
         // Static Methods
@@ -1515,9 +1515,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown;  //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1536,7 +1536,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 // The device address is shared by READOUT, PROGMODE and all read/write commands,
                 // so setting it on one object affects the next RUN of every other.
                 commandParameter[0] = FindVariable("__DEVICE_ADDRESS").ToString();
-                ExecuteIecCommand(Symbols.SymObjReadout, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjReadout, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1544,9 +1544,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
             if (symbol != Symbols.SymMethRun)
             {
@@ -1564,7 +1564,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[0] = FindVariable("__DEVICE_ADDRESS").ToString();
                 // The second parameter is always "True". __PM_WITHSIGNON is not read here.
                 commandParameter[1] = bool.TrueString;
-                ExecuteIecCommand(Symbols.SymObjProgmode, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjProgmode, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1574,12 +1574,12 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         void ProcessBREAK(OperandProperties opProperty)
         {
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            Symbols symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            Symbols symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
             string[] commandParameter = new string[0]; // no parameters at runline!
-            ExecuteIecCommand(Symbols.SymObjBreak, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+            ExecuteIecCommand(Symbols.SymObjBreak, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
         }
 
         /// <summary>
@@ -1591,9 +1591,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymFile, Symbols.SymBEG, Symbols.SymEND }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymFile, Symbols.SymBEG, Symbols.SymEND }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
             if (symbol == Symbols.SymFile)
             {
@@ -1608,7 +1608,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 string dir = Path.GetDirectoryName(_Lexer.BatchFilePath);
                 commandParameter[0] = Path.GetFullPath(Path.Combine(dir, FindVariable("__TRANSFORM_FILE").ToString()));
                 commandParameter[1] = _Lexer.BatchFilePath;
-                ExecuteIecCommand(Symbols.SymTransform, symbol, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymTransform, symbol, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1617,9 +1617,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropAddress, Symbols.SymPropCount, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropAddress, Symbols.SymPropCount, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1653,7 +1653,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[1] = FindVariable("__R1_ADDRESS").ToString();
                 commandParameter[2] = FindVariable("__R1_COUNT").ToString();
                 commandParameter[3] = FindVariable("__R1_USEBACKUP_ADDRESS").ToString();
-                ExecuteIecCommand(Symbols.SymObjR1, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjR1, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1665,9 +1665,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown;  //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropAddress, Symbols.SymPropData, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropAddress, Symbols.SymPropData, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
             if (symbol != Symbols.SymMethRun)
             {
@@ -1697,7 +1697,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[1] = FindVariable("__W1_ADDRESS").ToString();
                 commandParameter[2] = FindVariable("__W1_DATA").ToString();
                 commandParameter[3] = FindVariable("__W1_USEBACKUP_ADDRESS").ToString();
-                ExecuteIecCommand(Symbols.SymObjW1, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjW1, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1709,9 +1709,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1738,7 +1738,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[0] = FindVariable("__DEVICE_ADDRESS").ToString();
                 commandParameter[1] = FindVariable("__R2_CODE").ToString();
                 commandParameter[2] = FindVariable("__R2_DATA").ToString();
-                ExecuteIecCommand(Symbols.SymObjR2, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjR2, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1746,9 +1746,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1775,7 +1775,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[0] = FindVariable("__DEVICE_ADDRESS").ToString();
                 commandParameter[1] = FindVariable("__W2_CODE").ToString();
                 commandParameter[2] = FindVariable("__W2_DATA").ToString();
-                ExecuteIecCommand(Symbols.SymObjW2, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjW2, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1783,9 +1783,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown;
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1812,16 +1812,16 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[0] = FindVariable("__DEVICE_ADDRESS").ToString();
                 commandParameter[1] = FindVariable("__E2_CODE").ToString();
                 commandParameter[2] = FindVariable("__E2_DATA").ToString();
-                ExecuteIecCommand(Symbols.SymObjE2, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjE2, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
         void ProcessR4(OperandProperties opProperty)
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1848,7 +1848,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[0] = FindVariable("__DEVICE_ADDRESS").ToString();
                 commandParameter[1] = FindVariable("__R4_CODE").ToString();
                 commandParameter[2] = FindVariable("__R4_DATA").ToString();
-                ExecuteIecCommand(Symbols.SymObjR4, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjR4, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1856,9 +1856,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1885,7 +1885,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[0] = FindVariable("__DEVICE_ADDRESS").ToString();
                 commandParameter[1] = FindVariable("__W4_CODE").ToString();
                 commandParameter[2] = FindVariable("__W4_DATA").ToString();
-                ExecuteIecCommand(Symbols.SymObjW4, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjW4, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1897,9 +1897,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymPropTags, Symbols.SymPropPasswordW5, Symbols.SymPropPasswordW5V, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymPropTags, Symbols.SymPropPasswordW5, Symbols.SymPropPasswordW5V, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1939,7 +1939,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[3] = FindVariable("__R5_TAGS").ToString();
                 commandParameter[4] = FindVariable("__R5_PASSWORD").ToString();
                 commandParameter[5] = FindVariable("__R5_PASSWORDV").ToString();
-                ExecuteIecCommand(Symbols.SymObjR5, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjR5, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -1952,9 +1952,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymPropPasswordW5, Symbols.SymPropPasswordW5V, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymPropPasswordW5, Symbols.SymPropPasswordW5V, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -1999,7 +1999,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[2] = FindVariable("__W5_DATA").ToString();
                 commandParameter[3] = this.isPasswordW5Defined ? FindVariable("__W5_PASSWORD").ToString() : null;
                 commandParameter[4] = this.isPasswordW5VDefined ? FindVariable("__W5_PASSWORDV").ToString() : null;
-                ExecuteIecCommand(Symbols.SymObjW5, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjW5, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
                 // Clearing after the run makes each W5.RUN require fresh password assignments. The
                 // stored values remain in the variables.
                 this.isPasswordW5Defined = false;
@@ -2014,9 +2014,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown;
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymPropTags, Symbols.SymPropPasswordW5, Symbols.SymPropPasswordW5V, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropDevAddress, Symbols.SymPropCode, Symbols.SymPropData, Symbols.SymPropTags, Symbols.SymPropPasswordW5, Symbols.SymPropPasswordW5V, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -2056,19 +2056,19 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 commandParameter[3] = FindVariable("__R6_TAGS").ToString();
                 commandParameter[4] = FindVariable("__R6_PASSWORD").ToString();
                 commandParameter[5] = FindVariable("__R6_PASSWORDV").ToString();
-                ExecuteIecCommand(Symbols.SymObjR6, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjR6, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
         ////////////////////
         void ProcessINPUT(OperandProperties opProperty)
         {
-            Symbols symbol = (Symbols)_Lexer.Symbol;
+            Symbols symbol = _Lexer.Symbol;
 
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropText, Symbols.SymPropData, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropText, Symbols.SymPropData, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
 
-            symbol = (Symbols)_Lexer.Symbol;
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethRun)
@@ -2089,7 +2089,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 string[] commandParameter = new string[2];
                 commandParameter[0] = FindVariable("__INPUT_TEXT").ToString();
                 commandParameter[1] = FindVariable("__INPUT_DATA").ToString();
-                ExecuteIecCommand(Symbols.SymObjInput, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjInput, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
                 // The copy-back happens even when execution is off, and then it writes back the
                 // unchanged value.
                 FindVariable("__INPUT_DATA").VariableValue = commandParameter[1];
@@ -2105,9 +2105,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropTrace, Symbols.SymPropError, Symbols.SymPropExceptionAbort, Symbols.SymMethAbort, Symbols.SymMethExit }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropTrace, Symbols.SymPropError, Symbols.SymPropExceptionAbort, Symbols.SymMethAbort, Symbols.SymMethExit }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethAbort && symbol != Symbols.SymMethExit)
@@ -2168,9 +2168,9 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         {
             Symbols symbol = Symbols.SymUnknown; //none
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropTime, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            symbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropTime, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
             if (symbol != Symbols.SymMethRun)
             {
@@ -2181,7 +2181,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             {
                 string[] commandParameter = new string[1];
                 commandParameter[0] = FindVariable("__WAIT").ToString();
-                ExecuteIecCommand(Symbols.SymObjWait, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjWait, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -2191,11 +2191,11 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         /// </summary>
         void ProcessMSG(OperandProperties opProperty)
         {
-            Symbols symbol = (Symbols)_Lexer.Symbol;
+            Symbols symbol = _Lexer.Symbol;
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropText, Symbols.SymMethRun }, (Symbols)_Lexer.GetSymbol(), true);
-            Symbols nextSymbol = (Symbols)_Lexer.Symbol;
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropText, Symbols.SymMethRun }, _Lexer.GetSymbol(), true);
+            Symbols nextSymbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
             if (nextSymbol != Symbols.SymMethRun)
             {
@@ -2206,7 +2206,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             {
                 string[] commandParameter = new string[1];
                 commandParameter[0] = FindVariable("__TEXT").ToString();
-                ExecuteIecCommand(symbol, Symbols.SymMethRun, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(symbol, Symbols.SymMethRun, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -2216,13 +2216,13 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         /// </summary>
         void ProcessTICKS(OperandProperties opProperty)
         {
-            Symbols symbol = (Symbols)_Lexer.Symbol;
+            Symbols symbol = _Lexer.Symbol;
 
             string properyName = _Lexer.Token;
-            CheckForSymbol(Symbols.SymPoint, (Symbols)_Lexer.GetSymbol(), true);
-            CheckForSymbols(new Symbols[] { Symbols.SymPropCurr, Symbols.SymPropNext, Symbols.SymMethSleep }, (Symbols)_Lexer.GetSymbol(), true);
+            CheckForSymbol(Symbols.SymPoint, _Lexer.GetSymbol(), true);
+            CheckForSymbols(new Symbols[] { Symbols.SymPropCurr, Symbols.SymPropNext, Symbols.SymMethSleep }, _Lexer.GetSymbol(), true);
 
-            symbol = (Symbols)_Lexer.Symbol;
+            symbol = _Lexer.Symbol;
             properyName += "." + _Lexer.Token;
 
             if (symbol != Symbols.SymMethSleep)
@@ -2242,7 +2242,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             {
                 string[] commandParameter = new string[1];
                 commandParameter[0] = FindVariable("__TICKSNEXT").ToString();
-                ExecuteIecCommand(Symbols.SymObjTicks, Symbols.SymMethSleep, commandParameter, (Symbols)_Lexer.GetSymbol());
+                ExecuteIecCommand(Symbols.SymObjTicks, Symbols.SymMethSleep, commandParameter, _Lexer.GetSymbol());
             }
         }
 
@@ -2275,7 +2275,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
                 }
                 // After an assignment, only ';', ELSE, END or the file end may follow, which ends
                 // the statement.
-                CheckForSymbols(new Symbols[] { Symbols.SymSemiColon, Symbols.SymELSE, Symbols.SymEND, Symbols.SymFileEnd}, (Symbols)_Lexer.Symbol, true);
+                CheckForSymbols(new Symbols[] { Symbols.SymSemiColon, Symbols.SymELSE, Symbols.SymEND, Symbols.SymFileEnd}, _Lexer.Symbol, true);
             }
             else if (_Lexer.Symbol == Symbols.SymPoint)
             {
@@ -2473,7 +2473,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
             }
             else
             {
-                ThrowParameterException(string.Format(@"operand value must be boolean", new object[] { }), _Lexer.Line, _Lexer.LinePosStart);
+                ThrowParameterException(@"operand value must be boolean", _Lexer.Line, _Lexer.LinePosStart);
                 return false;
             }
         }
@@ -2532,15 +2532,15 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         /// </summary>
         Variable FindVariable(string name)
         {
-            foreach (Variable var in VariableList)
+            foreach (Variable variable in VariableList)
             {
-                if (var.Name.ToUpper() == name.ToUpper())
+                if (variable.Name.ToUpper() == name.ToUpper())
                 {
-                    if (var.Name == "__TICKSCURR")
+                    if (variable.Name == "__TICKSCURR")
                     {
-                        var.VariableValue = Environment.TickCount.ToString(); // Returns the number of milliseconds since the system was started.  
+                        variable.VariableValue = Environment.TickCount.ToString(); // Returns the number of milliseconds since the system was started.  
                     }
-                    return var;
+                    return variable;
                 }
             }
             return null;
@@ -2597,17 +2597,17 @@ namespace Ralvenor.Comms.IEC62056P21.Script
         /// ProgressDoLevel (3 by default). A plain variable assignment, with an empty property
         /// name, is indented and shown under the variable name.
         /// </summary>
-        void Trace(Variable var, string object_property)
+        void Trace(Variable variable, string propertyName)
         {
             if (_Progress != null && ProgressLevel >= ProgressDoLevel)
             {
-                if (object_property == "")
+                if (propertyName == "")
                 {
-                    _Progress.Report(new PgData(ProgressDoLevel, InstanceName, String.Format("  {0} = [{1}]", var.Name, var.VariableValue)));
+                    _Progress.Report(new PgData(ProgressDoLevel, InstanceName, String.Format("  {0} = [{1}]", variable.Name, variable.VariableValue)));
                 }
                 else
                 {
-                    _Progress.Report(new PgData(ProgressDoLevel, InstanceName, String.Format("{0} = [{1}]", object_property, var.VariableValue)));
+                    _Progress.Report(new PgData(ProgressDoLevel, InstanceName, String.Format("{0} = [{1}]", propertyName, variable.VariableValue)));
 
                 }
             }

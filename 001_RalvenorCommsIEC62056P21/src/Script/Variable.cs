@@ -19,7 +19,7 @@ namespace Ralvenor.Comms.IEC62056P21.Script
 		{
 			this.name = name;
 			this.variableValue = variableValue;
-			// Only this overload and the four-argument one set canChange explicitly; the others
+			// Only this overload and the three-argument one set canChange explicitly; the others
 			// keep the field default of true.
 			this.canChange = true;
 		}

@@ -10,16 +10,16 @@ namespace Ralvenor.Comms.IEC62056P21.Script.Interfaces
     public interface IIECScript
     {
         /// <summary>
-        /// Runs the script file through symClient, using clientContext for the link and the meter
+        /// Runs the script file through iecClient, using clientContext for the link and the meter
         /// settings.
         /// </summary>
         void Execute(            
-            IIECClient symClient, 
+            IIECClient iecClient, 
             IECClientContext clientContext, 
             string scriptFilePathName, 
             System.IProgress<PgData> progress);
         Task ExecuteAsync(            
-            IIECClient symClient, 
+            IIECClient iecClient, 
             IECClientContext clientContext, 
             string scriptFilePathName, 
             System.IProgress<PgData> progress);
