@@ -18,9 +18,6 @@ namespace Ralvenor.Comms.IEC62056P21
         IdentifierCharInvalid = 6,
         ManufacturerLength = 7,
         ManufacturerCharInvalid = 8,
-        /// <summary>
-        /// The names keep their spelling as is, since the values may be matched by name elsewhere.
-        /// </summary>
         CharacterMissing = 9,
         BaudrateCharInvalid = 10,     
         EscapeCharWInvalid = 11,

@@ -35,9 +35,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol
 		/// Exclusions are checked before the range test, so an excluded printable character is
 		/// rejected.
 		/// </summary>
-		public static bool IsPrintableWithExclude(char p, char[] a)
+		public static bool IsPrintableWithExclude(char p, char[] excludeChars)
 		{
-			foreach (char c in a)
+			foreach (char c in excludeChars)
 			{
 				if (c == p) return false;
 			}
@@ -47,13 +47,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol
 		/// Builds the printable ASCII range 0x20 to 0x7E minus the excluded characters, in
 		/// ascending order.
 		/// </summary>
-		public static string PrintableCharsWithExclude(char[] a)
+		public static string PrintableCharsWithExclude(char[] excludeChars)
 		{
 			StringBuilder sb = new StringBuilder();
 
 			for (int i = 0x20; i < 0x7F; i++)
 			{
-				if (!a.Contains((char)i)) sb.Append((char)i);
+				if (!excludeChars.Contains((char)i)) sb.Append((char)i);
 			}
 			return sb.ToString();
 		}

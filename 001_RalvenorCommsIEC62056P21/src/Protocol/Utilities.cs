@@ -34,17 +34,17 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol
 		}
 		public static ProtocolModes GetProtocolMode(char c)
 		{
-			string modesABCDEFGHI = "ABCDEFGHI";
-			string modesAB = "0123456789";
-			if (modesABCDEFGHI.Contains(c)) return ProtocolModes.ModeB;
-			if (modesAB.Contains(c)) return ProtocolModes.ModeC;
+			string modeBBaudrateChars = "ABCDEFGHI";
+			string modeCBaudrateChars = "0123456789";
+			if (modeBBaudrateChars.Contains(c)) return ProtocolModes.ModeB;
+			if (modeCBaudrateChars.Contains(c)) return ProtocolModes.ModeC;
 			return ProtocolModes.ModeA;
 		}
 		public static ProtocolError CheckBaudrateChar(ProtocolModes protocollMode, char c)
 		{
-			string baudrateABCDEFGHI = "ABCDEFGHI";
-			string baudrateAB = "0123456789";
-			string baudrateABC = "3";
+			string modeBBaudrateChars = "ABCDEFGHI";
+			string modeCBaudrateChars = "0123456789";
+			string modeDBaudrateChars = "3";
 
 			switch(protocollMode)
 			{
@@ -56,14 +56,14 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol
 						return new ProtocolError() { Error = Errors.BaudrateCharInvalid, Message = string.Format(Resources.ProtocolError_BaudrateCharInvalid, c, protocollMode.ToString()) };
 					break;
 				case ProtocolModes.ModeB:
-					if (!baudrateABCDEFGHI.Contains(c)) return new ProtocolError() { Error = Errors.BaudrateCharInvalid, Message = string.Format(Resources.ProtocolError_BaudrateCharInvalid, c, protocollMode.ToString()) };
+					if (!modeBBaudrateChars.Contains(c)) return new ProtocolError() { Error = Errors.BaudrateCharInvalid, Message = string.Format(Resources.ProtocolError_BaudrateCharInvalid, c, protocollMode.ToString()) };
 					break;
 				case ProtocolModes.ModeC:
-					if (!baudrateAB.Contains(c)) return new ProtocolError() { Error = Errors.BaudrateCharInvalid, Message = string.Format(Resources.ProtocolError_BaudrateCharInvalid, c, protocollMode.ToString()) };
+					if (!modeCBaudrateChars.Contains(c)) return new ProtocolError() { Error = Errors.BaudrateCharInvalid, Message = string.Format(Resources.ProtocolError_BaudrateCharInvalid, c, protocollMode.ToString()) };
 					break;
 				// Mode D accepts only '3'; other modes not listed in the switch pass unchecked.
 				case ProtocolModes.ModeD:
-					if (!baudrateABC.Contains(c)) return new ProtocolError() { Error = Errors.BaudrateCharInvalid, Message = string.Format(Resources.ProtocolError_BaudrateCharInvalid, c, protocollMode.ToString()) };
+					if (!modeDBaudrateChars.Contains(c)) return new ProtocolError() { Error = Errors.BaudrateCharInvalid, Message = string.Format(Resources.ProtocolError_BaudrateCharInvalid, c, protocollMode.ToString()) };
 					break;
 			}
 			return new ProtocolError();

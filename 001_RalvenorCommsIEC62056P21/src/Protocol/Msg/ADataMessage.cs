@@ -82,7 +82,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         public ProtocolError Decode(DecodeContext context)
         {
             this._RawDataList.Clear();
-            byte b = 0; byte bcc = 0;
+            byte b = 0;
             ProtocolError err = this.DtaBlock.Decode(context);
             if (!err.Success)
             {
@@ -119,10 +119,10 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 // Checksum collection stops before the BCC byte is read, so context.BCC covers the
                 // data up to and including ETX or EOT.
                 context.CalcChecksum = false;  // bcc can be calculated when msgtype is already known.
-                byte bcctmp = context.GetNextByte(_RawDataList);
-                if (bcctmp != context.BCC)
+                byte receivedBCC = context.GetNextByte(_RawDataList);
+                if (receivedBCC != context.BCC)
                 {
-                    return new ProtocolError { Error = Errors.InvalidChecksum, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.RDataMessage_ErrorChecksum, bcctmp, context.BCC) };
+                    return new ProtocolError { Error = Errors.InvalidChecksum, Message = String.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.RDataMessage_ErrorChecksum, receivedBCC, context.BCC) };
                 }
             }
             else

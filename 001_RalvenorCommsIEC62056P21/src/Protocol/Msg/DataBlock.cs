@@ -55,7 +55,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
         protected ProtocolError DecodeReadout(DecodeContext context)
         {
-            byte b = 0x00; byte c = 0x00;
+            byte b = 0x00;
             do
             {
                 DataLine dl = new DataLine(_Progress);
@@ -66,7 +66,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 }
                 b = context.PeekNextByte();
                 // Dataset may be empty at end of data. Should not be added.
-                if (b != (byte)'!')
+                if (b != Characters.EndCh)
                 {
                     this.DatalineList.Add(dl);
 
@@ -89,7 +89,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         }
         protected ProtocolError DecodeProgmode(DecodeContext context)
         {
-            byte b = 0x00; byte c = 0x00;
+            byte b = 0x00;
             do
             {
                 DataLine dl = new DataLine(_Progress);

@@ -55,13 +55,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             
             // Reads up to CR or '!' plus one more byte, which takes in the LF or the char after
             // '!'.
-            context.SetupBuffer(context.IO.Receive(new byte[] { Characters.CR, (byte)'!' }, 1));  // Always two bytes
+            context.SetupBuffer(context.IO.Receive(new byte[] { Characters.CR, Characters.EndCh }, 1));  // Always two bytes
 
             ProtocolError retErr = null;
             // only end of data
             byte b = context.PeekNextByte();
             // A line made of '!' alone is the end of the readout and holds no data sets.
-            if (b == (byte)'!')
+            if (b == Characters.EndCh)
             {
                 return new ProtocolError();
             }
@@ -78,7 +78,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 }
                 this.DatasetList.Add(ds);
                 b = context.PeekNextByte();
-            } while ((b != Characters.CR) && (b != (byte)'!'));
+            } while ((b != Characters.CR) && (b != Characters.EndCh));
             return new ProtocolError();
         }
         /// <summary>

@@ -134,10 +134,10 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // Peeking leaves the byte in the stream, so the "(" or CR that ends the address is not
             // added to the address or to the checksum.
             byte peekedByte = context.PeekNextByte();
-            if ((peekedByte != 0x28) && (peekedByte != 0x0D))
+            if ((peekedByte != Characters.PARO) && (peekedByte != Characters.CR))
             {
                 List<byte> byteListAddress = new List<byte>();
-                while ((peekedByte != 0x28) && (peekedByte != 0x0D))
+                while ((peekedByte != Characters.PARO) && (peekedByte != Characters.CR))
                 {
                     nextByte = context.GetNextByte(_RawDataList);
                     byteListAddress.Add(nextByte);
@@ -159,25 +159,25 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             // A CR right after the address ends the set with no value part; the CR is left for the
             // caller to read.
-            if (peekedByte == 0x0D)
+            if (peekedByte == Characters.CR)
             {
                 return new ProtocolError();
             }
 
             // Reached both with and without an address, so a set may start straight at "(".
             nextByte = context.GetNextByte(_RawDataList);
-            if (nextByte != (byte)0x28)
+            if (nextByte != Characters.PARO)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, (byte)0x28, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, Characters.PARO, nextByte) };
             }
 
             nextByte = context.GetNextByte(_RawDataList);
             // An immediate ")" or "*" leaves _Value unchanged rather than clearing it, so a reused
             // instance keeps the old value.
-            if ((nextByte != 0x29) && (nextByte != 0x2A))
+            if ((nextByte != Characters.PARC) && (nextByte != Characters.STAR))
             {
                 List<byte> byteListValue = new List<byte>();
-                while ((nextByte != 0x29) && (nextByte != 0x2A))
+                while ((nextByte != Characters.PARC) && (nextByte != Characters.STAR))
                 {
                     byteListValue.Add(nextByte);
                     nextByte = context.GetNextByte(_RawDataList);
@@ -196,12 +196,12 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             }
 
             // The unit runs to ")" only; a second "*" becomes part of the unit text.
-            if (nextByte == 0x2A)
+            if (nextByte == Characters.STAR)
             {
                 List<byte> byteListUnit = new List<byte>();
 
                 nextByte = context.GetNextByte(_RawDataList);
-                while (nextByte != 0x29)
+                while (nextByte != Characters.PARC)
                 {                  
                     byteListUnit.Add(nextByte);
                     nextByte = context.GetNextByte(_RawDataList);
@@ -221,9 +221,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             // Only reachable when the value loop stopped on ")"; the unit branch already ends on
             // ")".
-            if (nextByte != 0x29)
+            if (nextByte != Characters.PARC)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, (byte)0x29, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, Characters.PARC, nextByte) };
             }
 
             return new ProtocolError();
@@ -235,15 +235,15 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             // Every byte read here, including the first, counts toward the checksum, unlike the
             // peek used in readout mode.
-            int buffer = context.GetNextByte(_RawDataList);
-            if (buffer != (byte)0x28)
+            int nextByte = context.GetNextByte(_RawDataList);
+            if (nextByte != Characters.PARO)
             {
                 List<byte> byteListAddress = new List<byte>();
 
-                while (buffer != (byte)0x28)
+                while (nextByte != Characters.PARO)
                 {
-                    byteListAddress.Add((byte)buffer);
-                    buffer = context.GetNextByte(_RawDataList);
+                    byteListAddress.Add((byte)nextByte);
+                    nextByte = context.GetNextByte(_RawDataList);
                 }
 
                 string strAddr = System.Text.Encoding.ASCII.GetString(byteListAddress.ToArray());
@@ -259,19 +259,19 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             }
 
             // Always false by the time it is reached, since the loop above only exits on "(".
-            if (buffer != (byte)0x28)
+            if (nextByte != Characters.PARO)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, (byte)0x28, buffer) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, Characters.PARO, nextByte) };
             }
 
-            buffer = context.GetNextByte(_RawDataList);
-            if ((buffer != (byte)0x29) && (buffer != (byte)0x2A))
+            nextByte = context.GetNextByte(_RawDataList);
+            if ((nextByte != Characters.PARC) && (nextByte != Characters.STAR))
             {
                 List<byte> byteListValue = new List<byte>();
-                while ((buffer != (byte)0x29) && (buffer != (byte)0x2A))
+                while ((nextByte != Characters.PARC) && (nextByte != Characters.STAR))
                 {
-                    byteListValue.Add((byte)buffer);
-                    buffer = context.GetNextByte(_RawDataList);
+                    byteListValue.Add((byte)nextByte);
+                    nextByte = context.GetNextByte(_RawDataList);
                 }
 
                 string strValue = System.Text.Encoding.ASCII.GetString(byteListValue.ToArray());
@@ -286,14 +286,14 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 }
             }
 
-            if (buffer == (byte)0x2A)
+            if (nextByte == Characters.STAR)
             {
                 List<byte> byteListUnit = new List<byte>();
-                buffer = context.GetNextByte(_RawDataList);
-                while (buffer != (byte)0x29)
+                nextByte = context.GetNextByte(_RawDataList);
+                while (nextByte != Characters.PARC)
                 {
-                    byteListUnit.Add((byte)buffer);
-                    buffer = context.GetNextByte(_RawDataList);
+                    byteListUnit.Add((byte)nextByte);
+                    nextByte = context.GetNextByte(_RawDataList);
                 }
 
                 string strUnit = System.Text.Encoding.ASCII.GetString(byteListUnit.ToArray());
@@ -308,9 +308,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 }
             }
 
-            if (buffer != (byte)0x29)
+            if (nextByte != Characters.PARC)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, (byte)0x29, buffer) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, Characters.PARC, nextByte) };
             }
 
             return new ProtocolError();
@@ -330,7 +330,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 writeBuffer.AddRange(System.Text.Encoding.ASCII.GetBytes(Address));
             }
 
-            writeBuffer.Add((byte)0x28);
+            writeBuffer.Add(Characters.PARO);
             if (!string.IsNullOrEmpty(Value))
             {
                 writeBuffer.AddRange(System.Text.Encoding.ASCII.GetBytes(Value));
@@ -338,11 +338,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             if (!string.IsNullOrEmpty(Unit))
             {
-                writeBuffer.Add((byte)0x2A);
+                writeBuffer.Add(Characters.STAR);
                 writeBuffer.AddRange(System.Text.Encoding.ASCII.GetBytes(Unit));
             }
 
-            writeBuffer.Add((byte)0x29);
+            writeBuffer.Add(Characters.PARC);
 
             _RawDataList.AddRange(writeBuffer.ToArray());
 

@@ -145,14 +145,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
         public ProtocolError Decode(DecodeContext context)
         {
-            // Receives the whole line up to LF in one go; the arguments are passed to the shown
-            // receive call unchanged.
-            context.SetupBuffer(context.IO.Receive((byte)0x0A, 0));
+            // Receives the whole line up to LF in one go.
+            context.SetupBuffer(context.IO.Receive(Characters.LF, 0));
             _RawDataList.Clear();
             byte nextByte = context.GetNextByte(_RawDataList);
-            if (nextByte != (byte)0x2F)
+            if (nextByte != Characters.StartCh)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, (byte)0x2F, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, Characters.StartCh, nextByte) };
             }
 
             byte[] manufacturerCode = new byte[3];
@@ -198,7 +197,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             nextByte = context.GetNextByte(_RawDataList);
 
-            if (nextByte == (byte)0x5C)
+            if (nextByte == Characters.EscCh)
             {
                 IsEscape = true;
                 nextByte = context.GetNextByte(_RawDataList);
@@ -217,39 +216,39 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             // A CR right after Z or W means an empty identifier, and _Identifier is left as it
             // was.
-            if (nextByte != (byte)0x0D)
+            if (nextByte != Characters.CR)
             {
                 List<byte> identBuffer = new List<byte>();
                 identBuffer.Add(nextByte);
 
                 nextByte = context.GetNextByte(_RawDataList);
-                while (nextByte != (byte)0x0D)
+                while (nextByte != Characters.CR)
                 {
                     identBuffer.Add(nextByte);
                     nextByte = context.GetNextByte(_RawDataList);
                 }
 
-                manu = System.Text.Encoding.ASCII.GetString(identBuffer.ToArray());
-                err = Utilities.CheckIdentifier(IsEscape, manu);
+                string identifier = System.Text.Encoding.ASCII.GetString(identBuffer.ToArray());
+                err = Utilities.CheckIdentifier(IsEscape, identifier);
                 if (err.Error != Errors.Success)
                 {
                     return err;
                 }
                 else
                 {
-                    this._Identifier = manu;
+                    this._Identifier = identifier;
                 }
             }
 
-            if (nextByte != 0x0D)
+            if (nextByte != Characters.CR)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, (byte)0x0D, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, Characters.CR, nextByte) };
             }
 
             nextByte = context.GetNextByte(_RawDataList);
-            if (nextByte != (byte)0x0A)
+            if (nextByte != Characters.LF)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, (byte)0x0A, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Resources.ProtocolError_UnexpectedByte, Characters.LF, nextByte) };
             }
 
             // Example: raw bytes "/ABC5XYZ\r\n" give FullIdentifier "/ABC5XYZ", including the
@@ -263,20 +262,20 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             _RawDataList.Clear();
 
             List<byte> writeBuffer = new List<byte>();
-            writeBuffer.Add((byte)0x2F);
+            writeBuffer.Add(Characters.StartCh);
             writeBuffer.AddRange(System.Text.Encoding.ASCII.GetBytes(Manufacturer));
             writeBuffer.Add((byte)this.Z); 
             if (IsEscape)
             {
-                writeBuffer.Add((byte)0x5C);
+                writeBuffer.Add(Characters.EscCh);
                 writeBuffer.Add((byte)W);
             }
 
             // A null Identifier here causes an exception in GetBytes.
             writeBuffer.AddRange(System.Text.Encoding.ASCII.GetBytes(Identifier));
 
-            writeBuffer.Add((byte)13);
-            writeBuffer.Add((byte)10);
+            writeBuffer.Add(Characters.CR);
+            writeBuffer.Add(Characters.LF);
             _RawDataList.AddRange(writeBuffer.ToArray());
             return writeBuffer.ToArray();
         }

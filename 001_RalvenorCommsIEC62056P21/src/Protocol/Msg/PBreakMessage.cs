@@ -45,13 +45,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // the same buffer is not lost.
             if (context.IsIOStreamEmpty)
             {
-                context.SetupBuffer(context.IO.Receive((byte)0x03, 1));
+                context.SetupBuffer(context.IO.Receive(Characters.ETX, 1));
             }
 
             byte nextByte = context.GetNextByte(_RawDataList);
-            if (nextByte != (byte)0x01)
+            if (nextByte != Characters.SOH)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x01, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.SOH, nextByte) };
             }
 
             // Reset and switched on after SOH, so SOH and any message decoded before are left out
@@ -59,9 +59,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             context.BCC = 0;
             context.CalcChecksum = true;
             nextByte = context.GetNextByte(_RawDataList);
-            if (nextByte != (byte)'B')
+            if (nextByte != Characters.B)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)'B', nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.B, nextByte) };
             }
 
             nextByte = context.GetNextByte(_RawDataList);
@@ -75,9 +75,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // Set before the ETX check, so it stays set even if the ETX check fails.
             context.IsLastDataMessage = true;
             nextByte = context.GetNextByte(_RawDataList);
-            if (nextByte != (byte)0x03)
+            if (nextByte != Characters.ETX)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x03, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.ETX, nextByte) };
             }
 
             // Turned off before reading the BCC byte so that byte is not folded into itself.
@@ -93,10 +93,10 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         public byte[] Encode()
         {
             List<byte> writeBuffer = new List<byte>();
-            writeBuffer.Add((byte)0x01);
-            writeBuffer.Add((byte)'B');
+            writeBuffer.Add(Characters.SOH);
+            writeBuffer.Add(Characters.B);
             writeBuffer.Add((byte)D);
-            writeBuffer.Add((byte)0x03);
+            writeBuffer.Add(Characters.ETX);
             // CalcBCC leaves the leading SOH out of the checksum, as decoding does.
             writeBuffer.Add(Utilities.CalcBCC((byte)0, writeBuffer.ToArray()));
 

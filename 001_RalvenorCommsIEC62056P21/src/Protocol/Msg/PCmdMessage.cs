@@ -130,12 +130,12 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         public ProtocolError Decode(DecodeContext context)
         {
             // Receives until ETX or EOT plus one more byte, which is the BCC.
-            context.SetupBuffer(context.IO.Receive(new byte[] { 0x03, 0x04 }, 1));
+            context.SetupBuffer(context.IO.Receive(new byte[] { Characters.ETX, Characters.EOT }, 1));
             byte nextByte = context.GetNextByte(_RawDataList);
 
-            if (nextByte != (byte)0x01)
+            if (nextByte != Characters.SOH)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x01, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.SOH, nextByte) };
             }
 
             // Reset after SOH, so the checksum starts at C.
@@ -177,7 +177,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             this._RawDataList.Clear();
 
             List<byte> writeBuffer = new List<byte>();
-            writeBuffer.Add((byte)0x01);
+            writeBuffer.Add(Characters.SOH);
             writeBuffer.Add((byte)C);
             writeBuffer.Add((byte)D);
             writeBuffer.AddRange(this.DataMessage.Encode());

@@ -53,7 +53,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         {
             _RawDataList.Clear();
             List<byte> writeBuffer = new List<byte>();
-            writeBuffer.Add((byte)0x02);
+            writeBuffer.Add(Characters.STX);
             writeBuffer.AddRange(DtaSet.Encode());
             if (!string.IsNullOrEmpty(Tag))
             {
@@ -62,11 +62,11 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
 
             if (IsLastBlock)
             {
-                writeBuffer.Add((byte)0x03);
+                writeBuffer.Add(Characters.ETX);
             }
             else
             {
-                writeBuffer.Add((byte)0x04);
+                writeBuffer.Add(Characters.EOT);
             }
 
             _RawDataList.AddRange(writeBuffer.ToArray());
@@ -76,9 +76,9 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         public ProtocolError Decode(DecodeContext context)
         {
             byte nextByte = context.GetNextByte(_RawDataList);
-            if (nextByte != (byte)0x02)
+            if (nextByte != Characters.STX)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x02, nextByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.STX, nextByte) };
             }
 
             // The caller may already have switched the checksum on; setting it again keeps STX
@@ -96,31 +96,30 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // and ETX marks the end.
             if (context.IsLastDataMessage)
             {
-                if (nextByte != (byte)0x03)
+                if (nextByte != Characters.ETX)
                 {
-                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x03, nextByte) };
+                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.ETX, nextByte) };
                 }
             }
             else
             {
-                if ((nextByte != (byte)0x03) &&
-                    (nextByte != (byte)0x04))
+                if ((nextByte != Characters.ETX) &&
+                    (nextByte != Characters.EOT))
                 {
-                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte1, string.Format("{0:X2},{1:X2}", (byte)0x03, (byte)0x04), nextByte) };
+                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte1, string.Format("{0:X2},{1:X2}", Characters.ETX, Characters.EOT), nextByte) };
                 }
-                else if (nextByte == (byte)0x03)
+                else if (nextByte == Characters.ETX)
                 {
                     context.IsLastDataMessage = true;
                 }
             }
 
-            IsLastBlock = (nextByte == (byte)0x03);
+            IsLastBlock = (nextByte == Characters.ETX);
             context.CalcChecksum = false;
-            // Holds the received BCC byte, compared against the computed one.
-            byte calculatedBCC = context.GetNextByte(_RawDataList);
-            if (calculatedBCC != context.BCC)
+            byte receivedBCC = context.GetNextByte(_RawDataList);
+            if (receivedBCC != context.BCC)
             {
-                return new ProtocolError() { Error = Errors.InvalidChecksum, Message = string.Format(Properties.Resources.RDataMessage_ErrorChecksum, calculatedBCC, context.BCC) };
+                return new ProtocolError() { Error = Errors.InvalidChecksum, Message = string.Format(Properties.Resources.RDataMessage_ErrorChecksum, receivedBCC, context.BCC) };
             }
             else
             {

@@ -28,12 +28,12 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
         {
             _RawDataList.Clear();
             List<byte> writeBuffer = new List<byte>();
-            writeBuffer.Add((byte)0x02);
+            writeBuffer.Add(Characters.STX);
             writeBuffer.AddRange(DtaBlock.Encode());
-            writeBuffer.Add((byte)0x21); // !
-            writeBuffer.Add((byte)0x0D); // CR
-            writeBuffer.Add((byte)0x0A); // LF
-            writeBuffer.Add((byte)0x03);
+            writeBuffer.Add(Characters.EndCh);
+            writeBuffer.Add(Characters.CR);
+            writeBuffer.Add(Characters.LF);
+            writeBuffer.Add(Characters.ETX);
             writeBuffer.Add(Utilities.CalcBCC((byte)0, writeBuffer.ToArray()));
             _RawDataList.AddRange(writeBuffer.ToArray());
             return writeBuffer.ToArray();
@@ -46,13 +46,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             // STX is peeked so a readout without STX is handled as having no checksum.
             WithChecksum = false;
             byte peek = context.IO.PeekOneByte();
-            if (peek == (byte)0x02)
+            if (peek == Characters.STX)
             {
                 // The BCC starts at zero, and STX is read before the checksum is switched on, so
                 // STX is left out of it.
                 context.BCC = 0;
                 context.SetupBuffer(new byte[] { context.IO.ReceiveOneByte() });
-                byte nextByte = context.GetNextByte(_RawDataList);
+                context.GetNextByte(_RawDataList);
                 WithChecksum = true;
                 context.CalcChecksum = true;
             }
@@ -65,15 +65,15 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             }
 
             byte actByte = context.GetNextByte(_RawDataList);
-            if (actByte != (byte)0x21)
+            if (actByte != Characters.EndCh)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x21, actByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.EndCh, actByte) };
             }
 
             actByte = context.GetNextByte(_RawDataList);
-            if (actByte != (byte)0x0D)
+            if (actByte != Characters.CR)
             {
-                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x0D, actByte) };
+                return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.CR, actByte) };
             }
 
             // The expected byte count depends on the mode: one LF without a checksum, or LF, ETX
@@ -82,33 +82,33 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
             {
                 context.SetupBuffer(context.IO.Receive(1));
                 actByte = context.GetNextByte(_RawDataList);
-                if (actByte != (byte)0x0A)
+                if (actByte != Characters.LF)
                 {
-                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x0A, actByte) };
+                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.LF, actByte) };
                 }
             }
             else
             {
                 context.SetupBuffer(context.IO.Receive(3));
                 actByte = context.GetNextByte(_RawDataList);
-                if (actByte != (byte)0x0A)
+                if (actByte != Characters.LF)
                 {
-                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x0A, actByte) };
+                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.LF, actByte) };
                 }
 
                 actByte = context.GetNextByte(_RawDataList);
-                if (actByte != (byte)0x03)
+                if (actByte != Characters.ETX)
                 {
-                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)0x03, actByte) };
+                    return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, Characters.ETX, actByte) };
                 }
 
                 // Turned off before reading the BCC so the received checksum is not folded into
                 // itself.
                 context.CalcChecksum = false;
-                byte calculatedBCC = context.GetNextByte(_RawDataList);
-                if (calculatedBCC != context.BCC)
+                byte receivedBCC = context.GetNextByte(_RawDataList);
+                if (receivedBCC != context.BCC)
                 {
-                    return new ProtocolError() { Error = Errors.InvalidChecksum, Message = string.Format(Properties.Resources.RDataMessage_ErrorChecksum, calculatedBCC, context.BCC) };
+                    return new ProtocolError() { Error = Errors.InvalidChecksum, Message = string.Format(Properties.Resources.RDataMessage_ErrorChecksum, receivedBCC, context.BCC) };
                 }
             }
 

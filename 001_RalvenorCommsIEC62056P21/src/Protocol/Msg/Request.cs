@@ -84,20 +84,20 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Msg
                 return new ProtocolError() { Error = Errors.UnexpectedByte, Message = string.Format(Properties.Resources.ProtocolError_UnexpectedByte, (byte)'?', b) };
             }
             //Now all up until '!' is the deviceAddress
-            List<byte> addBytes = new List<byte>();
+            List<byte> addressBytes = new List<byte>();
             // get the device address
             b = context.GetNextByte(_RawDataList);
             // Every byte up to '!' is taken as address, so the frame only ends when '!' arrives or
             // GetNextByte returns something else.
             while (b != (byte)'!')
             {
-                addBytes.Add((byte)b);
+                addressBytes.Add((byte)b);
                 b = context.GetNextByte(_RawDataList);
             }
             // With no address bytes the stored address is left unchanged, not cleared.
-            if (addBytes.Count > 0)
+            if (addressBytes.Count > 0)
             {
-                string deviceAddress = Encoding.ASCII.GetString(addBytes.ToArray());
+                string deviceAddress = Encoding.ASCII.GetString(addressBytes.ToArray());
                 // Unlike the property setter, a bad address is returned as a ProtocolError instead
                 // of thrown, and _DeviceAddress is left as it was.
                 ProtocolError result = Utilities.CheckDeviceAddress(deviceAddress);

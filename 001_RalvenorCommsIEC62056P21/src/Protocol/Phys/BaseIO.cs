@@ -112,14 +112,14 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
 		/// </summary>
 		protected byte[] Convert7ETo8N(byte[] bytes)
 		{
-			byte[] bytes1 = new byte[bytes.Length];
-			for (int n = 0; n < bytes1.Length; n++)
+			byte[] result = new byte[bytes.Length];
+			for (int n = 0; n < result.Length; n++)
 			{
 				byte b = EvenMask[bytes[n]];
-				if (b == 0x80) bytes1[n] = (byte)(bytes[n] | b);
-				else bytes1[n] = (byte)(bytes[n] & b);
+				if (b == 0x80) result[n] = (byte)(bytes[n] | b);
+				else result[n] = (byte)(bytes[n] & b);
 			}
-			return bytes1;
+			return result;
 		}
 		/// <summary>
 		/// Removes the parity bit by keeping the low 7 bits.
@@ -130,12 +130,12 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
 		}
 		protected byte[] Convert8NTo7E(byte[] bytes)
 		{
-			byte[] bytes1 = new byte[bytes.Length];
-			for (int n = 0; n < bytes1.Length; n++)
+			byte[] result = new byte[bytes.Length];
+			for (int n = 0; n < result.Length; n++)
 			{
-				bytes1[n] = (byte)(bytes[n] & 0x7F);
+				result[n] = (byte)(bytes[n] & 0x7F);
 			}
-			return bytes1;
+			return result;
 		}
 
 		/// <summary>

@@ -86,8 +86,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
         {
             //N.B.: Depends on IO.Number Of Datalines (/8N1 /8O1 aso.)
             int numBits = numberOfBytes * 10;  // 1 start, 1 stop, 1 parity
-            double dblRet = ((double)numBits / (double)bitsPsecond) * 1000;
-            return dblRet;
+            return ((double)numBits / bitsPsecond) * 1000;
         }
 
         public void SetParameter(string name, string value)
@@ -322,7 +321,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
         /// <returns></returns>
         public byte[] Receive(byte[] endChars, int charsAfterEnd)
         {
-            int mrkBuf = 0;
+            int traceStartIdx = 0;
             _Port.ReadTimeout = _ReadTimeoutMS;
             List<byte> bytes = new List<byte>();
             byte b = 0;
@@ -343,15 +342,15 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 // ACK (6) and NAK (21) also end the read, so a one-byte acknowledgement reply ends
                 // it even without an end marker. With 8 data bits bit 7 holds the parity, so the
                 // bytes are compared without it.
-                while (!IsEndChar(endChars, Convert8NTo7E(b)) && Convert8NTo7E(b) != 6 && Convert8NTo7E(b) != 21)
+                while (!IsEndChar(endChars, Convert8NTo7E(b)) && Convert8NTo7E(b) != Characters.ACK && Convert8NTo7E(b) != Characters.NAK)
                 {
                     bytes.Add(b);
-                    if (b == 10)
+                    if (b == Characters.LF)
                     {
                         // Progress is posted per line, at each LF (10), so long readouts show up
                         // as they arrive.
-                        PostPg(new PgData(ProgressDoLevel, this.InstanceName, bytes.ToArray(), mrkBuf, bytes.Count - mrkBuf, PgData.Directions.In));
-                        mrkBuf = bytes.Count;
+                        PostPg(new PgData(ProgressDoLevel, this.InstanceName, bytes.ToArray(), traceStartIdx, bytes.Count - traceStartIdx, PgData.Directions.In));
+                        traceStartIdx = bytes.Count;
                     }
                     b = _Port.ReadByte();
                 }
@@ -367,7 +366,7 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
                 }
                 _TimeStampLastRead = TimeStampMS();
                 ret = bytes.ToArray();
-                PostPg(new PgData(ProgressDoLevel, this.InstanceName, ret, mrkBuf, ret.Length - mrkBuf, PgData.Directions.In));
+                PostPg(new PgData(ProgressDoLevel, this.InstanceName, ret, traceStartIdx, ret.Length - traceStartIdx, PgData.Directions.In));
                 if (_Port.DataBits == 8)
                 {
                     ret = Convert8NTo7E(ret);
@@ -398,15 +397,15 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
 
             // The meter needs a reaction time after its last byte before the next request.
             // Example: last read at 1000 ms, 200 ms reaction time, now 1150 ms gives a 50 ms wait.
-            long nowMS = _TimeStampLastRead + _ReactionTimeMS - TimeStampMS();
+            long delay = _TimeStampLastRead + _ReactionTimeMS - TimeStampMS();
             // A negative result means the reaction time has already passed and no wait is needed;
             // a huge value is capped at the reaction time.
-            int toWaitMS = nowMS > int.MaxValue ? _ReactionTimeMS : (int)nowMS;
+            int delayMS = delay > int.MaxValue ? _ReactionTimeMS : (int)delay;
 
-            if (toWaitMS > 0)
+            if (delayMS > 0)
             {
-                PostPg(new PgData(ProgressDoLevel, this.InstanceName, String.Format("Wait {0}ms", toWaitMS), PgData.Directions.None));
-                await Task.Delay(toWaitMS);
+                PostPg(new PgData(ProgressDoLevel, this.InstanceName, String.Format("Wait {0}ms", delayMS), PgData.Directions.None));
+                await Task.Delay(delayMS);
             }
 
             // With HidPassword set, only a masked copy of the frame goes to progress; the real
@@ -449,13 +448,13 @@ namespace Ralvenor.Comms.IEC62056P21.Protocol.Phys
         public int Transmit(byte[] bytes)
         {
             _Port.Purge();
-            long nowMS = _TimeStampLastRead + _ReactionTimeMS - TimeStampMS();
-            int toWaitMS = nowMS > int.MaxValue ? _ReactionTimeMS : (int)nowMS;
+            long delay = _TimeStampLastRead + _ReactionTimeMS - TimeStampMS();
+            int delayMS = delay > int.MaxValue ? _ReactionTimeMS : (int)delay;
 
-            if (toWaitMS > 0)
+            if (delayMS > 0)
             {
-                PostPg(new PgData(ProgressDoLevel, this.InstanceName, String.Format("Wait {0}ms", toWaitMS), PgData.Directions.None));
-                System.Threading.Thread.Sleep(toWaitMS);
+                PostPg(new PgData(ProgressDoLevel, this.InstanceName, String.Format("Wait {0}ms", delayMS), PgData.Directions.None));
+                System.Threading.Thread.Sleep(delayMS);
             }
 
             if (_IOContext.HidPassword)
