@@ -125,11 +125,11 @@ namespace Ralvenor.Comms.IEC62056P21.App
         /// Signs on with the mode control character Y of the context and reads the readout. An open
         /// programming mode session is ended with a break first.
         /// </summary>
-        public RDataMessage Readout(IECAppContext iecClientContext, IProgress<PgData> progress)
+        public RDataMessage Readout(IECAppContext iecContext, IProgress<PgData> progress)
         {
-            return this.Run(iecClientContext, progress, () =>
+            return this.Run(iecContext, progress, () =>
             {
-                IECPTContext pt = iecClientContext.PTContext;
+                IECPTContext pt = iecContext.PTContext;
 
                 if (this._IsProgrammingMode)
                     this.SendBreak(progress);
@@ -196,44 +196,44 @@ namespace Ralvenor.Comms.IEC62056P21.App
         /// <summary>
         /// Format reading: the answer may come in partial blocks, which are joined.
         /// </summary>
-        public ADataMessage R4(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress)
+        public ADataMessage R4(IECAppContext iecContext, string code, string data, IProgress<PgData> progress)
         {
-            return this.Command(iecClientContext, this.EncodeCommand('R', '4', code, data, null, true, progress), false, progress);
+            return this.Command(iecContext, this.EncodeCommand('R', '4', code, data, null, true, progress), false, progress);
         }
 
         /// <summary>
         /// Direct readout of one operand "code()" or of an operand list; the data is not sent.
         /// </summary>
-        public ADataMessage R5(IECAppContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress)
+        public ADataMessage R5(IECAppContext iecContext, string code, string data, string tag, IProgress<PgData> progress)
         {
-            return this.Command(iecClientContext, this.EncodeCommand('R', '5', code, string.Empty, tag, true, progress), true, progress);
+            return this.Command(iecContext, this.EncodeCommand('R', '5', code, string.Empty, tag, true, progress), true, progress);
         }
 
         /// <summary>
         /// Direct block reading "code(data)": the answer may come in partial blocks, which are
         /// joined.
         /// </summary>
-        public ADataMessage R6(IECAppContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress)
+        public ADataMessage R6(IECAppContext iecContext, string code, string data, string tag, IProgress<PgData> progress)
         {
-            return this.Command(iecClientContext, this.EncodeCommand('R', '6', code, data, tag, true, progress), true, progress);
+            return this.Command(iecContext, this.EncodeCommand('R', '6', code, data, tag, true, progress), true, progress);
         }
 
         /// <summary>
         /// Writes the hex data (two characters a byte) to the hex address: "address(data)".
         /// </summary>
-        public ADataMessage W1(IECAppContext iecClientContext, string address, string data, IProgress<PgData> progress)
+        public ADataMessage W1(IECAppContext iecContext, string address, string data, IProgress<PgData> progress)
         {
-            return this.Command(iecClientContext, this.EncodeCommand('W', '1', address, data, null, true, progress), false, progress);
+            return this.Command(iecContext, this.EncodeCommand('W', '1', address, data, null, true, progress), false, progress);
         }
 
-        public ADataMessage W2(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress)
+        public ADataMessage W2(IECAppContext iecContext, string code, string data, IProgress<PgData> progress)
         {
-            return this.Command(iecClientContext, this.EncodeCommand('W', '2', code, data, null, true, progress), false, progress);
+            return this.Command(iecContext, this.EncodeCommand('W', '2', code, data, null, true, progress), false, progress);
         }
 
-        public ADataMessage E2(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress)
+        public ADataMessage E2(IECAppContext iecContext, string code, string data, IProgress<PgData> progress)
         {
-            return this.Command(iecClientContext, this.EncodeCommand('E', '2', code, data, null, true, progress), false, progress);
+            return this.Command(iecContext, this.EncodeCommand('E', '2', code, data, null, true, progress), false, progress);
         }
 
         /// <summary>
@@ -241,10 +241,10 @@ namespace Ralvenor.Comms.IEC62056P21.App
         /// last ends with EOT, and each one must be acknowledged. Returns the first answer that is
         /// no plain acknowledge, else the last one.
         /// </summary>
-        public ADataMessage W4(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress)
+        public ADataMessage W4(IECAppContext iecContext, string code, string data, IProgress<PgData> progress)
         {
             data = data ?? string.Empty;
-            int blockSize = iecClientContext.PTContext.ProtBlockSize > 0 ? iecClientContext.PTContext.ProtBlockSize : Math.Max(1, data.Length);
+            int blockSize = iecContext.PTContext.ProtBlockSize > 0 ? iecContext.PTContext.ProtBlockSize : Math.Max(1, data.Length);
             List<byte[]> frames = new List<byte[]>();
 
             // Example: data "ABCDEFGHIJ" and ProtBlockSize 4 give code(ABCD) EOT, code(EFGH) EOT and
@@ -253,15 +253,15 @@ namespace Ralvenor.Comms.IEC62056P21.App
                 frames.Add(this.EncodeCommand('W', '4', code, data.Substring(done, Math.Min(blockSize, data.Length - done)), null,
                     done + blockSize >= data.Length, progress));
 
-            return this.Run(iecClientContext, progress, () =>
+            return this.Run(iecContext, progress, () =>
             {
-                ADataMessage answer = this.EnsureProgrammingMode(iecClientContext, progress);
+                ADataMessage answer = this.EnsureProgrammingMode(iecContext, progress);
                 if (!this._IsProgrammingMode)
                     return answer;
 
                 foreach (byte[] frame in frames)
                 {
-                    answer = this.Exchange(iecClientContext.PTContext, frame, progress);
+                    answer = this.Exchange(iecContext.PTContext, frame, progress);
                     if (answer.Answer != ADataMessage.AnswerTypes.Acknowledge || answer.GetFirstDatasetOrNull() != null)
                         break;
                 }
@@ -274,9 +274,9 @@ namespace Ralvenor.Comms.IEC62056P21.App
         /// Direct writing "code(data)" or of an operand list, after the W5 password when the
         /// context asks for it.
         /// </summary>
-        public ADataMessage W5(IECAppContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress)
+        public ADataMessage W5(IECAppContext iecContext, string code, string data, string tag, IProgress<PgData> progress)
         {
-            return this.Command(iecClientContext, this.EncodeCommand('W', '5', code, data, tag, true, progress), true, progress);
+            return this.Command(iecContext, this.EncodeCommand('W', '5', code, data, tag, true, progress), true, progress);
         }
 
         #endregion // Commands
@@ -510,7 +510,7 @@ namespace Ralvenor.Comms.IEC62056P21.App
             // Raised only on success: the handlers send commands, which would sign on again.
             if (this.AfterProgrammingModeSetEvent != null)
             {
-                this.AfterProgrammingModeSetEvent(this, new IECAppProgModeEventArgs() { ClientContext = iecContext, Progress = progress });
+                this.AfterProgrammingModeSetEvent(this, new IECAppProgModeEventArgs() { AppContext = iecContext, Progress = progress });
                 // The handlers' commands set the transport up with their own progress.
                 this.SetupPhysicalIO(iecContext, progress);
             }

@@ -8,7 +8,7 @@ namespace Ralvenor.Comms.IEC62056P21.App
     /// </summary>
     public class IECAppProgModeEventArgs : EventArgs
     {
-        public IECAppContext ClientContext { get; set; }
+        public IECAppContext AppContext { get; set; }
         public IProgress<PgData> Progress { get; set; }
     }
 }

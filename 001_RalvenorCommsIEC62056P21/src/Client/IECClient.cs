@@ -202,7 +202,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, address);
             // The "$" prefix is removed only after the lookup, so FindSymbol sees the text exactly
             // as the caller gave it. The prefix is never sent to the meter.
-            if (address.StartsWith("$"))
+            if (address.StartsWith(IECSymFile.ConstAddressIndicator))
                 address = address.Substring(1);
 
             if (symbol != null)
@@ -237,7 +237,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             }
 
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, address);
-            if (address.StartsWith("$"))
+            if (address.StartsWith(IECSymFile.ConstAddressIndicator))
                 address = address.Substring(1);
 
             if (symbol != null)
@@ -258,15 +258,11 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 });
         }
 
-        /// <summary>
-        /// The parameter is named iecClientContext but holds the app-level context built by
-        /// CreateAppContext.
-        /// </summary>
-        private ADataMessage[] R1App(IECAppContext iecClientContext, string address, int count, System.IProgress<PgData> progress)
+        private ADataMessage[] R1App(IECAppContext iecAppContext, string address, int count, System.IProgress<PgData> progress)
         {
-            this.TraceAddressData(iecClientContext, address, count.ToString(), progress);
+            this.TraceAddressData(iecAppContext, address, count.ToString(), progress);
 
-            return this._IECApp.R1(iecClientContext, address, count, progress);
+            return this._IECApp.R1(iecAppContext, address, count, progress);
         }
 
         #endregion // R1
@@ -277,13 +273,13 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         {
             // UserData is set to the SymbolContext in the same step that hooks this handler. That
             // is the object this cast expects to find.
-            IECSymContext symCtx = e.ClientContext.UserData as IECSymContext;
+            IECSymContext symCtx = e.AppContext.UserData as IECSymContext;
 
             if (symCtx.R2AutoLoadFile)
             {
                 // Reads register FF01 with empty data. Its first value names the symbol file to
                 // load.
-                var r2 = this._IECApp.R2(e.ClientContext, "FF01", "", null);
+                var r2 = this._IECApp.R2(e.AppContext, "FF01", "", null);
 
                 string r2Answer = r2.GetFirstValueOrNull();
                 // Answers of four characters or fewer are ignored and no file is loaded. This also
@@ -334,7 +330,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             this._IECApp.AfterProgrammingModeSetEvent -= new System.EventHandler<IECAppProgModeEventArgs>(this.AfterProgrammingModeSetHandler);
 
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null)
@@ -386,7 +382,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             this._IECApp.AfterProgrammingModeSetEvent -= new System.EventHandler<IECAppProgModeEventArgs>(this.AfterProgrammingModeSetHandler);
 
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null)
@@ -430,11 +426,11 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 });
         }
 
-        private ADataMessage R2App(IECAppContext iecClientContext, string address, string data, System.IProgress<PgData> progress)
+        private ADataMessage R2App(IECAppContext iecAppContext, string address, string data, System.IProgress<PgData> progress)
         {
-            this.TraceAddressData(iecClientContext, address, data, progress);
+            this.TraceAddressData(iecAppContext, address, data, progress);
 
-            return this._IECApp.R2(iecClientContext, address, data, progress);
+            return this._IECApp.R2(iecAppContext, address, data, progress);
         }
 
         #endregion // R2
@@ -523,17 +519,17 @@ namespace Ralvenor.Comms.IEC62056P21.Client
 
         #endregion // R6
 
-        delegate ADataMessage IECReadCommand24Delegate(IECAppContext clientContext, string code, string data, System.IProgress<PgData> progress);
-        delegate ADataMessage IECReadCommand56Delegate(IECAppContext clientContext, string code, string data, string tag, System.IProgress<PgData> progress);
+        delegate ADataMessage IECReadCommand24Delegate(IECAppContext iecAppContext, string code, string data, System.IProgress<PgData> progress);
+        delegate ADataMessage IECReadCommand56Delegate(IECAppContext iecAppContext, string code, string data, string tag, System.IProgress<PgData> progress);
 
         /// <summary>
-        /// R4 and R6 share this logic. Only Data symbols are resolved; symbols of any other kind
+        /// Used by R4; R5 and R6 go through CheckAndRead56. Only Data symbols are resolved; symbols of any other kind
         /// fall through and the raw code is sent.
         /// </summary>
         private ADataMessage CheckAndRead24(IECReadCommand24Delegate iecReadCommand, IECClientContext iecClientContext, string code, string data, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null && symbol.SizeKind == SymbolItem.SizeKinds.Data)
@@ -552,7 +548,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         private async Task<ADataMessage> CheckAndRead24Async(IECReadCommand24Delegate iecReadCommand, IECClientContext iecClientContext, string code, string data, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null && symbol.SizeKind == SymbolItem.SizeKinds.Data)
@@ -575,11 +571,11 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 });
         }
 
-        private ADataMessage R24App(IECReadCommand24Delegate iecReadCommand, IECAppContext iecClientContext, string address, string data, System.IProgress<PgData> progress)
+        private ADataMessage R24App(IECReadCommand24Delegate iecReadCommand, IECAppContext iecAppContext, string address, string data, System.IProgress<PgData> progress)
         {
-            this.TraceAddressData(iecClientContext, address, data, progress);
+            this.TraceAddressData(iecAppContext, address, data, progress);
 
-            return iecReadCommand(iecClientContext, address, data, progress);
+            return iecReadCommand(iecAppContext, address, data, progress);
         }
 
 
@@ -589,7 +585,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         private ADataMessage CheckAndRead56(IECReadCommand56Delegate iecReadCommand, IECClientContext iecClientContext, string code, string data, string tag, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null && symbol.SizeKind == SymbolItem.SizeKinds.Data)
@@ -606,7 +602,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         private async Task<ADataMessage> CheckAndRead56Async(IECReadCommand56Delegate iecReadCommand, IECClientContext iecClientContext, string code, string data, string tag, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null && symbol.SizeKind == SymbolItem.SizeKinds.Data)
@@ -629,11 +625,11 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 });
         }
 
-        private ADataMessage R56App(IECReadCommand56Delegate iecReadCommand, IECAppContext iecClientContext, string address, string data, string tag, System.IProgress<PgData> progress)
+        private ADataMessage R56App(IECReadCommand56Delegate iecReadCommand, IECAppContext iecAppContext, string address, string data, string tag, System.IProgress<PgData> progress)
         {
-            this.TraceAddressDataTag(iecClientContext, address, data, tag, progress);
+            this.TraceAddressDataTag(iecAppContext, address, data, tag, progress);
 
-            return iecReadCommand(iecClientContext, address, data, tag, progress);
+            return iecReadCommand(iecAppContext, address, data, tag, progress);
         }
 
         #region W1
@@ -656,7 +652,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
 
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, address);
 
-            if (address.StartsWith("$"))
+            if (address.StartsWith(IECSymFile.ConstAddressIndicator))
                 address = address.Substring(1);
 
             if (symbol != null)
@@ -705,7 +701,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
 
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, address);
 
-            if (address.StartsWith("$"))
+            if (address.StartsWith(IECSymFile.ConstAddressIndicator))
                 address = address.Substring(1);
 
             if (symbol != null)
@@ -740,11 +736,11 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 });
         }
 
-        private ADataMessage W1App(IECAppContext iecClientContext, string address, string data, System.IProgress<PgData> progress)
+        private ADataMessage W1App(IECAppContext iecAppContext, string address, string data, System.IProgress<PgData> progress)
         {
-            this.TraceAddressData(iecClientContext, address, data, progress);
+            this.TraceAddressData(iecAppContext, address, data, progress);
 
-            return this._IECApp.W1(iecClientContext, address, data, progress);
+            return this._IECApp.W1(iecAppContext, address, data, progress);
         }
 
         #endregion // W1
@@ -877,12 +873,12 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             W5,
         }
 
-        delegate ADataMessage IECWriteCommand24Delegate(IECAppContext clientContext, string code, string data, System.IProgress<PgData> progress);
+        delegate ADataMessage IECWriteCommand24Delegate(IECAppContext iecAppContext, string code, string data, System.IProgress<PgData> progress);
 
         private ADataMessage CheckAndWrite24(AppCmds cmd, IECWriteCommand24Delegate iecWriteCommand, IECClientContext iecClientContext, string code, string data, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null)
@@ -928,7 +924,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         private async Task<ADataMessage> CheckAndWrite24Async(AppCmds cmd, IECWriteCommand24Delegate iecWriteCommand, IECClientContext iecClientContext, string code, string data, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null)
@@ -982,7 +978,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 });
         }
 
-        private ADataMessage W24App(AppCmds cmd, IECWriteCommand24Delegate iecWriteCommand, IECAppContext iecClientContext,
+        private ADataMessage W24App(AppCmds cmd, IECWriteCommand24Delegate iecWriteCommand, IECAppContext iecAppContext,
             string address, string data, System.IProgress<PgData> progress)
         {
             // Only W2 fills in data automatically. For C001 and C003 with empty data, the value
@@ -995,12 +991,12 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                     data = IEC.GetDateTimeC003();
             }
 
-            this.TraceAddressData(iecClientContext, address, data, progress);
+            this.TraceAddressData(iecAppContext, address, data, progress);
 
-            return iecWriteCommand(iecClientContext, address, data, progress);
+            return iecWriteCommand(iecAppContext, address, data, progress);
         }
 
-        delegate ADataMessage IECWriteCommand56Delegate(IECAppContext clientContext, string code, string data, string tag, System.IProgress<PgData> progress);
+        delegate ADataMessage IECWriteCommand56Delegate(IECAppContext iecAppContext, string code, string data, string tag, System.IProgress<PgData> progress);
 
         /// <summary>
         /// Same rules as CheckAndWrite24, with the tag passed through.
@@ -1008,7 +1004,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         private ADataMessage CheckAndWrite56(AppCmds cmd, IECWriteCommand56Delegate iecWriteCommand, IECClientContext iecClientContext, string code, string data, string tag, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null)
@@ -1050,7 +1046,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         private async Task<ADataMessage> CheckAndWrite56Async(AppCmds cmd, IECWriteCommand56Delegate iecWriteCommand, IECClientContext iecClientContext, string code, string data, string tag, System.IProgress<PgData> progress)
         {
             SymbolItem symbol = this._SymbolService.FindSymbol(iecClientContext.SymbolContext, code);
-            if (code.StartsWith("$"))
+            if (code.StartsWith(IECSymFile.ConstAddressIndicator))
                 code = code.Substring(1);
 
             if (symbol != null)
@@ -1104,7 +1100,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                 });
         }
 
-        private ADataMessage W56App(AppCmds cmd, IECWriteCommand56Delegate iecWriteCommand, IECAppContext iecClientContext, 
+        private ADataMessage W56App(AppCmds cmd, IECWriteCommand56Delegate iecWriteCommand, IECAppContext iecAppContext, 
             string address, string data, string tag, System.IProgress<PgData> progress)
         {
             // Only W5 fills in data automatically, and only for these three exact addresses with
@@ -1119,9 +1115,9 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                     data = IEC.GetDateTimeEMHNxt4();
             }
 
-            this.TraceAddressDataTag(iecClientContext, address, data, tag, progress);
+            this.TraceAddressDataTag(iecAppContext, address, data, tag, progress);
 
-            return iecWriteCommand(iecClientContext, address, data, tag, progress);
+            return iecWriteCommand(iecAppContext, address, data, tag, progress);
         }
 
         #endregion // W5
@@ -1154,7 +1150,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         /// <summary>
         /// Each non-comment line writes one value. The accepted forms are "addr,data" (a W1 write),
         /// "W1;addr;data", and "CMD:addr:data", with a fourth password field for W5. Processing
-        /// stops at the first line that fails or is not answered with EndOfData. Lines already
+        /// stops at the first line that fails or is not answered with Acknowledge. Lines already
         /// written stay written.
         /// </summary>
         public void DownloadStandard(IECClientContext iecClientContext, string fileName, IProgress<PgData> progress,
@@ -1167,7 +1163,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             string[] strArrLine = new string[0];
             string address = "";
             string data = "";
-            bool r = false;
+            bool isSemicolonW1 = false;
 
             ADataMessage ans = null;
 
@@ -1182,7 +1178,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
 
                         nrLine++;
 
-                        r = false;
+                        isSemicolonW1 = false;
 
                         // Remove all blank characters
                         strLine = strLine.Replace(" ", "");
@@ -1222,13 +1218,13 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                                     if (strArrLine.Length > 2)
                                     {
                                         cmd = FileTransferCommands.W1;
-                                        r = true;
+                                        isSemicolonW1 = true;
                                         address = strArrLine[1];
                                         data = strArrLine[2];
                                     }
                                 }
 
-                                if (!r)
+                                if (!isSemicolonW1)
                                 {
                                     strArrLine = strLine.Split(new char[] { ':' });
                                     // A W5 address with a medium prefix ("1-0:0.9.129*255") holds a ':' itself.
@@ -1278,7 +1274,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                             if (!rex.IsMatch(address))
                             {
                                 // Is real address?!
-                                address = "$" + address;
+                                address = IECSymFile.ConstAddressIndicator + address;
                             }
 
                             switch (cmd)
@@ -1386,7 +1382,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                                         nrLine, fileName));
                             }
 
-                            // Anything other than EndOfData counts as failure and ends the
+                            // Anything other than Acknowledge counts as failure and ends the
                             // transfer at this line.
                             if (ans.Answer != ADataMessage.AnswerTypes.Acknowledge)
                                 throw new System.ApplicationException(string.Format("Error code '{0}' received at line {1} ({2})",
@@ -1416,7 +1412,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             string[] strArrLine = new string[0];
             string address = "";
             string data = "";
-            bool r = false;
+            bool isSemicolonW1 = false;
 
             ADataMessage ans = null;
 
@@ -1431,7 +1427,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
 
                         nrLine++;
 
-                        r = false;
+                        isSemicolonW1 = false;
 
                         // Remove all blank characters
                         strLine = strLine.Replace(" ", "");
@@ -1465,13 +1461,13 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                                     if (strArrLine.Length > 2)
                                     {
                                         cmd = FileTransferCommands.W1;
-                                        r = true;
+                                        isSemicolonW1 = true;
                                         address = strArrLine[1];
                                         data = strArrLine[2];
                                     }
                                 }
 
-                                if (!r)
+                                if (!isSemicolonW1)
                                 {
                                     strArrLine = strLine.Split(new char[] { ':' });
                                     // A W5 address with a medium prefix ("1-0:0.9.129*255") holds a ':' itself.
@@ -1516,7 +1512,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                             if (!rex.IsMatch(address))
                             {
                                 // Is real address?!
-                                address = "$" + address;
+                                address = IECSymFile.ConstAddressIndicator + address;
                             }
 
                             switch (cmd)
@@ -1735,7 +1731,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         }
 
         /// <summary>
-        /// Sends every part in order. On the first part without EndOfData it closes communication
+        /// Sends every part in order. On the first part without Acknowledge it closes communication
         /// with an error and restarts from the first part. At least one attempt is made even when
         /// tryMax is 0 or less. The last answer is returned, successful or not.
         /// </summary>
@@ -1941,12 +1937,12 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             if (symbol != null)
                 address = symbol.Address;
 
-            if (address.StartsWith("$"))
+            if (address.StartsWith(IECSymFile.ConstAddressIndicator))
                 address = address.Substring(1);
 
             // The address is checked before the file is created or overwritten.
-            int i = -1;
-            if (!System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out i))
+            int addr = -1;
+            if (!System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out addr))
                 throw new IECClientException(string.Format(Ralvenor.Comms.IEC62056P21.Properties.Resources.IECClientSym_ErrorDumpAddress,
                     address, count, 0, int.MaxValue.ToString("X")));
 
@@ -1954,7 +1950,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             {
                 // The address is parsed as hex with the invariant culture. Example: "1A00" becomes
                 // 6656.
-                if (System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out i))
+                if (System.Int32.TryParse(address, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out addr))
                 {
                     int bytesDone = 0;
                     int bytesToDo = 0;
@@ -1967,29 +1963,29 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         bytesToDo = System.Math.Min(iecClientContext.PTContext.FrameSize, count - bytesDone);
 
                         // Addresses below 0x10000 are sent as 4 hex digits, higher ones as 8.
-                        ADataMessage[] result = this.R1(iecClientContext, i < 0x10000 ? i.ToString("X4") : i.ToString("X8"), bytesToDo, progress);
+                        ADataMessage[] result = this.R1(iecClientContext, addr < 0x10000 ? addr.ToString("X4") : addr.ToString("X8"), bytesToDo, progress);
 
-                        // _tn follows the address of each data set. Two hex characters are one
+                        // setAddress follows the address of each data set. Two hex characters are one
                         // byte; example: "A1B2C3D4" moves it on by 4.
-                        int _tn = i;
-                        foreach (ADataMessage R in result)
+                        int setAddress = addr;
+                        foreach (ADataMessage answer in result)
                         {
-                            foreach (DataLine line in R.DtaBlock.DatalineList)
+                            foreach (DataLine line in answer.DtaBlock.DatalineList)
                             {
                                 foreach (DataSet set in line.DatasetList)
                                 {
                                     string hexformat = "X4";
-                                    if (_tn > 65535)
+                                    if (setAddress > 65535)
                                         hexformat = "X8";
 
                                     if (format == DumpFormats.W1dpADDRdpDATA)
-                                        writer.WriteLine("W1:{0}:{1}", _tn.ToString(hexformat), set.Value);
+                                        writer.WriteLine("W1:{0}:{1}", setAddress.ToString(hexformat), set.Value);
                                     else if (format == DumpFormats.W1scADDRscDATA)
-                                        writer.WriteLine("W1;{0};{1}", _tn.ToString(hexformat), set.Value);
+                                        writer.WriteLine("W1;{0};{1}", setAddress.ToString(hexformat), set.Value);
                                     else if (format == DumpFormats.ADDRdpDATA)
-                                        writer.WriteLine("{0}:{1}", _tn.ToString(hexformat), set.Value);
+                                        writer.WriteLine("{0}:{1}", setAddress.ToString(hexformat), set.Value);
 
-                                    _tn = _tn + (set.Value.Length / 2);
+                                    setAddress = setAddress + (set.Value.Length / 2);
                                 }
                             }
                         }
@@ -1997,7 +1993,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         // The position moves on by the amount requested, not by the amount
                         // returned, so a short answer does not shift the next chunk.
                         bytesDone += bytesToDo;
-                        i += bytesToDo;
+                        addr += bytesToDo;
                     }
                 }
             }
@@ -2022,7 +2018,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
             if (symbol != null)
                 address = symbol.Address;
 
-            if (address.StartsWith("$"))
+            if (address.StartsWith(IECSymFile.ConstAddressIndicator))
                 address = address.Substring(1);
 
             int addr = -1;
@@ -2046,26 +2042,26 @@ namespace Ralvenor.Comms.IEC62056P21.Client
 
                         ADataMessage[] result = await R1Async(iecClientContext, addr < 0x10000 ? addr.ToString("X4") : addr.ToString("X8"), bytesToRead, progress);
 
-                        int _tn = addr;
-                        foreach (ADataMessage R in result)
+                        int setAddress = addr;
+                        foreach (ADataMessage answer in result)
                         {
-                            foreach (DataLine line in R.DtaBlock.DatalineList)
+                            foreach (DataLine line in answer.DtaBlock.DatalineList)
                             {
                                 foreach (DataSet set in line.DatasetList)
                                 {
                                     string hexformat = "X4";
-                                    if (_tn > 65535)
+                                    if (setAddress > 65535)
                                         hexformat = "X8";
 
                                     if (format == DumpFormats.W1dpADDRdpDATA)
-                                        writer.WriteLine("W1:{0}:{1}", _tn.ToString(hexformat), set.Value);
+                                        writer.WriteLine("W1:{0}:{1}", setAddress.ToString(hexformat), set.Value);
                                     else if (format == DumpFormats.W1scADDRscDATA)
-                                        writer.WriteLine("W1;{0};{1}", _tn.ToString(hexformat), set.Value);
+                                        writer.WriteLine("W1;{0};{1}", setAddress.ToString(hexformat), set.Value);
                                     else if (format == DumpFormats.ADDRdpDATA)
-                                        writer.WriteLine("{0}:{1}", _tn.ToString(hexformat), set.Value);
+                                        writer.WriteLine("{0}:{1}", setAddress.ToString(hexformat), set.Value);
 
 
-                                    _tn = _tn + (set.Value.Length / 2);
+                                    setAddress = setAddress + (set.Value.Length / 2);
                                 }
                             }
                         }
@@ -2096,9 +2092,9 @@ namespace Ralvenor.Comms.IEC62056P21.Client
         private string ValidateAddress(string s)
         {
             string strMsg = string.Empty;
-            int icnt = 0;
+            int colonCount = 0;
 
-            if (!string.IsNullOrEmpty(s) && !string.IsNullOrEmpty(s))
+            if (!string.IsNullOrEmpty(s))
             {
                 foreach (char c in s)
                 {
@@ -2107,7 +2103,7 @@ namespace Ralvenor.Comms.IEC62056P21.Client
                         if (c == ':')
                         {
                             // The first colon passes; the second one is rejected.
-                            if (icnt++ > 0)
+                            if (colonCount++ > 0)
                             {
                                 strMsg = Ralvenor.Comms.IEC62056P21.Properties.Resources.IECClientSym_AddressCheckMultipleDP;
                                 break;

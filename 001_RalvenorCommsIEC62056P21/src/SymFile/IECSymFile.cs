@@ -161,9 +161,7 @@ namespace Ralvenor.Comms.IEC62056P21.SymFile
         /// </summary>
         public List<SymbolItem> LoadSymbolList(string symbolFilePathName)
         {
-            bool ok =  LoadSymbolFile(symbolFilePathName);
-
-            if (ok)
+            if (LoadSymbolFile(symbolFilePathName))
                 return LastLoadedSymbolList;
             else
                 return null;

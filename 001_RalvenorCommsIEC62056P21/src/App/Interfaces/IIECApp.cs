@@ -29,11 +29,11 @@ namespace Ralvenor.Comms.IEC62056P21.App.Interfaces
         /// <summary>
         /// Read readout the data from the device on the serial port
         /// </summary>
-        /// <param name="iecClientContext">clientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <returns>
         ///     RspMsg
         /// </returns>
-        RDataMessage Readout(IECAppContext iecClientContext, IProgress<PgData> progress);
+        RDataMessage Readout(IECAppContext iecContext, IProgress<PgData> progress);
         /// <summary>
         /// Block oriented reading
         /// </summary>
@@ -52,7 +52,7 @@ namespace Ralvenor.Comms.IEC62056P21.App.Interfaces
         /// <summary>
         /// Format reading
         /// </summary>
-        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <param name="code">Comma-separated list of character operand specifications
         /// <para>
         /// e.g.: 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T
@@ -64,65 +64,72 @@ namespace Ralvenor.Comms.IEC62056P21.App.Interfaces
         /// </para>
         /// </param>
         /// <returns></returns>
-        ADataMessage R4(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress);
+        ADataMessage R4(IECAppContext iecContext, string code, string data, IProgress<PgData> progress);
         /// <summary>
         /// Direct readout of multiple Operands
         /// </summary>
-        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>
         /// <param name="data">Ignored</param>
         /// <param name="tag">tag e.g. W5</param>
         /// <returns></returns>
-        ADataMessage R5(IECAppContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
+        ADataMessage R5(IECAppContext iecContext, string code, string data, string tag, IProgress<PgData> progress);
         /// <summary>
         /// Direct block reading
         /// </summary>
-        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <param name="code">addresses</param>
         /// <param name="data">byte count</param>
         /// <param name="tag">R6</param>
         /// <param name="progress"></param>
         /// <returns></returns>
-        ADataMessage R6(IECAppContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
+        ADataMessage R6(IECAppContext iecContext, string code, string data, string tag, IProgress<PgData> progress);
         /// <summary>
         /// Block oriented writing
         /// </summary>
-        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <param name="address">symol address with bytecount e.g 0x15555 A  or 0x15555 04</param>
         /// <param name="data">string bytes to write e.g. 305 316 426 403</param>
         /// <param name="progress"></param>
         /// <returns></returns>
-        ADataMessage W1(IECAppContext iecClientContext, string address, string data, IProgress<PgData> progress);
+        ADataMessage W1(IECAppContext iecContext, string address, string data, IProgress<PgData> progress);
         /// <summary>
         /// Object oriented writing
         /// </summary>
-        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <param name="code">single code e.g 0.0.1.29.4.201</param>
         /// <param name="data">data to write e,g 30 or 68B2E2B3B3B8B2B2E2A4AAB3BDEBBAA0 or "" or !</param>
         /// <param name="progress"></param>
         /// <returns></returns>
-        ADataMessage W2(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress);
+        ADataMessage W2(IECAppContext iecContext, string code, string data, IProgress<PgData> progress);
         /// <summary>
         /// Execute Command
         /// </summary>
-        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <param name="code">single code e.g 0.0.1.29.4.201</param>
         /// <param name="data">data to execute e,g 30 or 68B2E2B3B3B8B2B2E2A4AAB3BDEBBAA0 or "" or !</param>
         /// <param name="progress"></param>
         /// <returns></returns>
-        ADataMessage E2(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress);
-        /// <summary>  /// Format Oriented writing ///  /// </summary> /// <param name="iecClientContext">iecClientContext: [in]</param> /// <param name="code">format line visible codes [W5 or W2]: e.g. (0.0.162.13.0.255)</param> /// <param name="data">format line data: e.g. (X(1,20,+)),X(1,40,-),$(1,50,+),T(96,30,+)) or ./-1234 or ""</param> /// <param name="progress">display progress</param> /// <returns></returns>
-        ADataMessage W4(IECAppContext iecClientContext, string code, string data, IProgress<PgData> progress);
+        ADataMessage E2(IECAppContext iecContext, string code, string data, IProgress<PgData> progress);
+        /// <summary>
+        /// Format Oriented writing
+        /// </summary>
+        /// <param name="iecContext">iecContext: [in]</param>
+        /// <param name="code">format line visible codes [W5 or W2]: e.g. (0.0.162.13.0.255)</param>
+        /// <param name="data">format line data: e.g. (X(1,20,+)),X(1,40,-),$(1,50,+),T(96,30,+)) or ./-1234 or ""</param>
+        /// <param name="progress">display progress</param>
+        /// <returns></returns>
+        ADataMessage W4(IECAppContext iecContext, string code, string data, IProgress<PgData> progress);
         /// <summary>
         /// Direct writing of multiple Operands
         /// </summary>
-        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="iecContext">iecContext: [in]</param>
         /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>
         /// <param name="data">Comma-separated list of ASCII-HEX encoded data strings in round brackets without spaces e.g (305), (316), (426), (403)</param>
         /// <param name="tag">tag e.g. W5</param>
         /// <param name="progress"></param>
         /// <returns></returns>
-        ADataMessage W5(IECAppContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
+        ADataMessage W5(IECAppContext iecContext, string code, string data, string tag, IProgress<PgData> progress);
         /// <summary>
         /// Mode E : Programming Mode
         /// </summary>

@@ -100,17 +100,47 @@ namespace Ralvenor.Comms.IEC62056P21.Client.Interfaces
         /// </para></param>
         /// <returns></returns>
         Task<ADataMessage> R4Async(IECClientContext iecClientContext, string code, string data, IProgress<PgData> progress);
-        /// <summary>  ///     /// Direct readout of multiple Operands  ///     /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>  /// <param name="data">Ignored</param>  /// <param name="tag">tag e.g. W5</param>  /// <returns></returns> 
+        /// <summary>
+        /// Direct readout of multiple Operands
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>
+        /// <param name="data">Ignored</param>
+        /// <param name="tag">tag e.g. W5</param>
+        /// <returns></returns>
         ADataMessage R5(IECClientContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
-        /// <summary>  ///     /// Direct readout of multiple Operands  /// Async  /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>  /// <param name="data">Ignored</param>  /// <param name="tag">tag e.g. W5</param>  /// <returns></returns> 
+        /// <summary>
+        /// Direct readout of multiple Operands
+        /// Async
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>
+        /// <param name="data">Ignored</param>
+        /// <param name="tag">tag e.g. W5</param>
+        /// <returns></returns>
         Task<ADataMessage> R5Async(IECClientContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
-        /// <summary>  ///     /// Direct block reading  ///     /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="code">addresses</param>  /// <param name="data">byte count</param>  /// <param name="tag">R6</param>  /// <param name="progress"></param>  /// <returns></returns> 
+        /// <summary>
+        /// Direct block reading
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="code">addresses</param>
+        /// <param name="data">byte count</param>
+        /// <param name="tag">R6</param>
+        /// <param name="progress"></param>
+        /// <returns></returns>
         ADataMessage R6(IECClientContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
         /// <summary>
         /// Async form of R6, with the same parameter meanings.
         /// </summary>
         Task<ADataMessage> R6Async(IECClientContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
-        /// <summary>  ///     /// Block oriented writing  ///     /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="address">symol address with bytecount e.g 0x15555 A  or 0x15555 04</param>  /// <param name="data">string bytes to write e.g. 305 316 426 403</param>  /// <param name="progress"></param>  /// <returns></returns> 
+        /// <summary>
+        /// Block oriented writing
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="address">symol address with bytecount e.g 0x15555 A  or 0x15555 04</param>
+        /// <param name="data">string bytes to write e.g. 305 316 426 403</param>
+        /// <param name="progress"></param>
+        /// <returns></returns>
         ADataMessage W1(IECClientContext iecClientContext, string address, string data, IProgress<PgData> progress);
         /// <summary>
         /// Block oriented writing async
@@ -121,13 +151,27 @@ namespace Ralvenor.Comms.IEC62056P21.Client.Interfaces
         /// <param name="progress"></param>
         /// <returns></returns>
         Task<ADataMessage> W1Async(IECClientContext iecClientContext, string address, string data, IProgress<PgData> progress);
-        /// <summary>  ///     /// Object oriented writing  ///     /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="code">single code e.g 0.0.1.29.4.201</param>  /// <param name="data">data to write e,g 30 or 68B2E2B3B3B8B2B2E2A4AAB3BDEBBAA0 or "" or !</param>  /// <param name="progress"></param>  /// <returns></returns> 
+        /// <summary>
+        /// Object oriented writing
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="code">single code e.g 0.0.1.29.4.201</param>
+        /// <param name="data">data to write e,g 30 or 68B2E2B3B3B8B2B2E2A4AAB3BDEBBAA0 or "" or !</param>
+        /// <param name="progress"></param>
+        /// <returns></returns>
         ADataMessage W2(IECClientContext iecClientContext, string code, string data, IProgress<PgData> progress);
         /// <summary>
         /// Async form of W2, with the same parameter meanings.
         /// </summary>
         Task<ADataMessage> W2Async(IECClientContext iecClientContext, string code, string data, IProgress<PgData> progress);
-        /// <summary>  ///     ///  Operand oriented execution of command  ///     /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="code">single code e.g 0.0.1.29.4.201</param>  /// <param name="data">data to execute e,g 30 or 68B2E2B3B3B8B2B2E2A4AAB3BDEBBAA0 or "" or !</param>  /// <param name="progress"></param>  /// <returns></returns> 
+        /// <summary>
+        /// Operand oriented execution of command
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="code">single code e.g 0.0.1.29.4.201</param>
+        /// <param name="data">data to execute e,g 30 or 68B2E2B3B3B8B2B2E2A4AAB3BDEBBAA0 or "" or !</param>
+        /// <param name="progress"></param>
+        /// <returns></returns>
         ADataMessage E2(IECClientContext iecClientContext, string code, string data, IProgress<PgData> progress);
         /// <summary>
         /// Operand oriented execution of command : async
@@ -138,13 +182,28 @@ namespace Ralvenor.Comms.IEC62056P21.Client.Interfaces
         /// <param name="progress"></param>
         /// <returns></returns>
         Task<ADataMessage> E2Async(IECClientContext iecClientContext, string code, string data, IProgress<PgData> progress);
-        /// <summary>  ///     /// Format Oriented writing  ///     /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="code">format line visible codes [W5 or W2]: e.g. (0.0.162.13.0.255)</param>  /// <param name="data">format line data: e.g. (X(1,20,+)),X(1,40,-),$(1,50,+),T(96,30,+)) or ./-1234 or ""</param>  /// <param name="progress">display progress</param>  /// <returns></returns> 
+        /// <summary>
+        /// Format Oriented writing
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="code">format line visible codes [W5 or W2]: e.g. (0.0.162.13.0.255)</param>
+        /// <param name="data">format line data: e.g. (X(1,20,+)),X(1,40,-),$(1,50,+),T(96,30,+)) or ./-1234 or ""</param>
+        /// <param name="progress">display progress</param>
+        /// <returns></returns>
         ADataMessage W4(IECClientContext iecClientContext, string code, string data, IProgress<PgData> progress);
         /// <summary>
         /// Async form of W4, with the same parameter meanings.
         /// </summary>
         Task<ADataMessage> W4Async(IECClientContext iecClientContext, string code, string data, IProgress<PgData> progress);
-        /// <summary>  ///     /// Direct writing of multiple Operands  ///     /// </summary>  /// <param name="iecClientContext">iecClientContext: [in]</param>  /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>  /// <param name="data">Comma-separated list of ASCII-HEX encoded data strings in round brackets without spaces e.g (305), (316), (426), (403)</param>  /// <param name="tag">tag e.g. W5</param>  /// <param name="progress"></param>  /// <returns></returns> 
+        /// <summary>
+        /// Direct writing of multiple Operands
+        /// </summary>
+        /// <param name="iecClientContext">iecClientContext: [in]</param>
+        /// <param name="code">list of codes e.g. 0.0.0.0),(0.0.96.128.2.14),(0.0.96.128.2.15):T</param>
+        /// <param name="data">Comma-separated list of ASCII-HEX encoded data strings in round brackets without spaces e.g (305), (316), (426), (403)</param>
+        /// <param name="tag">tag e.g. W5</param>
+        /// <param name="progress"></param>
+        /// <returns></returns>
         ADataMessage W5(IECClientContext iecClientContext, string code, string data, string tag, IProgress<PgData> progress);
         /// <summary>
         /// Async form of W5, with the same parameter meanings.
