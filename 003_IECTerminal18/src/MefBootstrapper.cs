@@ -162,8 +162,8 @@ namespace IECTerminal18
                      Settings.Default.AppLogFileName = Settings.Default.AppLogFileNameDefault;
                 }
 
-                IIECTracer logFileObs = IoC.Get<IIECTracer>();
-                logFileObs.Setup(
+                IIECTracer tracer = IoC.Get<IIECTracer>();
+                tracer.Setup(
                 Settings.Default.AppLogFolder,
                 Settings.Default.AppLogFileName,
                 Settings.Default.AppLogLevelGUI,

@@ -87,16 +87,16 @@ namespace IECTerminal18
                 DriverFTDIWrapper.ReloadDeviceInfoList();
 
                 // Let's check if the founded SerialPorts are built on USB devices
-                foreach(DriverFTDIWrapper.FTDeviceInfoListItem ii in DriverFTDIWrapper.DeviceInfoList)
+                foreach(DriverFTDIWrapper.FTDeviceInfoListItem deviceInfo in DriverFTDIWrapper.DeviceInfoList)
                 {
-                   IntPtr ftd = IntPtr.Zero;
+                   IntPtr handle = IntPtr.Zero;
                    int comId = 0;
                    try
                    {
                       // open by serial number
-                      ftd = DriverFTDIWrapper.OpenEx(1u, ii.SerialNumber);
-                      comId = DriverFTDIWrapper.GetComPortNumber(ftd);
-                      ii.ID = (uint)comId;
+                      handle = DriverFTDIWrapper.OpenEx(1u, deviceInfo.SerialNumber);
+                      comId = DriverFTDIWrapper.GetComPortNumber(handle);
+                      deviceInfo.ID = (uint)comId;
                       if (comId > 0)
                       {
                          //
@@ -106,8 +106,8 @@ namespace IECTerminal18
                          ports.Add(
                              new SerialItem()
                              {
-                                PortName = string.Format("S.{0}", ii.SerialNumber),
-                                Description = ii.Description,
+                                PortName = string.Format("S.{0}", deviceInfo.SerialNumber),
+                                Description = deviceInfo.Description,
                                 SerialNumber = comId.ToString()
                              }
                          );
@@ -117,8 +117,8 @@ namespace IECTerminal18
                          ports.Add(
                              new SerialItem()
                              {
-                                PortName = string.Format("S.{0}", ii.SerialNumber),
-                                Description = ii.Description,
+                                PortName = string.Format("S.{0}", deviceInfo.SerialNumber),
+                                Description = deviceInfo.Description,
                                 SerialNumber = string.Empty
                              }
                          );
@@ -130,9 +130,9 @@ namespace IECTerminal18
                    }
                    finally
                    {
-                      if (ftd != IntPtr.Zero)
+                      if (handle != IntPtr.Zero)
                       {
-                         DriverFTDIWrapper.Close(ftd);
+                         DriverFTDIWrapper.Close(handle);
                       }
                    }
                 }

@@ -42,11 +42,11 @@ namespace IECTerminal18.Printing
         //
         // Convert a value in hundredths of an inch in device indenpendent pixel (1/96 inch per pixel) 
         //
-        private static double ConvertToPx(double inch)
+        private static double ConvertToPx(double hundredthsOfInch)
         {
             // Hundredths of an inch times 96/100 gives DIPs, e.g. A4 at 827 x 1169 gives about
             // 793.9 x 1122.2.
-            return (inch) * (0.96) ;
+            return (hundredthsOfInch) * (0.96) ;
         }
     }
 }

@@ -10,6 +10,7 @@ using Ralvenor.Comms.IEC62056P21.Client;
 using Ralvenor.Comms.IEC62056P21.Client.Interfaces;
 using Ralvenor.Comms.IEC62056P21.Client.Models;
 using Ralvenor.Comms.IEC62056P21.Interfaces;
+using Ralvenor.Comms.IEC62056P21.Protocol;
 using Ralvenor.Comms.IEC62056P21.Protocol.Msg;
 using Ralvenor.Comms.IEC62056P21.Script.Interfaces;
 using Ralvenor.Comms.IEC62056P21.SymFile;
@@ -514,7 +515,7 @@ namespace IECTerminal18.Services
                     Tracer.Trace((int)ITraceLevels.L1_INFO, Tracer.CreateMessage(_AppStatus.SourceName, description));
                     // W4 is the only single command given a block size, and it forces mode Y '1'
                     // with the caller's blocksize instead of the frame-size setting.
-                    IECPTContext ptContext = SetupPTContext('1', blocksize, sendBreakAtEnd); // ModeY is always '1' with W4
+                    IECPTContext ptContext = SetupPTContext(Characters.MODE_CTRL_PROGMODE, blocksize, sendBreakAtEnd); // ModeY is always '1' with W4
                     IECServiceProgress<PgData, IProgress<PgData>> subProgress = new IECServiceProgress<PgData, IProgress<PgData>>(OnIECServiceProgress, progress);
                     _Recorder.RecordW4(description, ptContext, code, data);
 
@@ -618,7 +619,7 @@ namespace IECTerminal18.Services
                         Tracer.Trace((int)ITraceLevels.L1_INFO, Tracer.CreateMessage(_AppStatus.SourceName, description));
                         // The block size comes from the frame-size setting, the same value the
                         // context also stores as FrameSize.
-                        IECPTContext ptContext = SetupPTContext('1', Properties.Settings.Default.ProtFrameSize, false); // use ModeY = 1, hard wired to use block transfer!
+                        IECPTContext ptContext = SetupPTContext(Characters.MODE_CTRL_PROGMODE, Properties.Settings.Default.ProtFrameSize, false); // use ModeY = 1, hard wired to use block transfer!
                         IECServiceProgress<PgData, IProgress<PgData>> subProgress = new IECServiceProgress<PgData, IProgress<PgData>>(OnIECServiceProgress, progress);
                         _Client.Dump(new IECClientContext
                         {
@@ -667,7 +668,7 @@ namespace IECTerminal18.Services
                 {
                     _AppStatus.UpdateState(AppStates.Processing);
                     Tracer.Trace((int)ITraceLevels.L1_INFO, Tracer.CreateMessage(_AppStatus.SourceName, description));
-                    IECPTContext ptContext = SetupPTContext('1', Properties.Settings.Default.ProtFrameSize, false); // use ModeY = 1, hard wired to use block transfer!
+                    IECPTContext ptContext = SetupPTContext(Characters.MODE_CTRL_PROGMODE, Properties.Settings.Default.ProtFrameSize, false); // use ModeY = 1, hard wired to use block transfer!
                     IECServiceProgress<PgData, IProgress<PgData>> subProgress = new IECServiceProgress<PgData, IProgress<PgData>>(OnIECServiceProgress, progress);
                     _Client.DownloadVader(new IECClientContext
                     {
@@ -715,7 +716,7 @@ namespace IECTerminal18.Services
                 {
                     _AppStatus.UpdateState(AppStates.Processing);
                     Tracer.Trace((int)ITraceLevels.L1_INFO, Tracer.CreateMessage(_AppStatus.SourceName, description));
-                    IECPTContext ptContext = SetupPTContext('1', Properties.Settings.Default.ProtFrameSize, false); // use ModeY = 1, hard wired to use block transfer!
+                    IECPTContext ptContext = SetupPTContext(Characters.MODE_CTRL_PROGMODE, Properties.Settings.Default.ProtFrameSize, false); // use ModeY = 1, hard wired to use block transfer!
                     IECServiceProgress<PgData, IProgress<PgData>> subProgress = new IECServiceProgress<PgData, IProgress<PgData>>(OnIECServiceProgress, progress);
                     _Client.DownloadStandard(new IECClientContext
                     {
@@ -778,7 +779,7 @@ namespace IECTerminal18.Services
                     Tracer.Trace((int)ITraceLevels.L1_INFO, Tracer.CreateMessage(_AppStatus.SourceName, description));
                     // The script engine gets the client and a full context, so the commands it
                     // issues share this connection.
-                    IECPTContext ptContext = SetupPTContext('0', Properties.Settings.Default.ProtFrameSize, false); // use ModeY = '0'
+                    IECPTContext ptContext = SetupPTContext(Characters.MODE_CTRL_DATAREADOUT, Properties.Settings.Default.ProtFrameSize, false); // use ModeY = '0'
                     IECServiceProgress<PgData, IProgress<PgData>> subProgress = new IECServiceProgress<PgData, IProgress<PgData>>(OnIECServiceProgress, progress);
 
                     _Script.Execute(_Client, new IECClientContext
@@ -865,10 +866,10 @@ namespace IECTerminal18.Services
             {
                 // A byte-array value is traced as a hex dump with its direction and timestamp. Any
                 // other value, or no value, falls back to the text message.
-                byte[] hereData;
-                if ((hereData = progress.Value as byte[]) != null)
+                byte[] bytes;
+                if ((bytes = progress.Value as byte[]) != null)
                 {
-                    Tracer.Trace(Tracer.CreateHexMessage(progress.Level, progress.Source, hereData, progress.Timestamp, progress.Direction));
+                    Tracer.Trace(Tracer.CreateHexMessage(progress.Level, progress.Source, bytes, progress.Timestamp, progress.Direction));
                     return;
                 }
             }
@@ -970,7 +971,7 @@ namespace IECTerminal18.Services
         /// </summary>
         private IECPTContext SetupPTContext(bool sendBreakAtEnd)
         {
-            return SetupPTContext('0', -1, sendBreakAtEnd); // -1 => not used!
+            return SetupPTContext(Characters.MODE_CTRL_DATAREADOUT, -1, sendBreakAtEnd); // -1 => not used!
         }
 
         private IECPTContext SetupPTContext(char Y, int blockSize, bool sendBreakAtEnd)
@@ -1006,10 +1007,10 @@ namespace IECTerminal18.Services
                 ptContext.ProtocolMode = (ProtocolModes)Properties.Settings.Default.ProtProtocolMode;
                 ptContext.ProtBlockSize = blockSize;
                 ptContext.FrameSize = Properties.Settings.Default.ProtFrameSize;
-                // When the ComChannel setting is 1, the single TCP timeout setting serves as both
-                // the first-byte and the inter-byte timeout. Every other channel uses the two
+                // When the ComChannel setting is Ethernet, the single TCP timeout setting serves as
+                // both the first-byte and the inter-byte timeout. Every other channel uses the two
                 // protocol timeout settings.
-                if (Properties.Settings.Default.ComChannel == 1)
+                if (Properties.Settings.Default.ComChannel == (int)ComChannels.Ethernet)
                 {
                     ptContext.ComFirstByteTimeoutMS = Properties.Settings.Default.ComTcpTimeout;
                     ptContext.ComInterByteTimeoutMS = Properties.Settings.Default.ComTcpTimeout;

@@ -5,14 +5,14 @@ namespace IECTerminal18.Services
 	/// <summary>
 	/// 액션으로 구성하고 리포트로 실행
 	/// </summary>
-	public class IECServiceProgress<T1, IProgress> : System.IProgress<T1>
+	public class IECServiceProgress<T, TSubProgress> : System.IProgress<T>
 	{
-		private readonly Action<T1, IProgress> _Action;
+		private readonly Action<T, TSubProgress> _Action;
 		/// <summary>
 		/// Fixed at construction.
 		/// </summary>
-		public IProgress SubProgress { get; private set; }
-		public IECServiceProgress(Action<T1, IProgress> action, IProgress subProgress)
+		public TSubProgress SubProgress { get; private set; }
+		public IECServiceProgress(Action<T, TSubProgress> action, TSubProgress subProgress)
 		{
 			_Action = action;
 			SubProgress = subProgress;
@@ -22,7 +22,7 @@ namespace IECTerminal18.Services
 		/// Runs synchronously on the caller's thread, unlike System.Progress, so the action sees
 		/// each value in order.
 		/// </summary>
-		public void Report(T1 value)
+		public void Report(T value)
 		{
 			_Action(value, SubProgress);
 		}

@@ -26,10 +26,10 @@ namespace IECTerminal18.Services
         {
             // A script can run on a worker thread, so the dialog is shown on the UI thread and
             // this call blocks until the dialog closes.
-            object obj = Application.Current.Dispatcher.Invoke(new GetInputDelegate(this.GetInputInvoked), DispatcherPriority.Input, new object[] { parameter });
-            if (obj == null)
+            object input = Application.Current.Dispatcher.Invoke(new GetInputDelegate(this.GetInputInvoked), DispatcherPriority.Input, new object[] { parameter });
+            if (input == null)
                 return string.Empty;
-            return Convert.ToString(obj);
+            return Convert.ToString(input);
         }
 
        

@@ -109,17 +109,14 @@ namespace IECTerminal18.ViewModels
 				}
 			}
 		}
-        /// <summary>
-        /// Backing field for VersionIEC; bindings use the property name, not the field name.
-        /// </summary>
-        private string _VersionSML;
+        private string _VersionIEC;
         public string VersionIEC { 
-			get { return _VersionSML; }
+			get { return _VersionIEC; }
 			set
 			{
-				if (_VersionSML != value)
+				if (_VersionIEC != value)
 				{
-					_VersionSML = value;
+					_VersionIEC = value;
 					NotifyOfPropertyChange(() => VersionIEC);
 				}
 			}

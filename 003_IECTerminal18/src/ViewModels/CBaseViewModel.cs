@@ -477,18 +477,17 @@ namespace IECTerminal18.ViewModels
         /// </summary>
         protected virtual void OnIECProgress(Ralvenor.Comms.IEC62056P21.PgData p)
         {
-            List<Ralvenor.Comms.IEC62056P21.Protocol.Msg.DataSet> mem;
-            mem = p.Value as List<Ralvenor.Comms.IEC62056P21.Protocol.Msg.DataSet>;
-            if (mem == null)
+            List<Ralvenor.Comms.IEC62056P21.Protocol.Msg.DataSet> dataSets = p.Value as List<Ralvenor.Comms.IEC62056P21.Protocol.Msg.DataSet>;
+            if (dataSets == null)
             {
-                DispatchResult(p.Message == null ? null : p.Message.ToString());
+                DispatchResult(p.Message);
             }
             else
             {
                 StringBuilder result = new StringBuilder();
-                foreach (Ralvenor.Comms.IEC62056P21.Protocol.Msg.DataSet ma in mem)
+                foreach (Ralvenor.Comms.IEC62056P21.Protocol.Msg.DataSet dataSet in dataSets)
                 {
-                    result.Append(ma.Value);
+                    result.Append(dataSet.Value);
                 }
                 DispatchResult(result.ToString());
             }

@@ -61,7 +61,7 @@ namespace IECTerminal18.ViewModels
                             IIECService iecService,
                             IAppStatus appStatus,
                             IEventAggregator eventAggregator,
-                            ISymbolDialogService windowManager,
+                            ISymbolDialogService symbolDlgService,
                             IIECSymFile symbolFile,
                             IAppFolder appFolder,
                             IFileDialogService dlgService
@@ -70,7 +70,7 @@ namespace IECTerminal18.ViewModels
                                   iecService,
                                   appStatus,
                                   eventAggregator,
-                                  windowManager,
+                                  symbolDlgService,
                                   symbolFile
                                  )
         {

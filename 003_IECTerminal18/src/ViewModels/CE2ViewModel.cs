@@ -25,8 +25,8 @@ namespace IECTerminal18.ViewModels
         #region Constructor
 
         [ImportingConstructor]
-        public CE2ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile)
-            : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+        public CE2ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile)
+            : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
         {
             this.Header = Properties.Resources.CE2ViewModel_Header;
             this.CommandHeader = Properties.Resources.CE2ViewModel_CommandHeader;

@@ -26,8 +26,8 @@ namespace IECTerminal18.ViewModels
         #region Constructor
 
         [ImportingConstructor]
-        public CR1ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile)
-            : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+        public CR1ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile)
+            : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
         {
             this.Header = Properties.Resources.CR1ViewModel_Header;
             this.CommandHeader = Properties.Resources.CR1ViewModel_CommandHeader;
@@ -88,10 +88,8 @@ namespace IECTerminal18.ViewModels
             if (this._IsInitializing)
                 return;
 
-            var seperator = ';';
-
             Properties.Settings.Default.CR1ValueToAddressMapping = new System.Collections.Specialized.StringCollection();
-            var list = from x in this.ValueToAddressMappingDict select string.Format("{0}{1}{2}", x.Key, seperator, x.Value);
+            var list = from x in this.ValueToAddressMappingDict select string.Format("{0}{1}{2}", x.Key, ExtensionMethods.CONST_MAPPING_SEPARATOR, x.Value);
             Properties.Settings.Default.CR1ValueToAddressMapping.AddRange(list.ToArray());
         }
 

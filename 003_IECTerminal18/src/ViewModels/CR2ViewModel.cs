@@ -22,9 +22,9 @@ namespace IECTerminal18.ViewModels
 			IIECService iecService,
 			IAppStatus appStatus,
 			IEventAggregator eventAggregator,
-			ISymbolDialogService windowManager,
+			ISymbolDialogService symbolDlgService,
 			Ralvenor.Comms.IEC62056P21.SymFile.Interfaces.IIECSymFile symbolFile)
-			: base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+			: base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
 		{
 			Header = Properties.Resources.CR2ViewModel_Header;
 			CommandHeader = Properties.Resources.CR2ViewModel_CommandHeader;

@@ -19,7 +19,7 @@ namespace IECTerminal18.ViewModels {
     [Export(typeof(CR5ViewModel))]
     public class CR5ViewModel : CBaseViewModel, IHandle<AppConfigurationMessage> {
         [ImportingConstructor]
-        public CR5ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile) : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile) {
+        public CR5ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile) : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile) {
             Header = Properties.Resources.CR5ViewModel_Header;
             CommandHeader = Properties.Resources.CR5ViewModel_CommandHeader;
             AddressHeader = Properties.Resources.CR5ViewModel_AddressHeader;
@@ -50,24 +50,24 @@ namespace IECTerminal18.ViewModels {
 
             // Rebuilds the stored list on every change, keeping one entry per distinct item in
             // sorted order so duplicates added in the UI are not saved twice.
-            var checkedList = ValueList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
-            Properties.Settings.Default.CR5ValueList.AddRange(checkedList);
+            var entries = ValueList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
+            Properties.Settings.Default.CR5ValueList.AddRange(entries);
         }
         private void AddressListCollectionChangedHandler(object sender, NotifyCollectionChangedEventArgs e) {
             if (_IsInitializing) return;
 
             Properties.Settings.Default.CR5AddressList = new StringCollection();
 
-            var checkedList = AddressList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
-            Properties.Settings.Default.CR5AddressList.AddRange(checkedList);
+            var entries = AddressList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
+            Properties.Settings.Default.CR5AddressList.AddRange(entries);
         }
         private void TagListCollectionChangedhandler(object sender, NotifyCollectionChangedEventArgs e) {
             if (_IsInitializing) return;
 
             Properties.Settings.Default.CR5TagList = new StringCollection();
 
-            var checkedList = TagList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
-            Properties.Settings.Default.CR5TagList.AddRange(checkedList);
+            var entries = TagList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
+            Properties.Settings.Default.CR5TagList.AddRange(entries);
         }
 
         /* Message Handler */
@@ -110,13 +110,13 @@ namespace IECTerminal18.ViewModels {
         protected override void OnIECProgress(PgData p) {
             // Progress reports carry either a list of data sets or a plain message; anything that
             // is not such a list is shown as its message text, or null if there is none.
-            var dataSetLists = p.Value as System.Collections.Generic.List<DataSet>;
-            if (dataSetLists == null) {
-                DispatchResult(p.Message?.ToString());
+            var dataSets = p.Value as System.Collections.Generic.List<DataSet>;
+            if (dataSets == null) {
+                DispatchResult(p.Message);
                 return;
             }
             var sb = new StringBuilder();
-            foreach (var dataSet in dataSetLists) {
+            foreach (var dataSet in dataSets) {
                 sb.AppendFormat("{0} - ", dataSet.Value);
             }
 

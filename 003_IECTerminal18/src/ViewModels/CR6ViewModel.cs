@@ -32,11 +32,11 @@ namespace IECTerminal18.ViewModels
         /// <param name="iecService">IIECService</param>
         /// <param name="appStatus">IAppStatus</param>
         /// <param name="eventAggregator">IEventAggregator</param>
-        /// <param name="windowManager">ISymbolDialogService</param>
+        /// <param name="symbolDlgService">ISymbolDialogService</param>
         /// <param name="symbolFile">IIECSymFile</param>
         [ImportingConstructor]
-        public CR6ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile)
-            : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+        public CR6ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile)
+            : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
         {
             Header = Resources.CR6ViewModel_Header;
             CommandHeader = Resources.CR6ViewModel_CommandHeader;
@@ -80,7 +80,7 @@ namespace IECTerminal18.ViewModels
             // settings always hold the current list, grouped and sorted. GroupBy relies on the
             // equality of the list items.
             Settings.Default.CR6ValueList = new StringCollection();
-            string[] result = ValueList.GroupBy(s => s).Select(grp => grp.First().Value).Select(s => s).OrderBy(s => s).ToArray();
+            string[] result = ValueList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
             Settings.Default.CR6ValueList.AddRange(result);
         }
 
@@ -99,7 +99,7 @@ namespace IECTerminal18.ViewModels
             // The stored address history is rebuilt from scratch on every change, the same way as
             // the value list.
             Settings.Default.CR6AddressList = new StringCollection();
-            string[] result = AddressList.GroupBy(s => s).Select(grp => grp.First().Value).Select(s => s).OrderBy(s => s).ToArray();
+            string[] result = AddressList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
             Settings.Default.CR6AddressList.AddRange(result);
         }
 
@@ -118,7 +118,7 @@ namespace IECTerminal18.ViewModels
             // The stored tag history is rebuilt from scratch on every change, the same way as the
             // value list.
             Settings.Default.CR6TagList = new StringCollection();
-            string[] result = TagList.GroupBy(s => s).Select(grp => grp.First().Value).Select(s => s).OrderBy(s => s).ToArray();
+            string[] result = TagList.GroupBy(s => s).Select(grp => grp.First().Value).OrderBy(s => s).ToArray();
             Settings.Default.CR6TagList.AddRange(result);
         }
 
@@ -141,15 +141,15 @@ namespace IECTerminal18.ViewModels
             {
                 // Duplicates are removed by string value before sorting, so a stored list of "B",
                 // "A", "A" loads as "A", "B".
-                AddressList.AddRange(Settings.Default.CR6AddressList.Cast<string>().ToList().GroupBy(s => s).Select(grp => new CheckValueItem(grp.First())).Select(s => s).OrderBy(s => s).ToList());
+                AddressList.AddRange(Settings.Default.CR6AddressList.Cast<string>().ToList().GroupBy(s => s).Select(grp => new CheckValueItem(grp.First())).OrderBy(s => s).ToList());
             }
             if (Settings.Default.CR6ValueList != null)
             {
-                ValueList.AddRange(Settings.Default.CR6ValueList.Cast<string>().ToList().GroupBy(s => s).Select(grp => new CheckValueItem(grp.First())).Select(s => s).OrderBy(s => s).ToList());
+                ValueList.AddRange(Settings.Default.CR6ValueList.Cast<string>().ToList().GroupBy(s => s).Select(grp => new CheckValueItem(grp.First())).OrderBy(s => s).ToList());
             }
             if (Settings.Default.CR6TagList != null)
             {
-                TagList.AddRange(Settings.Default.CR6TagList.Cast<string>().ToList().GroupBy(s => s).Select(grp => new CheckValueItem(grp.First())).Select(s => s).OrderBy(s => s).ToList());
+                TagList.AddRange(Settings.Default.CR6TagList.Cast<string>().ToList().GroupBy(s => s).Select(grp => new CheckValueItem(grp.First())).OrderBy(s => s).ToList());
             }
 
             _Address = Settings.Default.CR6Address;
@@ -172,7 +172,7 @@ namespace IECTerminal18.ViewModels
             // message passes null on to DispatchResult.
             if (!(p.Value is List<DataSet> dataSets))
             {
-                DispatchResult(p.Message?.ToString());
+                DispatchResult(p.Message);
             }
             else
             {
@@ -210,8 +210,8 @@ namespace IECTerminal18.ViewModels
             try
             {
                 Ralvenor.Comms.IEC62056P21.Protocol.Msg.ADataMessage rsp = await _IECService.R6Async(Address, Value, Tag, SendBreakAtEnd, msg, new Progress<PgData>(OnIECProgress));
-                // An answer equal to the enum default is not displayed.
-                if (rsp != null && rsp.Answer != default(ADataMessage.AnswerTypes))
+                // An Acknowledge answer is not displayed.
+                if (rsp != null && rsp.Answer != ADataMessage.AnswerTypes.Acknowledge)
                 {
                     DispatchResult(rsp.Answer.ToString());
                 }
@@ -243,15 +243,14 @@ namespace IECTerminal18.ViewModels
             try
             {
                 Address = _SymbolFileService.BuildSymbolAddress(e);
-                // For any size kind other than the default, Size is taken as the value text as it
-                // is.
-                if (e.SizeKind != default(SymbolItem.SizeKinds))
+                // For any size kind other than Size, Size is taken as the value text as it is.
+                if (e.SizeKind != SymbolItem.SizeKinds.Size)
                 {
                     Value = e.Size;
                 }
                 else
                 {
-                    // For the default size kind, Size must convert to an integer, and the value
+                    // For the size kind Size, Size must convert to an integer, and the value
                     // becomes twice that many '0' characters. For example, a Size of 4 gives
                     // "00000000".
                     Value = new string('0', (2 * Convert.ToInt32(e.Size)));

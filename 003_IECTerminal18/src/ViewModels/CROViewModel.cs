@@ -59,7 +59,7 @@ namespace IECTerminal18.ViewModels
         /// <param name="iecService">iecService</param>
         /// <param name="appStatus">appStatus</param>
         /// <param name="eventAggregator">eventAggregator</param>
-        /// <param name="windowManager">windowManager</param>
+        /// <param name="symbolDlgService">symbolDlgService</param>
         /// <param name="symbolFile">symbolFile</param>
         [ImportingConstructor]
         public CROViewModel(
@@ -67,9 +67,9 @@ namespace IECTerminal18.ViewModels
             IIECService iecService,
             IAppStatus appStatus,
             IEventAggregator eventAggregator,
-            ISymbolDialogService windowManager,
+            ISymbolDialogService symbolDlgService,
             IIECSymFile symbolFile)
-            : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+            : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
         {
             this.Header = Properties.Resources.CROViewModel_Header;
             this.CommandHeader = Properties.Resources.CROViewModel_CommandHeader;
@@ -77,14 +77,14 @@ namespace IECTerminal18.ViewModels
             // The first selection is taken from the full mode list and is replaced by the one from
             // the filtered list below. The null check in the setter means a missing match does not
             // overwrite the saved setting.
-            this.SelectedProtReadoutMode = IEC.ModeControlList.Where(p => p.Y == Properties.Settings.Default.ProtReadoutMode).Select(p => p).FirstOrDefault();
+            this.SelectedProtReadoutMode = IEC.ModeControlList.Where(p => p.Y == Properties.Settings.Default.ProtReadoutMode).FirstOrDefault();
 
-            this._ProtReadoutModeList = IEC.ModeControlList.Where(p => p.ModeControl != ModeControls.HDLC && p.ModeControl != ModeControls.ProgrammingMode).Select(p => p).ToArray();
+            this._ProtReadoutModeList = IEC.ModeControlList.Where(p => p.ModeControl != ModeControls.HDLC && p.ModeControl != ModeControls.ProgrammingMode).ToArray();
             // Only modes other than HDLC and ProgrammingMode are offered.
             // Re-selecting from this filtered list sets the selection to null when the saved mode
             // is one of the excluded modes or is unknown, so the combo box never shows a mode it
             // does not list.
-            this.SelectedProtReadoutMode = this._ProtReadoutModeList.Where(p => p.Y == Properties.Settings.Default.ProtReadoutMode).Select(p => p).FirstOrDefault();
+            this.SelectedProtReadoutMode = this._ProtReadoutModeList.Where(p => p.Y == Properties.Settings.Default.ProtReadoutMode).FirstOrDefault();
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace IECTerminal18.ViewModels
             var dsl = p.Value as System.Collections.Generic.List<DataSet>;
             if (dsl == null)
             {
-                this.DispatchResult(p.Message?.ToString());
+                this.DispatchResult(p.Message);
                 return;
             }
 
@@ -190,12 +190,12 @@ namespace IECTerminal18.ViewModels
             // a negative width left-aligns it.
             var format = string.Format("{{0,{0}}} {{1,{1}}} {{2,{2}}}", Properties.Settings.Default.CROColWidthAddress, Properties.Settings.Default.CROColWidthValue, Properties.Settings.Default.CROCOlWidthUnit);
             var format2 = string.Format("{{0,{0}}} {{1,{1}}}", Properties.Settings.Default.CROColWidthValue, Properties.Settings.Default.CROCOlWidthUnit);
-            var nn = 0;
+            var index = 0;
             foreach (var ds in dsl)
             {
                 // Only the first data set prints its address. Every later one prints only value
                 // and unit, with no separator or newline appended between records.
-                if (nn++ == 0)
+                if (index++ == 0)
                 {
                     sb.AppendFormat(format, ds.Address, ds.Value, ds.Unit);
                 }

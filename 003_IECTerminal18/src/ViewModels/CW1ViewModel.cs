@@ -24,8 +24,8 @@ namespace IECTerminal18.ViewModels
   {
     #region Constructor
     [ImportingConstructor]
-    public CW1ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile)
-      : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+    public CW1ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile)
+      : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
     {
       Header = Resources.CW1ViewModel_Header;
       CommandHeader = Resources.CW1ViewModel_CommandHeader;
@@ -85,8 +85,8 @@ namespace IECTerminal18.ViewModels
       if (null != Settings.Default.CW1ValueList)
         ValueList.AddRange(Settings.Default.CW1ValueList.Cast<string>().ToList().GroupBy(s => s).Select(grp => new CheckValueItem(grp.First())).OrderBy(s => s).ToList());
 
-      // These assignments presumably reach UpdateAddress, UpdateValue and UpdateSendBreakAtEnd,
-      // which write the same values straight back to settings.
+      // These assignments reach UpdateAddress, UpdateValue and UpdateSendBreakAtEnd, which write
+      // the same values straight back to settings.
       Address = Settings.Default.CW1Address;
       Value = Settings.Default.CW1Value;
       SendBreakAtEnd = Settings.Default.CW1Break;
@@ -101,7 +101,6 @@ namespace IECTerminal18.ViewModels
 
       base.CommandExecute();
 
-      var d = Address;
       try
       {
         // The request line is shown before sending so it appears even when the call throws or

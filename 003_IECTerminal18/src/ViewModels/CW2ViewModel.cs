@@ -25,8 +25,8 @@ namespace IECTerminal18.ViewModels
     #region Constructor
 
     [ImportingConstructor]
-    public CW2ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile)
-      : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+    public CW2ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile)
+      : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
     {
 
       Header = Resources.CW2ViewModel_Header;

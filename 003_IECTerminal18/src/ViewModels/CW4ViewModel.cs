@@ -51,9 +51,9 @@ namespace IECTerminal18.ViewModels
                           select s).ToArray();
 
       Settings.Default.CW4ValueList.AddRange(setting);
-
-      #endregion
     }
+
+    #endregion
 
     /// <summary>
     /// Same as the value handler, but for AddressList and the saved address list.
@@ -76,8 +76,8 @@ namespace IECTerminal18.ViewModels
     }
 
     [ImportingConstructor]
-    public CW4ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile)
-      : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+    public CW4ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile)
+      : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
     {
       Header = Resources.CW4ViewModel_Header;
       CommandHeader = Resources.CW4ViewModel_CommandHeader;
@@ -144,13 +144,13 @@ namespace IECTerminal18.ViewModels
       {
         base.CommandExecute();
 
-        // The tag is shown as the first result line and also passed to the service with the
-        // request.
-        string tag = string.Format("W4: {0} ({1})", Address, Value);
-        DispatchResult(tag);
+        // The command text is shown as the first result line and also passed to the service with
+        // the request.
+        string cmdCtx = string.Format("W4: {0} ({1})", Address, Value);
+        DispatchResult(cmdCtx);
 
-        // A null result writes nothing more after the tag line.
-        ADataMessage result = await _IECService.W4Async(Address, Value, ProtBlockSize, SendBreakAtEnd, tag, new Progress<PgData>(OnIECProgress));
+        // A null result writes nothing more after the command line.
+        ADataMessage result = await _IECService.W4Async(Address, Value, ProtBlockSize, SendBreakAtEnd, cmdCtx, new Progress<PgData>(OnIECProgress));
 
         if (result != null)
         {

@@ -48,9 +48,9 @@ namespace IECTerminal18.ViewModels
                           select s).ToArray();
 
       Settings.Default.CW5ValueList.AddRange(setting);
-
-      #endregion
     }
+
+    #endregion
 
     private void AddressListCollectionChangedHandler(object sender, NotifyCollectionChangedEventArgs e)
     {
@@ -91,8 +91,8 @@ namespace IECTerminal18.ViewModels
     }
 
     [ImportingConstructor]
-    public CW5ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService windowManager, IIECSymFile symbolFile)
-      : base(msgBoxService, iecService, appStatus, eventAggregator, windowManager, symbolFile)
+    public CW5ViewModel(IMessageBoxService msgBoxService, IIECService iecService, IAppStatus appStatus, IEventAggregator eventAggregator, ISymbolDialogService symbolDlgService, IIECSymFile symbolFile)
+      : base(msgBoxService, iecService, appStatus, eventAggregator, symbolDlgService, symbolFile)
     {
       Header = Resources.CW5ViewModel_Header;
       CommandHeader = Resources.CW5ViewModel_CommandHeader;
@@ -169,20 +169,20 @@ namespace IECTerminal18.ViewModels
       {
         base.CommandExecute();
 
-        // The tag text shows address, value and the Tag input, and is also passed to the service
-        // with the request.
-        string tag = string.Format("W5: {0} ({1}) ({2})", Address, Value, Tag);
-        DispatchResult(tag);
+        // The command text shows address, value and the Tag input, and is also passed to the
+        // service with the request.
+        string cmdCtx = string.Format("W5: {0} ({1}) ({2})", Address, Value, Tag);
+        DispatchResult(cmdCtx);
 
         // Tag is passed in the place where the W4 call takes the block size.
-        ADataMessage result = await _IECService.W5Async(Address, Value, Tag, SendBreakAtEnd, tag, new Progress<PgData>(OnIECProgress));
+        ADataMessage result = await _IECService.W5Async(Address, Value, Tag, SendBreakAtEnd, cmdCtx, new Progress<PgData>(OnIECProgress));
 
         if (result != null)
         {
           switch (result.Answer)
           {
             // A data answer (Acknowledge) shows the first value it carries; any other answer shows the name of
-            // its answer type, and a null result adds nothing after the tag line.
+            // its answer type, and a null result adds nothing after the command line.
             case ADataMessage.AnswerTypes.Acknowledge:
               string resultValue = result.GetFirstValueOrNull();
               DispatchResult(resultValue);

@@ -71,8 +71,7 @@ namespace IECTerminal18.ViewModels
             // Setup
             this.ProtAccessLevelList =
                 Ralvenor.Comms.IEC62056P21.IEC.AccessLevelList
-                .Where(p => (int)p.Manufacturer == Properties.Settings.Default.ProtAccessManufacturer)
-                .Select(p => p).ToArray();
+                .Where(p => (int)p.Manufacturer == Properties.Settings.Default.ProtAccessManufacturer).ToArray();
             // FirstOrDefault yields null when the stored mode number matches no entry in the
             // protocol's mode list.
             this.SelectedProtocolMode = Ralvenor.Comms.IEC62056P21.IEC.ProtocolModeList
@@ -109,8 +108,7 @@ namespace IECTerminal18.ViewModels
         {
             // Setup
             this.ProtAccessLevelList = Ralvenor.Comms.IEC62056P21.IEC.AccessLevelList
-                .Where(p => p.Manufacturer == AccessManufactures.None)
-                .Select(p => p).ToArray();
+                .Where(p => p.Manufacturer == AccessManufactures.None).ToArray();
             // Default only changes the bound properties. Nothing reaches the settings until
             // OkExecute calls Accept, so Cancel after Default keeps the stored values.
             this.SelectedProtocolMode = Ralvenor.Comms.IEC62056P21.IEC.ProtocolModeList
@@ -227,8 +225,7 @@ namespace IECTerminal18.ViewModels
                     // only offers that manufacturer's entries.
                     this.ProtAccessLevelList =
                         Ralvenor.Comms.IEC62056P21.IEC.AccessLevelList
-                        .Where(p => p.Manufacturer == value.Manufacturer)
-                        .Select(p => p).ToArray();
+                        .Where(p => p.Manufacturer == value.Manufacturer).ToArray();
                     // Indexing [0] requires at least one access level for every manufacturer the
                     // user can select. Any change of manufacturer resets the level to that first
                     // entry.

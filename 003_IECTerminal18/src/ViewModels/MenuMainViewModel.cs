@@ -602,17 +602,17 @@ namespace IECTerminal18.ViewModels
         /// Numbers 1 to 5 toggle one toolbar each (Channel, Serial, Ethernet, Protocol, Command);
         /// any other number does nothing.
         /// </summary>
-        public void ToolbarVisibillity(int toolbarName)
+        public void ToolbarVisibillity(int toolbarNumber)
         {
-            if (toolbarName == 1) // Channel
+            if (toolbarNumber == 1) // Channel
                 ToolbarChannelChecked = !ToolbarChannelChecked;
-            if (toolbarName == 2) // Serial
+            if (toolbarNumber == 2) // Serial
                 ToolbarSerialChecked = !ToolbarSerialChecked;
-            if (toolbarName == 3) // Ethernet
+            if (toolbarNumber == 3) // Ethernet
                 ToolbarEthernetChecked = !ToolbarEthernetChecked;
-            if (toolbarName == 4) // Protocol
+            if (toolbarNumber == 4) // Protocol
                 ToolbarProtocolChecked = !ToolbarProtocolChecked;
-            if (toolbarName == 5) // Command
+            if (toolbarNumber == 5) // Command
                 ToolbarCommandChecked = !ToolbarCommandChecked;
         }
         #endregion

@@ -42,9 +42,9 @@ namespace IECTerminal18.ViewModels
                     // Created on first use, so the editor and its handlers exist once, whoever
                     // reads Editor first.
                     _Editor = new TextEditorViewModel(_MsgBoxService, _DlgService, _AppFolder,  "iecresult.xshd");
-                    _Editor.SaveCommandEvent += new EventHandler<string>(EditorSaveCommandHandler);
-                    _Editor.SaveAsCommandEvent += new EventHandler<string>(EditorSaveAsCommandHandler);
-                    _Editor.TextModifiedEvent += new EventHandler<bool>(EditorTextModifiedHandler);
+                    _Editor.SaveCommandEvent += EditorSaveCommandHandler;
+                    _Editor.SaveAsCommandEvent += EditorSaveAsCommandHandler;
+                    _Editor.TextModifiedEvent += EditorTextModifiedHandler;
                     // Hides the editor's own Save entry; saving goes through the handlers attached
                     // above.
                     _Editor.MenuSaveIsVisible = false;

@@ -132,7 +132,7 @@ namespace IECTerminal18.ViewModels
             {
                 return;
             }
-            CanScriptExecute = (_Editor.Document.TextLength > 0) ? true : false;
+            CanScriptExecute = _Editor.Document.TextLength > 0;
         }
 
         private void EditorSaveCommandHandler(object sender, string e)

@@ -12,7 +12,6 @@ using IECTerminal18.Interfaces;
 using Ralvenor.Comms.IEC62056P21.SymFile;
 using Ralvenor.Comms.IEC62056P21.SymFile.Interfaces;
 using Ralvenor.Comms.IEC62056P21.SymFile.Models;
-using System.Linq;
 
 namespace IECTerminal18.ViewModels
 {
@@ -125,16 +124,15 @@ namespace IECTerminal18.ViewModels
 				if (_SymbolFileList == null)
 				{
 					_SymbolFileList = new BindableCollection<string>();
-					string firstKey = null;
-					// Every key is added, but firstKey ends up holding the last one enumerated, so
-					// the initial selection is the last symbol file, not the first. With no keys,
-					// SelectedSymbolItem is set to null, so no symbol list is looked up.
+					string lastKey = null;
+					// Every key is added, and the last one enumerated is the initial selection. With
+					// no keys, SelectedSymbolItem is set to null, so no symbol list is looked up.
 					foreach (string symFileName in _SymbolFileService.SymbolDictionary.Keys)
 					{
 						_SymbolFileList.Add(symFileName);
-						firstKey = symFileName;
+						lastKey = symFileName;
 					}
-					SelectedSymbolItem = firstKey;
+					SelectedSymbolItem = lastKey;
 				}
 				return _SymbolFileList;
 			}

@@ -46,9 +46,9 @@ namespace IECTerminal18.ViewModels
 			this.Editor.ShowLineNumbers = true;
 			this.AddCommandBindings();
 			_Document = new TextDocument();
-			_Document.TextChanged += new EventHandler(this.ScriptDocumentTextChangedHandler);
+			_Document.TextChanged += this.ScriptDocumentTextChangedHandler;
 			this.Editor.Document = _Document;
-			this.Editor.TextArea.SelectionChanged += new EventHandler(TextAreaSelectionChangedHandler);
+			this.Editor.TextArea.SelectionChanged += TextAreaSelectionChangedHandler;
 			SearchPanel.Install(this.Editor);
 			// The syntax file is looked up in a "Syntax" folder next to the executing assembly; if
 			// it is missing, the constructor throws.

@@ -107,7 +107,6 @@ namespace IECTerminal18.ViewModels
             // list only on user changes, not while loading.
             ProtAccessLevelList = IEC.AccessLevelList
                 .Where(p => (int)p.Manufacturer == Properties.Settings.Default.ProtAccessManufacturer)
-                .Select(p => p)
                 .ToArray();
 
             // FirstOrDefault yields null when the stored number matches no entry. The setters
@@ -195,7 +194,6 @@ namespace IECTerminal18.ViewModels
                 // rebuild it.
                 ProtAccessLevelList = IEC.AccessLevelList
                     .Where(p => (int)p.Manufacturer == Properties.Settings.Default.ProtAccessManufacturer)
-                    .Select(p => p)
                     .ToArray();
 
                 SelectedProtocolMode = IEC.ProtocolModeList.Where(m => (int)m.ProtocolMode == Properties.Settings.Default.ProtProtocolMode).FirstOrDefault();
@@ -494,7 +492,6 @@ namespace IECTerminal18.ViewModels
                     Properties.Settings.Default.ProtAccessManufacturer = (int)value.Manufacturer;
                     ProtAccessLevelList = IEC.AccessLevelList
                         .Where(p => p.Manufacturer == value.Manufacturer)
-                        .Select(p => p)
                         .ToArray();
 
                     // Assigned through the property so that the new level is saved to settings
@@ -811,8 +808,8 @@ namespace IECTerminal18.ViewModels
 
         public void R1Command()
         {
-            CR1ViewModel p = IoC.Get<CR1ViewModel>();
-            p.CommandExecute();
+            CR1ViewModel cmdR1 = IoC.Get<CR1ViewModel>();
+            cmdR1.CommandExecute();
         }
 
         /// <summary>
@@ -823,31 +820,31 @@ namespace IECTerminal18.ViewModels
         {
             get
             {
-                CR1ViewModel p = IoC.Get<CR1ViewModel>();
-                return p.CanCommandExecute;
+                CR1ViewModel cmdR1 = IoC.Get<CR1ViewModel>();
+                return cmdR1.CanCommandExecute;
             }
         }
 
         public void R2Command()
         {
-            CR2ViewModel p = IoC.Get<CR2ViewModel>();
-            p.CommandExecute();
+            CR2ViewModel cmdR2 = IoC.Get<CR2ViewModel>();
+            cmdR2.CommandExecute();
         }
 
         public bool CanR2Command
         {
             get
             {
-                CR2ViewModel p = IoC.Get<CR2ViewModel>();
-                return p.CanCommandExecute;
+                CR2ViewModel cmdR2 = IoC.Get<CR2ViewModel>();
+                return cmdR2.CanCommandExecute;
             }
         }
 
 
         public void R4Command()
         {
-            CR4ViewModel p = IoC.Get<CR4ViewModel>();
-            p.CommandExecute();
+            CR4ViewModel cmdR4 = IoC.Get<CR4ViewModel>();
+            cmdR4.CommandExecute();
         }
 
 
@@ -855,16 +852,16 @@ namespace IECTerminal18.ViewModels
         {
             get
             {
-                CR4ViewModel p = IoC.Get<CR4ViewModel>();
-                return p.CanCommandExecute;
+                CR4ViewModel cmdR4 = IoC.Get<CR4ViewModel>();
+                return cmdR4.CanCommandExecute;
             }
         }
 
 
         public void R5Command()
         {
-            CR5ViewModel p = IoC.Get<CR5ViewModel>();
-            p.CommandExecute();
+            CR5ViewModel cmdR5 = IoC.Get<CR5ViewModel>();
+            cmdR5.CommandExecute();
         }
 
 
@@ -872,16 +869,16 @@ namespace IECTerminal18.ViewModels
         {
             get
             {
-                CR5ViewModel p = IoC.Get<CR5ViewModel>();
-                return p.CanCommandExecute;
+                CR5ViewModel cmdR5 = IoC.Get<CR5ViewModel>();
+                return cmdR5.CanCommandExecute;
             }
 
         }
 
         public void R6Command()
         {
-            CR6ViewModel p = IoC.Get<CR6ViewModel>();
-            p.CommandExecute();
+            CR6ViewModel cmdR6 = IoC.Get<CR6ViewModel>();
+            cmdR6.CommandExecute();
         }
 
 
@@ -889,8 +886,8 @@ namespace IECTerminal18.ViewModels
         {
             get
             {
-                CR6ViewModel p = IoC.Get<CR6ViewModel>();
-                return p.CanCommandExecute;
+                CR6ViewModel cmdR6 = IoC.Get<CR6ViewModel>();
+                return cmdR6.CanCommandExecute;
             }
 
         }
@@ -898,23 +895,23 @@ namespace IECTerminal18.ViewModels
 
         public void W1Command()
         {
-            CW1ViewModel p = IoC.Get<CW1ViewModel>();
-            p.CommandExecute();
+            CW1ViewModel cmdW1 = IoC.Get<CW1ViewModel>();
+            cmdW1.CommandExecute();
         }
 
         public bool CanW1Command
         {
             get
             {
-                CW1ViewModel p = IoC.Get<CW1ViewModel>();
-                return p.CanCommandExecute;
+                CW1ViewModel cmdW1 = IoC.Get<CW1ViewModel>();
+                return cmdW1.CanCommandExecute;
             }
         }
 
         public void W2Command()
         {
-            CW2ViewModel p = IoC.Get<CW2ViewModel>();
-            p.CommandExecute();
+            CW2ViewModel cmdW2 = IoC.Get<CW2ViewModel>();
+            cmdW2.CommandExecute();
         }
 
 
@@ -922,16 +919,16 @@ namespace IECTerminal18.ViewModels
         {
             get
             {
-                CW2ViewModel p = IoC.Get<CW2ViewModel>();
-                return p.CanCommandExecute;
+                CW2ViewModel cmdW2 = IoC.Get<CW2ViewModel>();
+                return cmdW2.CanCommandExecute;
             }
 
         }
 
         public void E2Command()
         {
-            CE2ViewModel p = IoC.Get<CE2ViewModel>();
-            p.CommandExecute();
+            CE2ViewModel cmdE2 = IoC.Get<CE2ViewModel>();
+            cmdE2.CommandExecute();
         }
 
 
@@ -939,39 +936,39 @@ namespace IECTerminal18.ViewModels
         {
             get
             {
-                CE2ViewModel p = IoC.Get<CE2ViewModel>();
-                return p.CanCommandExecute;
+                CE2ViewModel cmdE2 = IoC.Get<CE2ViewModel>();
+                return cmdE2.CanCommandExecute;
             }
 
         }
 
         public void W4Command()
         {
-            CW4ViewModel p = IoC.Get<CW4ViewModel>();
-            p.CommandExecute();
+            CW4ViewModel cmdW4 = IoC.Get<CW4ViewModel>();
+            cmdW4.CommandExecute();
         }
 
         public bool CanW4Command
         {
             get
             {
-                CW4ViewModel p = IoC.Get<CW4ViewModel>();
-                return p.CanCommandExecute;
+                CW4ViewModel cmdW4 = IoC.Get<CW4ViewModel>();
+                return cmdW4.CanCommandExecute;
             }
         }
 
         public void W5Command()
         {
-            CW5ViewModel p = IoC.Get<CW5ViewModel>();
-            p.CommandExecute();
+            CW5ViewModel cmdW5 = IoC.Get<CW5ViewModel>();
+            cmdW5.CommandExecute();
         }
 
         public bool CanW5Command
         {
             get
             {
-                CW5ViewModel p = IoC.Get<CW5ViewModel>();
-                return p.CanCommandExecute;
+                CW5ViewModel cmdW5 = IoC.Get<CW5ViewModel>();
+                return cmdW5.CanCommandExecute;
             }
         }
 
@@ -981,38 +978,38 @@ namespace IECTerminal18.ViewModels
         /// </summary>
         public void StartScriptCommand()
         {
-            ScriptViewModel p = IoC.Get<ScriptViewModel>();
-            p.ScriptExecute();
+            ScriptViewModel script = IoC.Get<ScriptViewModel>();
+            script.ScriptExecute();
         }
 
         public bool CanStartScriptCommand
         {
             get
             {
-                ScriptViewModel p = IoC.Get<ScriptViewModel>();
-                return p.CanScriptExecute;
+                ScriptViewModel script = IoC.Get<ScriptViewModel>();
+                return script.CanScriptExecute;
             }
         }
 
         public void StopScriptCommand()
         {
-            ScriptViewModel p = IoC.Get<ScriptViewModel>();
-            p.ScriptStopExecute();
+            ScriptViewModel script = IoC.Get<ScriptViewModel>();
+            script.ScriptStopExecute();
         }
 
         public bool CanStopScriptCommand
         {
             get
             {
-                ScriptViewModel p = IoC.Get<ScriptViewModel>();
-                return p.CanScriptStopExecute;
+                ScriptViewModel script = IoC.Get<ScriptViewModel>();
+                return script.CanScriptStopExecute;
             }
         }
 
         public void StartScriptRecorder()
         {
-            ScriptViewModel p = IoC.Get<ScriptViewModel>();
-            p.StartScriptRecorder();
+            ScriptViewModel script = IoC.Get<ScriptViewModel>();
+            script.StartScriptRecorder();
         }
 
         /// <summary>
@@ -1033,8 +1030,8 @@ namespace IECTerminal18.ViewModels
 
         public void StopScriptRecorder()
         {
-            ScriptViewModel p = IoC.Get<ScriptViewModel>();
-            p.StopScriptRecorder();
+            ScriptViewModel script = IoC.Get<ScriptViewModel>();
+            script.StopScriptRecorder();
         }
 
         #endregion

@@ -149,16 +149,16 @@ namespace IECTerminal18.ViewModels
 
         private void AddTrace(IOTraceData data)
         {
-            TraceData ncitd = new TraceData();
+            TraceData traceData = new TraceData();
 
-            ncitd.Direction = data.Direction;
-            ncitd.Message = data.Message;
-            ncitd.Source = data.Source;
-            ncitd.Timestamp = data.Timestamp;
+            traceData.Direction = data.Direction;
+            traceData.Message = data.Message;
+            traceData.Source = data.Source;
+            traceData.Timestamp = data.Timestamp;
 
             // Called from the worker thread; the list is a BindableCollection, which raises its
             // change notifications on the UI thread.
-            TraceDataList.Add(ncitd);
+            TraceDataList.Add(traceData);
         }
 
         #endregion Private
